@@ -1,0 +1,22 @@
+using Microsoft.Exchange.WebServices.Data;
+
+namespace ZallaVo
+{
+  public interface ICardEwsProgressBase
+  {
+    bool IsCardEwsCancelled();
+  }
+  public interface ICardEwsProgress : ICardEwsProgressBase
+  {
+    void OnCardEwsProgress( int iContact, int cContacts, int StatsSuccess, int StatsSkipped, int StatsErrors );
+  }
+
+  public enum HResult
+  {
+    errUnauthorized = -2,
+    errUnknown = -1,
+    OK = 0,
+    Cancel = 1,
+    Abort = 2,
+  }
+}

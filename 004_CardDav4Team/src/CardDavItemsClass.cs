@@ -1,0 +1,20 @@
+/*
+ * COM class for a list of items; GetHrefArray returns their hrefs as one array, the form
+ * QueryContacts accepts as arHrefs.
+ */
+using System;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.ComTypes;
+namespace CardDav4Team
+{
+	[ComImport]
+	[Guid("7D6DBFB9-2AEA-41DF-88D5-7C216FEF49C9")]
+	[ClassInterface(ClassInterfaceType.None)]
+	public class CardDavItemsClass : ICardDavItems, CardDavItems
+	{
+		[MethodImpl(MethodImplOptions.InternalCall)]
+		[DispId(11)]
+		public virtual extern Array GetHrefArray();
+	}
+}

@@ -1,0 +1,12 @@
+/*
+ * Values for WriteContactsEx's eDR argument, which defaults to drmNewest (1).
+ */
+namespace CardDav4Team
+{
+	public enum EDRMethod
+	{
+		drmNone = 0,
+		drmNewest = 1,
+		drmKeepOriginal = 2
+	}
+}

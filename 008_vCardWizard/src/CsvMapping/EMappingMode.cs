@@ -1,0 +1,8 @@
+namespace vCardWizard.CsvMapping
+{
+    enum EMappingMode
+    {
+        Set,
+        Append_NameValue_byCrLf
+    }
+}

@@ -1,0 +1,9 @@
+namespace vCardWizard
+{
+    public enum ECardVersion
+    {
+        v21 = 21,
+        v3 = 30,
+        Default = v3,
+    }
+}

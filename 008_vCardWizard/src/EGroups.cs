@@ -1,0 +1,9 @@
+namespace vCardWizard
+{
+    enum EGroups
+    {
+        All = 0,
+        Friends = 1,
+        Family = 2,
+    }
+}

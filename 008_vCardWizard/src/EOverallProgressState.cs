@@ -1,0 +1,19 @@
+namespace vCardWizard
+{
+    enum EOverallProgressState
+    {
+        _FlagRunning = 0x1,
+        _FlagFinished = 0x2,
+        _FlagCancel = 0x4,
+        _FlagCancelling = 5,
+        _FlagExport = 8,
+        _FlagImport = 16,
+        NotStarted = 0,
+        RunningExport = 9,
+        RunningImport = 17,
+        CancellingExport = 13,
+        CancellingImport = 21,
+        Finished = 2,
+        Cancelled = 6
+    }
+}

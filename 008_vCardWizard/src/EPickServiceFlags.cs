@@ -1,0 +1,12 @@
+using System;
+
+namespace vCardWizard
+{
+    [Flags]
+    public enum EPickServiceFlags
+    {
+        None = 0x0,
+        NoGoogleLoginIfItSaved = 0x1,
+        ShowExchangeBasicLoginEmpty = 0x2,
+    }
+}

@@ -1,0 +1,7 @@
+namespace vCardWizard
+{
+    public enum EPickServicePostAction
+    {
+        None, Excel, Yahoo, LinkedIn,
+    }
+}

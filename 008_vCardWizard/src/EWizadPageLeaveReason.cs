@@ -1,0 +1,8 @@
+namespace vCardWizard
+{
+    enum EWizadPageLeaveReason
+    {
+        Next,
+        Back
+    }
+}

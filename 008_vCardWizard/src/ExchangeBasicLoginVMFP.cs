@@ -1,0 +1,64 @@
+using System.Windows;
+using MVVM;
+using MVVM.Commands;
+
+namespace vCardWizard
+{
+    internal class ExchangeBasicLoginVMFP : WindowVM
+    {
+        private const string MODULENAME = "ExchangeBasicLoginVMFP";
+
+        private const string LANG_SECTION = "ExchangeBasicLoginWndFP";
+
+        public RelayCommand cmdLink2Office365Page { get; private set; }
+
+        public RelayCommand cmdLink2MicrosoftPage { get; private set; }
+
+        public RelayCommand cmdClose { get; private set; }
+
+        public string TEXT_TITLE => GetTEXT("LID_TITLE");
+
+        public string TEXT_LBL_OFFICE365 => GetTEXT("LID_LBL_OFFICE365");
+
+        public string TEXT_LNK_OFFICE365_TEXT => GetTEXT("LID_LNK_OFFICE365_TEXT");
+
+        public string TEXT_LNK_OFFICE365_LINK => GetTEXT("LID_LNK_OFFICE365_LINK");
+
+        public string TEXT_LBL_MICROSOFT => GetTEXT("LID_LBL_MICROSOFT");
+
+        public string TEXT_LNK_MICROSOFT_TEXT => GetTEXT("LID_LNK_MICROSOFT_TEXT");
+
+        public string TEXT_LNK_MICROSOFT_LINK => GetTEXT("LID_LNK_MICROSOFT_LINK");
+
+        public string TEXT_BTN_CLOSE => GetTEXT("LID_BTN_CLOSE");
+
+        private static string GetTEXT(string sLID)
+        {
+            return Globals.Lang.GetFormText(LANG_SECTION, sLID);
+        }
+
+        public ExchangeBasicLoginVMFP()
+        {
+            cmdLink2Office365Page = new RelayCommand(Link2Office365Page);
+
+            cmdLink2MicrosoftPage = new RelayCommand(Link2MicrosoftPage);
+
+            cmdClose = new RelayCommand(Close2);
+        }
+
+        private void Link2Office365Page(object o)
+        {
+            Globals.ShellExec(TEXT_LNK_OFFICE365_LINK);
+        }
+
+        private void Link2MicrosoftPage(object o)
+        {
+            Globals.ShellExec(TEXT_LNK_MICROSOFT_LINK);
+        }
+
+        private void Close2(object o)
+        {
+            Close();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace vCardWizard
+{
+    interface IPasswordSource
+    {
+        string Password { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+namespace vCardWizard {
+    
+    
+    /// <summary>
+    /// FormOptions
+    /// </summary>
+    public partial class FormOptions : System.Windows.Window {
+        
+        public FormOptions() {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace PickFolder4Team
+{
+    interface ICallbacks
+    {
+        void OnDlgInit(IntPtr hwnd);
+    }
+}
