@@ -47,7 +47,7 @@ namespace Auto_Updater
             // 
             ntfIcon.BalloonTipIcon = System.Windows.Forms.ToolTipIcon.Warning;
             ntfIcon.ContextMenuStrip = ctxMenuTray;
-            ntfIcon.Icon = ((System.Drawing.Icon)(resources.GetObject("ntfIcon.Icon")));
+            ntfIcon.Icon = Properties.Resources.AutoUpdater;
             ntfIcon.Text = "Auto-Updater";
             ntfIcon.Visible = true;
             ntfIcon.BalloonTipClicked += new System.EventHandler(NtfIconBalloonTipClicked);
@@ -70,7 +70,7 @@ namespace Auto_Updater
             AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             ClientSize = new System.Drawing.Size(432, 289);
             FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
-            Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
+            Icon = Properties.Resources.AutoUpdater;
             Name = "FormTray";
             Text = "FormTray";
             Load += new System.EventHandler(FormTrayLoad);

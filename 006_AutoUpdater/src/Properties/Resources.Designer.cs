@@ -47,5 +47,14 @@ namespace Auto_Updater.Properties {
                 resourceCulture = value;
             }
         }
+        
+        /// <summary>
+        ///   The tray and window icon, embedded as the file Resources/AutoUpdater.ico.
+        /// </summary>
+        internal static global::System.Drawing.Icon AutoUpdater {
+            get {
+                return new global::System.Drawing.Icon(typeof(Resources).Assembly.GetManifestResourceStream("Auto_Updater.Resources.AutoUpdater.ico"));
+            }
+        }
     }
 }
