@@ -14,6 +14,13 @@ namespace vCardWizard
         CancellingExport = 13,
         CancellingImport = 21,
         Finished = 2,
-        Cancelled = 6
+        Cancelled = 6,
+        CancelledExport = Cancelled | _FlagExport,
+        CancelledImport = Cancelled | _FlagImport,
+        FinishedSuccess = Finished | 0x20,
+        FinishedSomeSkipped = Finished | 0x40,
+        FinishedSomeErrors = Finished | 0x80,
+        FinishedEmpty = Finished | 0x100,
+        FinishedFailure = Finished | 0x200
     }
 }

@@ -8,5 +8,7 @@ namespace vCardWizard
         None = 0x0,
         NoGoogleLoginIfItSaved = 0x1,
         ShowExchangeBasicLoginEmpty = 0x2,
+        _None = None, BlockGoogle = NoGoogleLoginIfItSaved, AddSameExchange = ShowExchangeBasicLoginEmpty,
+        _FlagNoGoogle = NoGoogleLoginIfItSaved, _FlagNeedExchange = ShowExchangeBasicLoginEmpty,
     }
 }

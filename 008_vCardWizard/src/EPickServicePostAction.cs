@@ -3,5 +3,6 @@ namespace vCardWizard
     public enum EPickServicePostAction
     {
         None, Excel, Yahoo, LinkedIn,
+        ShowCsvWizard = Yahoo, ShowCsvWizard4cloud = LinkedIn,
     }
 }

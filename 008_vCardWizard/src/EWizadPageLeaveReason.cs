@@ -3,6 +3,7 @@ namespace vCardWizard
     enum EWizadPageLeaveReason
     {
         Next,
-        Back
+        Back,
+        Forward = Next
     }
 }

@@ -11,5 +11,6 @@ namespace vCardWizard
         Google = 7,
         iCloud = 8,
         Microsoft365 = 9,
+        Files = Vcf,
     }
 }

@@ -31,6 +31,13 @@ public string TEXT_MSGBOX_SELECT_CSV_FILES   => this["LID_MSGBOX_SELECT_CSV_FILE
 public string TEXT_MSGBOX_SELECT_XLS_FILES   => this["LID_MSGBOX_SELECT_XLS_FILES"  ];
 public string TEXT_MSGBOX_VCARD_FILE_BAD     => this["LID_MSGBOX_VCARD_FILE_BAD"    ];
 public string TEXT_MSGBOX_ON_CANCEL_PROGRESS => this["LID_MSGBOX_ON_CANCEL_PROGRESS"];
+public string TEXT_PROGRESS_RUNNING               => this["LID_PROGRESS_RUNNING"              ];
+public string TEXT_PROGRESS_CANCELLING            => this["LID_PROGRESS_CANCELLING"           ];
+public string TEXT_PROGRESS_FINISHED_SOME_SKIPPED => this["LID_PROGRESS_FINISHED_SOME_SKIPPED"];
+public string TEXT_PROGRESS_FINISHED_SOME_ERRORS  => this["LID_PROGRESS_FINISHED_SOME_ERRORS" ];
+public string TEXT_PROGRESS_FINISHED_SUCCESS      => this["LID_PROGRESS_FINISHED_SUCCESS"     ];
+public string TEXT_PROGRESS_FINISHED_NO_CONTACTS  => this["LID_PROGRESS_FINISHED_NO_CONTACTS" ];
+public string TEXT_PROGRESS_FINISHED_FAILURE      => this["LID_PROGRESS_FINISHED_FAILURE"     ];
 /// <summary>
 /// The three LID_DR_ keys form one group read side by side. Adding a fourth needs a new property
 /// here and a matching entry under its key.
@@ -61,6 +68,9 @@ public string TEXT_SERVICE_VCF_SRC_TT      => this["LID_SERVICE_VCF_SRC_TT"     
 public string TEXT_SERVICE_VCF_SRC_SEL_MNU => this["LID_SERVICE_VCF_SRC_SEL_MNU"];
 public string TEXT_SERVICE_VCF_DST_SEL     => this["LID_SERVICE_VCF_DST_SEL"    ];
 public string TEXT_SERVICE_VCF_DST_SEL_MNU => this["LID_SERVICE_VCF_DST_SEL_MNU"];
+public string TEXT_SERVICE_FILES_SRC_ACTION => this["LID_SERVICE_FILES_SRC_ACTION"];
+public string TEXT_SERVICE_FILES_SRC_TT     => this["LID_SERVICE_FILES_SRC_TT"    ];
+public string TEXT_SERVICE_FILES_DST_ACTION => this["LID_SERVICE_FILES_DST_ACTION"];
 // -------------------------------------------------------------------------------------------------------------------
 public string TEXT_SERVICE_CSV                       => this["LID_SERVICE_CSV"                      ];
 public string TEXT_SERVICE_CSV_SHORT                 => this["LID_SERVICE_CSV_SHORT"                ];

@@ -1,7 +1,6 @@
 using MVVM.Commands;
 using System;
 
-using WizardTools;
 
 namespace vCardWizard
 {

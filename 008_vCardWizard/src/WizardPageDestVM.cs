@@ -6,12 +6,12 @@ using System.Windows.Threading;
 using System.Collections.ObjectModel;
 using vCardWizard.Factories;
 using vCardWizard.Services;
-using MVVM.ViewModel;
+using MVVM.ViewModels;
 using vCardWizard.ServicesVM;
 
-using Globals = vCardWizard.SG.Globals;
+using Globals = vCardWizard.Globals;
 
-using EPickServiceFlags =  vCardWizard.PickServiceVM.EPickServiceFlags;
+using EPickServiceFlags =  vCardWizard.EPickServiceFlags;
 using System.Windows;
 
 namespace vCardWizard

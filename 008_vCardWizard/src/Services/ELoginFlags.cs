@@ -11,5 +11,8 @@ namespace vCardWizard.Services
         ShowIfEmpty = _FlagInit | _FlagIfEmpty | _FlagShow, //nonsilent nonverified - live exception handler, complete windows/xaml path
         Show = _FlagInit | _FlagShow,
         ShowEmpty = _FlagResetOnEdit | _FlagShow,
+        None = 0,
+        NoLoginIfItSaved = _FlagInit | _FlagIfEmpty, // with ImmediatelyAfterThat: the saved login, else the window
+        ImmediatelyAfterThat = _FlagShow,
     }
 }

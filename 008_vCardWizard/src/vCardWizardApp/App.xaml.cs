@@ -1,7 +1,4 @@
 using System.Windows;
-using JaldaRelLicense;
-using JaldaRelLicense.Wpf.Controls.LicenseActivation;
-using vCardWizardApp.Licensing;
 
 namespace vCardWizardApp
 {
