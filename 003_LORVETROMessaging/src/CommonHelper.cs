@@ -28,7 +28,7 @@ namespace LORVETRO.Messaging
             return lst;
         }
 
-        public static IEnumerable<TResult> Select<TSource, TResult>(IEnumerable<TSource> collection, Newtonsoft.Json.Serialization.Func<TSource, TResult> selector)
+        public static IEnumerable<TResult> Select<TSource, TResult>(IEnumerable<TSource> collection, Func<TSource, TResult> selector)
         {
             if (collection == null || selector == null)
             {

@@ -76,7 +76,7 @@ namespace LORVETRO.Messaging
                 {
                     try
                     {
-                        string filename = emailFolderPath.Replace(Consts.EmailsFolder, "").Split('\\')[1];
+                        string filename = emailFolderPath.Replace(Consts.EmailsFolder, "").Split('\\', '/')[1];
                         id = new Guid(filename);
                     }
                     catch (Exception)

@@ -5,6 +5,8 @@ using System.Net;
 using System.Text;
 using MainData.Classes;
 using MainData.Enums;
+using MainData.Helpers;
+using Microsoft.Win32;
 using Newtonsoft.Json;
 
 namespace LORVETRO.Messaging
@@ -47,7 +49,8 @@ namespace LORVETRO.Messaging
 
     public class Message
     {
-        public bool IsFake { get; set; }
+        private bool isFake;
+        public bool IsFake { get { return isFake || link == null; } set { isFake = value; } }
 
         public bool IsExpired => ExpirationDate.ToUniversalTime() < DateTime.Now.ToUniversalTime();
 
@@ -86,6 +89,20 @@ namespace LORVETRO.Messaging
 
     public class EmailChecker
     {
+        public const string DefaultServiceUrl = "http://notifications.vendor.example/messages/lfu";
+
+        /// <summary>
+        /// The vendor's message service: the NotificationsUrl value under the updater's registry
+        /// key, else <see cref="DefaultServiceUrl"/>.
+        /// </summary>
+        public static string ServiceUrl
+        {
+            get
+            {
+                string url = RegistryHelper.ReadRegistry(Registry.CurrentUser, @"SOFTWARE\braveBex\braveBex-Updater", "NotificationsUrl");
+                return url == RegistryHelper.NoEntry || CommonHelper.IsNullOrWhiteSpace(url) ? DefaultServiceUrl : url;
+            }
+        }
 
         public static ActionResult GetMessages(List<ProductInfo> foundProducts, out List<Message> messages)
         {
@@ -97,7 +114,7 @@ namespace LORVETRO.Messaging
             messages = null;
             try
             {
-                var httprequest = (HttpWebRequest)WebRequest.Create("http://notifications.vendor.example/messages/lfu");
+                var httprequest = (HttpWebRequest)WebRequest.Create(ServiceUrl);
                 httprequest.Method = "POST";
                 httprequest.ContentType = "application/json";
                 httprequest.ContentLength = request.Length;
@@ -105,7 +122,15 @@ namespace LORVETRO.Messaging
                 writer.Write(request);
                 writer.Close();
 
-                var response = (HttpWebResponse)httprequest.GetResponse();
+                HttpWebResponse response;
+                try
+                {
+                    response = (HttpWebResponse)httprequest.GetResponse();
+                }
+                catch (WebException e) when (e.Response is HttpWebResponse)
+                {
+                    response = (HttpWebResponse)e.Response;
+                }
                 var resultCode = response.StatusCode;
                 if (resultCode == HttpStatusCode.OK)
                 {

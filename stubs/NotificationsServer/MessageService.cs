@@ -1,0 +1,145 @@
+/*
+ * Stand-in for the vendor's message service and its download host, run in-process on 127.0.0.1
+ * at a free port. It serves one folder:
+ *   messages.json  - a JSON array of messages as the service sends them (Id, ProductId, Title,
+ *                    Link, IsPublished, PublishDate, Date, ExpirationDate); a Link that names a
+ *                    subfolder of the folder is answered with this server's address of its zip;
+ *   <subfolder>/   - the content of one message (HTML page, info.xml, images).
+ * POST /messages/lfu takes {RowVersion, Products[{Guid, ProductId, Version, Language}]} and answers
+ * {RowVersion, Messages}: the messages for the products asked for that come after RowVersion, the
+ * row version of a message being its position in messages.json (from 1). GET /files/<name>.zip
+ * answers the subfolder zipped. A folder it cannot read gives 500.
+ */
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Ionic.Zip;
+using Newtonsoft.Json.Linq;
+
+namespace NotificationsServer
+{
+    public class MessageService : IDisposable
+    {
+        private readonly string folder;
+        private readonly HttpListener listener = new HttpListener();
+        private readonly Thread thread;
+
+        public MessageService(string folder)
+        {
+            this.folder = folder;
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            BaseUrl = $"http://127.0.0.1:{port}/";
+            listener.Prefixes.Add(BaseUrl);
+            listener.Start();
+            thread = new Thread(Serve) { IsBackground = true };
+            thread.Start();
+        }
+
+        public string BaseUrl { get; }
+
+        /// <summary>Address of the message service, as the client posts to it.</summary>
+        public string MessagesUrl => BaseUrl + "messages/lfu";
+
+        private void Serve()
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = listener.GetContext();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                try
+                {
+                    Handle(context);
+                }
+                catch (Exception e)
+                {
+                    Send(context.Response, 500, "text/plain", Encoding.UTF8.GetBytes(e.Message));
+                }
+            }
+        }
+
+        private void Handle(HttpListenerContext context)
+        {
+            string path = context.Request.Url.AbsolutePath;
+            if (context.Request.HttpMethod == "POST" && path == "/messages/lfu")
+            {
+                string body;
+                using (var reader = new StreamReader(context.Request.InputStream))
+                {
+                    body = reader.ReadToEnd();
+                }
+                Send(context.Response, 200, "application/json", Encoding.UTF8.GetBytes(Answer(JObject.Parse(body)).ToString()));
+                return;
+            }
+            string name = Path.GetFileNameWithoutExtension(path);
+            string dir = Path.Combine(folder, name);
+            if (context.Request.HttpMethod == "GET" && path == "/files/" + name + ".zip" && Directory.Exists(dir))
+            {
+                using (var zip = new ZipFile())
+                using (var data = new MemoryStream())
+                {
+                    zip.AddDirectory(dir);
+                    zip.Save(data);
+                    Send(context.Response, 200, "application/zip", data.ToArray());
+                }
+                return;
+            }
+            Send(context.Response, 404, "text/plain", Encoding.UTF8.GetBytes("Not found"));
+        }
+
+        private JObject Answer(JObject request)
+        {
+            JArray all = JArray.Parse(File.ReadAllText(Path.Combine(folder, "messages.json")));
+            int rowVersion = (int?)request["RowVersion"] ?? 0;
+            var productIds = new HashSet<int>();
+            foreach (JToken product in (JArray)request["Products"] ?? new JArray())
+            {
+                productIds.Add((int)product["ProductId"]);
+            }
+            var messages = new JArray();
+            for (int i = rowVersion; i < all.Count; i++)
+            {
+                var message = (JObject)all[i].DeepClone();
+                if (!productIds.Contains((int)message["ProductId"]))
+                {
+                    continue;
+                }
+                string link = (string)message["Link"];
+                if (link != null && Directory.Exists(Path.Combine(folder, link)))
+                {
+                    message["Link"] = BaseUrl + "files/" + link + ".zip";
+                }
+                messages.Add(message);
+            }
+            return new JObject { ["RowVersion"] = all.Count, ["Messages"] = messages };
+        }
+
+        private static void Send(HttpListenerResponse response, int status, string contentType, byte[] data)
+        {
+            response.StatusCode = status;
+            response.ContentType = contentType;
+            response.ContentLength64 = data.Length;
+            response.OutputStream.Write(data, 0, data.Length);
+            response.Close();
+        }
+
+        public void Dispose()
+        {
+            listener.Close();
+            thread.Join(2000);
+        }
+    }
+}
