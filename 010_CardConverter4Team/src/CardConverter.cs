@@ -138,8 +138,17 @@ namespace CardConverter4Team
 				foreach (string sPath in Directory.GetFiles(dstDir, "*.vcf"))
 				{
 					TargetFile f = new TargetFile { Path = sPath };
+					byte[] data;
+					try
+					{
+						data = File.ReadAllBytes(sPath);
+					}
+					catch (IOException)
+					{
+						continue;	// a file that can't be read is neither compared nor rewritten
+					}
 					int cBroken;
-					foreach (List<VCardLine> lines in VCardText.ReadCards(File.ReadAllBytes(sPath), out cBroken))
+					foreach (List<VCardLine> lines in VCardText.ReadCards(data, out cBroken))
 					{
 						CardContact c = new CardContact();
 						c.Load(lines);

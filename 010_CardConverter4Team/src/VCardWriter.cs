@@ -89,8 +89,9 @@ namespace CardConverter4Team
 				Fold(sName + sParams + ":" + sValue);
 				return;
 			}
+			int iStart = m_sb.Length;
 			m_sb.Append(sName).Append(sParams).Append(";CHARSET=").Append(m_sCharset).Append(";ENCODING=QUOTED-PRINTABLE:");
-			int iCol = 0;
+			int iCol = m_sb.Length - iStart;
 			foreach (byte b in m_enc.GetBytes(sValue))
 			{
 				string sToken = (b >= 32 && b <= 126 && b != '=') ? ((char)b).ToString() : "=" + b.ToString("X2");
@@ -99,6 +100,7 @@ namespace CardConverter4Team
 					m_sb.Append("=\r\n");
 					iCol = 0;
 				}
+				if (iCol == 0 && sToken == " ") sToken = "=20";	// a leading space would read as folding
 				m_sb.Append(sToken);
 				iCol += sToken.Length;
 			}
