@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
+using System.Text;
+using System.Web.Script.Serialization;
 
 namespace CardDav4Team
 {
@@ -295,77 +298,156 @@ namespace CardDav4Team
     }
 
     // GoogleOAuth2Token: CoClass declaration
-    [ComImport]
     [Guid("1F23D986-2052-4D35-AC44-94FC82C91C0A")]
     [ClassInterface(ClassInterfaceType.None)]
     public class GoogleOAuth2TokenClass : IGoogleOAuth2Token, GoogleOAuth2Token
     {
-        [MethodImpl(MethodImplOptions.InternalCall)]
+        internal SessionClass m_session;
+        internal string m_sClientID;
+        internal string m_sClientSecret;
+        internal string m_sAccessToken;
+        internal string m_sRefreshToken;
+        private DavClient m_dav;
+
+        public virtual string DisplayInfo { get; set; }
+
+        private static string RedirectURI(EGoogleOAuth2RedirectURI eUri)
+        {
+            return eUri == EGoogleOAuth2RedirectURI.goauOauth2Oob ? "urn:ietf:wg:oauth:2.0:oob" : "http://localhost";
+        }
+
+        private DavClient Client(string url, IDavRequestProgress pProgress, IDavAuth auth)
+        {
+            return m_dav = new DavClient(m_session, url, auth) { RequestProgress = pProgress };
+        }
+
+        /// <summary>POSTs a grant to the token endpoint and keeps the tokens it answers with.</summary>
+        private void QueryToken(string grant, IDavRequestProgress pProgress)
+        {
+            DavClient dav = Client(Settings.Get(Settings.GoogleTokenURL), pProgress, null);
+            string form = grant + "&client_id=" + Uri.EscapeDataString(m_sClientID ?? "") + "&client_secret=" + Uri.EscapeDataString(m_sClientSecret ?? "");
+            DavClient.Response response = dav.Check("POST", dav.ServerURL, Encoding.UTF8.GetBytes(form), "application/x-www-form-urlencoded");
+            Dictionary<string, object> json = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(response.Text);
+            object value;
+            if (!json.TryGetValue("access_token", out value) || string.IsNullOrEmpty(value as string))
+                throw new COMException("access_token", (int)ECardDavErrors.errPropNotFound);
+            m_sAccessToken = (string)value;
+            if (json.TryGetValue("refresh_token", out value) && !string.IsNullOrEmpty(value as string)) m_sRefreshToken = (string)value;
+        }
+
         [DispId(1)]
-        public virtual extern void Clear();
+        public virtual void Clear()
+        {
+            m_sAccessToken = m_sRefreshToken = null;
+            DisplayInfo = null;
+        }
 
-        [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(2)]
-        public virtual extern void RegSave([In, MarshalAs(UnmanagedType.BStr)] string bsRegPath, [In, MarshalAs(UnmanagedType.BStr)] string bsRegName);
+        public virtual void RegSave([In, MarshalAs(UnmanagedType.BStr)] string bsRegPath, [In, MarshalAs(UnmanagedType.BStr)] string bsRegName)
+        {
+            Settings.Save(m_session, bsRegPath, bsRegName, new[] { m_sAccessToken ?? "", m_sRefreshToken ?? "", DisplayInfo ?? "" });
+        }
 
-        [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(3)]
-        public virtual extern void RegLoad([In, MarshalAs(UnmanagedType.BStr)] string bsRegPath, [In, MarshalAs(UnmanagedType.BStr)] string bsRegName);
+        public virtual void RegLoad([In, MarshalAs(UnmanagedType.BStr)] string bsRegPath, [In, MarshalAs(UnmanagedType.BStr)] string bsRegName)
+        {
+            string[] fields = Settings.Load(m_session, bsRegPath, bsRegName);
+            Clear();
+            if (fields == null || fields.Length < 3) return;
+            m_sAccessToken = fields[0];
+            m_sRefreshToken = fields[1];
+            DisplayInfo = fields[2];
+        }
 
-        [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(4)]
-        public virtual extern bool IsRegSaved([In, MarshalAs(UnmanagedType.BStr)] string bsRegPath, [In, MarshalAs(UnmanagedType.BStr)] string bsRegName);
+        public virtual bool IsRegSaved([In, MarshalAs(UnmanagedType.BStr)] string bsRegPath, [In, MarshalAs(UnmanagedType.BStr)] string bsRegName)
+        {
+            return Settings.Load(m_session, bsRegPath, bsRegName) != null;
+        }
 
-        [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(20)]
         [return: MarshalAs(UnmanagedType.BStr)]
-        public virtual extern string GetRequestURL(
+        public virtual string GetRequestURL(
             [In, ComAliasName("CardDav4Team.EGoogleOAuth2Scope")] EGoogleOAuth2Scope eScope,
-            [In, ComAliasName("CardDav4Team.EGoogleOAuth2RedirectURI")] EGoogleOAuth2RedirectURI eUri);
+            [In, ComAliasName("CardDav4Team.EGoogleOAuth2RedirectURI")] EGoogleOAuth2RedirectURI eUri)
+        {
+            return GetRequestURL2(eScope, RedirectURI(eUri));
+        }
 
-        [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(26)]
         [return: MarshalAs(UnmanagedType.BStr)]
-        public virtual extern string GetRequestURL2(
+        public virtual string GetRequestURL2(
             [In, ComAliasName("CardDav4Team.EGoogleOAuth2Scope")] EGoogleOAuth2Scope eScope,
-            [In, MarshalAs(UnmanagedType.BStr)] string bsUri);
+            [In, MarshalAs(UnmanagedType.BStr)] string bsUri)
+        {
+            List<string> scopes = new List<string>();
+            if ((eScope & EGoogleOAuth2Scope.goasCardDAV) != 0) scopes.Add("https://www.googleapis.com/auth/carddav");
+            if ((eScope & EGoogleOAuth2Scope.goasCalDAV) != 0) scopes.Add("https://www.googleapis.com/auth/calendar");
+            if ((eScope & EGoogleOAuth2Scope.scope_userinfo_email) != 0) scopes.Add("https://www.googleapis.com/auth/userinfo.email");
+            return Settings.Get(Settings.GoogleAuthURL) + "?response_type=code&access_type=offline&prompt=consent"
+                + "&client_id=" + Uri.EscapeDataString(m_sClientID ?? "") + "&redirect_uri=" + Uri.EscapeDataString(bsUri ?? "")
+                + "&scope=" + Uri.EscapeDataString(string.Join(" ", scopes));
+        }
 
-        [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(21)]
-        public virtual extern void QueryCreate(
+        public virtual void QueryCreate(
             [In, MarshalAs(UnmanagedType.BStr)] string bsAuthCode,
             [In, ComAliasName("CardDav4Team.EGoogleOAuth2RedirectURI")] EGoogleOAuth2RedirectURI eUri,
-            [In, MarshalAs(UnmanagedType.Interface)] IDavRequestProgress pProgress);
+            [In, MarshalAs(UnmanagedType.Interface)] IDavRequestProgress pProgress)
+        {
+            QueryCreateEx(bsAuthCode, RedirectURI(eUri), pProgress);
+        }
 
-        [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(27)]
-        public virtual extern void QueryCreateEx(
+        public virtual void QueryCreateEx(
             [In, MarshalAs(UnmanagedType.BStr)] string bsAuthCode,
             [In, MarshalAs(UnmanagedType.BStr)] string bsUri,
-            [In, MarshalAs(UnmanagedType.Interface)] IDavRequestProgress pProgress);
+            [In, MarshalAs(UnmanagedType.Interface)] IDavRequestProgress pProgress)
+        {
+            Clear();
+            QueryToken("grant_type=authorization_code&code=" + Uri.EscapeDataString(bsAuthCode ?? "") + "&redirect_uri=" + Uri.EscapeDataString(bsUri ?? ""), pProgress);
+        }
 
-        [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(28)]
-        public virtual extern void QueryDisplayInfoFromCardDAV(
-            [In, MarshalAs(UnmanagedType.Interface)] IDavRequestProgress pProgress);
+        public virtual void QueryDisplayInfoFromCardDAV(
+            [In, MarshalAs(UnmanagedType.Interface)] IDavRequestProgress pProgress)
+        {
+            DavClient dav = Client(Settings.Get(Settings.GoogleCardDavURL), pProgress, this);
+            DavClient.Response response;
+            List<DavClient.Item> items = dav.Xml("PROPFIND", dav.ServerURL, "0", DavClient.Propfind("<d:current-user-principal/>"), out response);
+            string principal = items.Count == 0 ? null : items[0].PropHref(DavClient.NsDav, "current-user-principal");
+            if (string.IsNullOrEmpty(principal)) throw new COMException("current-user-principal", (int)ECardDavErrors.errPropNotFound);
+            string[] segments = principal.TrimEnd('/').Split('/');
+            DisplayInfo = Uri.UnescapeDataString(segments[segments.Length - 1]);
+        }
 
-        [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(22)]
-        public virtual extern void QueryRefresh(
-            [In, MarshalAs(UnmanagedType.Interface)] IDavRequestProgress pProgress);
+        public virtual void QueryRefresh(
+            [In, MarshalAs(UnmanagedType.Interface)] IDavRequestProgress pProgress)
+        {
+            QueryToken("grant_type=refresh_token&refresh_token=" + Uri.EscapeDataString(m_sRefreshToken ?? ""), pProgress);
+        }
 
-        [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(23)]
-        public virtual extern void AbortQuery();
+        public virtual void AbortQuery()
+        {
+            DavClient dav = m_dav;
+            if (dav != null) dav.Abort();
+        }
 
-        [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(24)]
         [return: MarshalAs(UnmanagedType.Interface)]
-        public virtual extern GoogleOAuth2Token Clone();
+        public virtual GoogleOAuth2Token Clone()
+        {
+            return (GoogleOAuth2Token)MemberwiseClone();
+        }
 
-        [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(25)]
-        public virtual extern bool IsEmpty();
+        public virtual bool IsEmpty()
+        {
+            return string.IsNullOrEmpty(m_sAccessToken) && string.IsNullOrEmpty(m_sRefreshToken);
+        }
+
     }
 
 }

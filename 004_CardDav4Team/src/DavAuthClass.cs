@@ -11,23 +11,40 @@ namespace CardDav4Team
 {
 	[Guid("3709483A-7955-4019-96E0-CE96BD2EECC6")]
 	[ClassInterface(ClassInterfaceType.None)]
-	[ComImport]
 	public class DavAuthClass : IDavAuth, DavAuth
 	{
-		[MethodImpl(MethodImplOptions.InternalCall)]
+		internal SessionClass m_session;
+		internal string m_sUser;
+		internal string m_sPassword;
+
 		[DispId(1)]
-		public virtual extern void Clear();
+		public virtual void Clear()
+		{
+			m_sUser = null;
+			m_sPassword = null;
+		}
 
-		[MethodImpl(MethodImplOptions.InternalCall)]
 		[DispId(2)]
-		public virtual extern void RegSave([In][MarshalAs(UnmanagedType.BStr)] string bsRegPath, [In][MarshalAs(UnmanagedType.BStr)] string bsRegName);
+		public virtual void RegSave([In][MarshalAs(UnmanagedType.BStr)] string bsRegPath, [In][MarshalAs(UnmanagedType.BStr)] string bsRegName)
+		{
+			Settings.Save(m_session, bsRegPath, bsRegName, new[] { m_sUser ?? "", m_sPassword ?? "" });
+		}
 
-		[MethodImpl(MethodImplOptions.InternalCall)]
 		[DispId(3)]
-		public virtual extern void RegLoad([In][MarshalAs(UnmanagedType.BStr)] string bsRegPath, [In][MarshalAs(UnmanagedType.BStr)] string bsRegName);
+		public virtual void RegLoad([In][MarshalAs(UnmanagedType.BStr)] string bsRegPath, [In][MarshalAs(UnmanagedType.BStr)] string bsRegName)
+		{
+			string[] fields = Settings.Load(m_session, bsRegPath, bsRegName);
+			Clear();
+			if (fields == null || fields.Length < 2) return;
+			m_sUser = fields[0];
+			m_sPassword = fields[1];
+		}
 
-		[MethodImpl(MethodImplOptions.InternalCall)]
 		[DispId(4)]
-		public virtual extern bool IsRegSaved([In][MarshalAs(UnmanagedType.BStr)] string bsRegPath, [In][MarshalAs(UnmanagedType.BStr)] string bsRegName);
+		public virtual bool IsRegSaved([In][MarshalAs(UnmanagedType.BStr)] string bsRegPath, [In][MarshalAs(UnmanagedType.BStr)] string bsRegName)
+		{
+			return Settings.Load(m_session, bsRegPath, bsRegName) != null;
+		}
+
 	}
 }

@@ -8,6 +8,8 @@ namespace CardDav4Team
 		cdrfNone = 0,
 		cdrfDownloadUriPhotos = 1,
 		cdrfCropICloudPhotos = 2,
-		cdrfDefault = 3
+		cdrfDefault = 3,
+		ToExportVCardsOnly = cdrfNone,
+		ToDonwloadVCardPhotos = cdrfDownloadUriPhotos
 	}
 }

@@ -7,6 +7,9 @@ namespace CardDav4Team
 	{
 		drmNone = 0,
 		drmNewest = 1,
-		drmKeepOriginal = 2
+		drmKeepOriginal = 2,
+		TransferAll = drmNone,
+		KeepNewest = drmNewest,
+		DoNotImport = drmKeepOriginal
 	}
 }

@@ -192,3 +192,29 @@ namespace CardDav4Team
 		}
 	}
 }
+namespace CardDav4Team
+{
+	internal sealed partial class ISessionEvents_EventProvider
+	{
+		/// <summary>Disconnects every sink and releases the connection point; Dispose calls it.</summary>
+		private void Finalize()
+		{
+			System.Threading.Monitor.Enter(this);
+			try
+			{
+				if (m_ConnectionPoint != null)
+				{
+					foreach (ISessionEvents_SinkHelper sinkHelper in m_aEventSinkHelpers)
+						m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
+					System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+					m_ConnectionPoint = null;
+					m_aEventSinkHelpers = null;
+				}
+			}
+			finally
+			{
+				System.Threading.Monitor.Exit(this);
+			}
+		}
+	}
+}
