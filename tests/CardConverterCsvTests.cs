@@ -125,6 +125,44 @@ namespace vCardWizard.Tests
             Assert.True(notCsv);
         }
 
+        [Fact]
+        public void CsvToCards_CardsToCsv_RoundTripKeepsFields()
+        {
+            string[] names = { "First Name", "Last Name", "Company", "Job Title", "Business Street", "Business City", "Business Phone",
+                "Business Phone 2", "Mobile Phone", "E-mail Address", "E-mail 2 Address", "Birthday", "Spouse", "Notes", "Web Page" };
+            string[] values = { "Ann", "Lee", "ACME", "CEO", "1 Main St", "Springfield", "+1 555 0100", "+1 555 0101", "+1 555 0199",
+                "ann@acme.test", "ann@home.test", "1980-01-15", "Bob", "likes \"tea\", coffee\r\nsecond line", "http://acme.test" };
+            string csv = string.Join(",", Array.ConvertAll(names, n => "\"" + n + "\"")) + "\r\n" +
+                         string.Join(",", Array.ConvertAll(values, v => "\"" + v.Replace("\"", "\"\"") + "\"")) + "\r\n";
+            var cc = new CardConverter();
+            CsvCells cells = cc.LoadCsvContentFromMemory(Encoding.UTF8.GetBytes(csv), 65001).Parse(-1, 0, (ECsvParseFlags)15, Type.Missing, Type.Missing);
+
+            Cards cards = cc.CsvToCards(cells, null, 1);
+            Assert.Equal(1, cards.Count);
+            Assert.Equal("+1 555 0101", cards.get_ItemContact(0).Business2TelephoneNumber);
+            byte[] vcards = (byte[])cards.GetAllItems();
+
+            string[][] outlook = cc.CardsToCsv(vcards, ECsvType.Outlook, null);
+            Assert.Equal(2, outlook.Length);
+            Assert.Equal(92, outlook[0].Length);
+            for (int i = 0; i < names.Length; i++)
+                Assert.Equal(values[i], outlook[1][Array.IndexOf(outlook[0], names[i])]);
+
+            string[][] google = cc.CardsToCsv(vcards, ECsvType.Google, null);
+            Assert.Equal("ann@home.test", google[1][Array.IndexOf(google[0], "E-mail 2 - Value")]);
+            Assert.Equal(-1, Array.IndexOf(google[0], "E-mail 3 - Value"));
+            Cards back = cc.CsvToCards(cc.LoadCsvContentFromMemory(Encoding.UTF8.GetBytes(ToCsv(google)), 65001).Parse(-1), null, 1);
+            Assert.Equal("+1 555 0199", back.get_ItemContact(0).MobileTelephoneNumber);
+            Assert.Equal("ACME", back.get_ItemContact(0).CompanyName);
+        }
+
+        static string ToCsv(string[][] rows)
+        {
+            var sb = new StringBuilder();
+            foreach (var r in rows) sb.Append(string.Join(",", Array.ConvertAll(r, v => "\"" + v.Replace("\"", "\"\"") + "\""))).Append("\r\n");
+            return sb.ToString();
+        }
+
         static byte[] Combine(byte[] a, byte[] b)
         {
             var r = new byte[a.Length + b.Length];
