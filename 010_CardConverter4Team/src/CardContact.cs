@@ -434,8 +434,8 @@ namespace CardConverter4Team
 					if (l.HasType("WORK") || (!l.HasType("HOME") && BusinessHomePage == null)) BusinessHomePage = l.GetText();
 					else PersonalHomePage = l.GetText();
 					break;
-				case "BDAY": m_birthday = VCardText.ParseDate(l.GetText()); break;
-				case "X-ANNIVERSARY": m_anniversary = VCardText.ParseDate(l.GetText()); break;
+				case "BDAY": m_birthday = VCardText.ParseDate(l.GetText().Split('T')[0]); break;	// the day only, no time zone shift
+				case "X-ANNIVERSARY": m_anniversary = VCardText.ParseDate(l.GetText().Split('T')[0]); break;
 				case "REV": m_lastModified = VCardText.ParseDate(l.GetText()); break;
 				case "NOTE": Body = l.GetText(); break;
 				case "CATEGORIES": Categories = string.Join(ListSeparator, VCardText.SplitEscaped(l.GetRawText(), ',').ConvertAll(s => s.Trim()).ToArray()); break;
