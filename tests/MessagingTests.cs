@@ -16,6 +16,7 @@ using Xunit;
 
 namespace vCardWizard.Tests
 {
+    [Collection("MainData")]
     public class MessagingTests : IDisposable
     {
         const string UpdaterKey = @"SOFTWARE\braveBex\braveBex-Updater";
@@ -84,7 +85,7 @@ namespace vCardWizard.Tests
 
             var session = new RDOSession();
             session.Logon();
-            List<RDOMail> mails = session.GetDefaultFolder(rdoDefaultFolders.olFolderInbox).Items.ToList();
+            List<RDOMail> mails = session.GetDefaultFolder(RdoDefaultFolder.Inbox).Items.ToList();
             Assert.Equal(new[] { a, b }.Select(id => "Offer " + id).OrderBy(s => s), mails.Select(m => m.Subject).OrderBy(s => s));
             foreach (RDOMail mail in mails)
             {
@@ -101,7 +102,7 @@ namespace vCardWizard.Tests
         }
 
         [Fact]
-        public void GetMessages_MarksMessageWithoutLinkFake_AndAsksOnlyForNewerRows()
+        public void GetMessages_MarksMessageWithoutLinkFake_AsksOnlyForNewerRowsUntilANewProduct()
         {
             DateTime now = DateTime.Now;
             Guid withLink = AddMessage(now, now.AddDays(1));
@@ -118,6 +119,12 @@ namespace vCardWizard.Tests
 
                 Assert.Equal(ActionResult.Success, EmailChecker.GetMessages(Products(), out got));
                 Assert.Null(got);
+
+                var more = Products();
+                more.Add(new ProductInfo { Id = 8, GUID = Guid.NewGuid() });
+                new RowVersionProvider().ProcessForNewProducts(more);
+                Assert.Equal(ActionResult.Success, EmailChecker.GetMessages(more, out got));
+                Assert.Equal(2, got.Count);
             }
         }
 

@@ -12,6 +12,7 @@ namespace MainData
         /// <summary>Command-line switch for a run that only delivers the vendor's messages.</summary>
         public const string CheckOnlyMessages = "/CheckOnlyMessages";
 
+        /// <summary>The updater's data folder under the user's roaming application data.</summary>
         public static string DataFolder = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "braveBex"), "braveBex-Updater");
 
         /// <summary>Root of the unpacked message folders, one per message id.</summary>

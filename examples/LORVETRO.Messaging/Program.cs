@@ -35,7 +35,7 @@ namespace LORVETROMessagingExample
             Directory.CreateDirectory(Consts.DataFolder);
             var session = new RDOSession();
             session.Logon();
-            RDOItems inbox = session.GetDefaultFolder(rdoDefaultFolders.olFolderInbox).Items;
+            RDOItems inbox = session.GetDefaultFolder(RdoDefaultFolder.Inbox).Items;
             var before = new HashSet<string>(inbox.Select(m => m.EntryID));
 
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\braveBex\braveBex-Updater"))

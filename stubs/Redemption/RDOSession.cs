@@ -12,9 +12,9 @@ using System.Xml.Serialization;
 
 namespace Redemption
 {
-    public enum rdoDefaultFolders
+    public enum RdoDefaultFolder
     {
-        olFolderInbox
+        Inbox
     }
 
     public interface IRDOSession
@@ -23,7 +23,7 @@ namespace Redemption
         RDOAddressEntry CurrentUser { get; }
         void Logon();
         void Logoff();
-        RDOFolder GetDefaultFolder(rdoDefaultFolders folderType);
+        RDOFolder GetDefaultFolder(RdoDefaultFolder folder);
         string CreateOneOffEntryID(string name, string addressType, string address, bool unicode, bool richText);
     }
 
@@ -67,9 +67,9 @@ namespace Redemption
             }
         }
 
-        public RDOFolder GetDefaultFolder(rdoDefaultFolders folderType)
+        public RDOFolder GetDefaultFolder(RdoDefaultFolder folder)
         {
-            string name = folderType.ToString().Substring("olFolder".Length);
+            string name = folder.ToString();
             return new RDOFolder(name, Path.Combine(Store, name));
         }
 

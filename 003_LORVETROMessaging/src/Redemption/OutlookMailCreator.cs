@@ -17,7 +17,7 @@ namespace LORVETRO.Messaging.Redemption
             RDOMail mail = null;
             try
             {
-                inbox = session.GetDefaultFolder(rdoDefaultFolders.olFolderInbox);
+                inbox = session.GetDefaultFolder(RdoDefaultFolder.Inbox);
                 mail = inbox.Items.Add();
                 mail.Subject = email.Subject;
                 mail.To = Email.To;
