@@ -1549,7 +1549,7 @@ namespace ZallaVo
 				oCardContact.ReferredBy = sReferredBy;
 				oCardContact.School = sSchool;
 				oCardContact.YomiCompany = sYomiCompany;
-				oCardContact.Sensitivity = oContact.Sensitivity;
+				oCardContact.Sensitivity = (CardConverter4Team.EContactSensitivity)oContact.Sensitivity;
 				oCardContact.Gender = (CardConverter4Team.EContactGender)(int)nGender;
 
 				// photo ----------------------------------------------------------------------------------------
@@ -2681,7 +2681,7 @@ namespace ZallaVo
 					oResult.SetExtendedProperty(Tools.prSchool, oCardContact.School);
 				if (!string.IsNullOrEmpty(oCardContact.YomiCompany))
 					oResult.SetExtendedProperty(Tools.prYomiCompany, oCardContact.YomiCompany);
-				oResult.Sensitivity = oCardContact.Sensitivity;
+				oResult.Sensitivity = (Sensitivity)oCardContact.Sensitivity;
 				if (oCardContact.Gender != EContactGender.gndNotSpecified)
 					oResult.SetExtendedProperty(Tools.prGender, (short)(oCardContact.Gender));
 				if (oCardContact.PhotoSize > 0 && !string.IsNullOrEmpty(oCardContact.PhotoExt))

@@ -4,13 +4,11 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using JaldaRel.IO;
 using Microsoft.Exchange.WebServices.Data;
-using Interop.CardConverter4Team;
 using System.Threading;
 using System.Net;
 
 namespace ZallaVo
 {
-    internal delegate void OnPersonalFolderChangeHandler(string sId, ChangeType eType);
 
     class SessionFolders
     {

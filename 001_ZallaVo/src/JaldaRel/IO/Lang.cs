@@ -8,7 +8,7 @@ using System.Drawing;
 
 namespace JaldaRel.IO
 {
-	internal class Lang
+	public class Lang
 	{
 		private const string MODULENAME = "Lang";
 		private static readonly string[] LANG_EXTS = { ".lng", ".ini" };

@@ -9,7 +9,7 @@ using Microsoft.Win32;
 
 namespace JaldaRel.IO
 {
-	internal class Log : System.IDisposable
+	public class Log : System.IDisposable
 	{
 		private const string dbgMODULENAME = "Log";
 
@@ -29,6 +29,8 @@ namespace JaldaRel.IO
 			FileErr = 0x02,
 			Debug = 0x04,
 			Default = FileLog | FileErr | Debug,
+			Config = Default, // log as the configured level says
+			Empty = None, // no logging
 		}
 
 		public enum ELevel
