@@ -378,7 +378,8 @@ namespace ZallaVo
 
             // Gives the tree the Explorer visual style. Reading tree.Handle here also creates the
             // native window, which ShowNodeCheckBox needs for node handles.
-            SetWindowTheme(tree.Handle, "explorer", null);
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT) // uxtheme and user32 exist on Windows only
+                SetWindowTheme(tree.Handle, "explorer", null);
 
             //fill tree
             tree.BeforeCheck += new TreeViewCancelEventHandler(tree_BeforeCheck);
@@ -738,7 +739,8 @@ namespace ZallaVo
 
             item.state = bShow ? 0x1000 : 0;    // 0 (hide)/ 1 (unchecked)/ 2 (checked)
 
-            SendMessage(tree.Handle, TVM_SETITEM, IntPtr.Zero, ref item);
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                SendMessage(tree.Handle, TVM_SETITEM, IntPtr.Zero, ref item);
         }
 
         /// <summary>
