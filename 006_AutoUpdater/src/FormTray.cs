@@ -12,6 +12,7 @@ using System;
 using System.Windows.Forms;
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
 using System.Globalization;
@@ -59,7 +60,7 @@ namespace Auto_Updater
             language = this.GetLanguage().ToLower();
             // The culture must be set before FillContextMenu so the menu texts and ntfIcon.Text
             // come from the chosen language's resources.
-            Thread.CurrentThread.CurrentUICulture = new CultureInfo(language, false);
+            Thread.CurrentThread.CurrentUICulture = GetCulture(language);
             if (isUpgradeList)
             {
                 upgradeList = list;
@@ -92,7 +93,7 @@ namespace Auto_Updater
             this.updateList = updateList;
             notifyList = new List<NotifyObject>();
             language = this.GetLanguage().ToLower();
-            Thread.CurrentThread.CurrentUICulture = new CultureInfo(language, false);
+            Thread.CurrentThread.CurrentUICulture = GetCulture(language);
             FillContextMenu();
             ntfIcon.Text = OtherTexts.ContextTitle;
             if (notifyList.Count > 0)
@@ -193,7 +194,7 @@ namespace Auto_Updater
                 // hour-long sleep.
                 if (string.Compare(Thread.CurrentThread.CurrentUICulture.Name, this.language, StringComparison.OrdinalIgnoreCase) != 0)
                 {
-                    Thread.CurrentThread.CurrentUICulture = new CultureInfo(this.language, false);
+                    Thread.CurrentThread.CurrentUICulture = GetCulture(this.language);
                 }
 
                 NotifyObject currNotify = notifyList[i];
@@ -317,7 +318,7 @@ namespace Auto_Updater
             ToolStripItem item = (ToolStripItem)sender;
             if (item.Tag != null && !string.IsNullOrEmpty(item.Tag.ToString()))
             {
-                Process.Start(item.Tag.ToString());
+                OpenLink(item.Tag.ToString());
             }
         }
 
@@ -339,28 +340,28 @@ namespace Auto_Updater
                     case Languages.EN:
                         ((ToolStripMenuItem)item).Checked = true;
                         language = Languages.EN.ToString().ToLower();
-                        Thread.CurrentThread.CurrentUICulture = new CultureInfo(language, false);
+                        Thread.CurrentThread.CurrentUICulture = GetCulture(language);
                         FillContextMenu();
                         WriteLanguage(Languages.EN.ToString());
                         break;
                     case Languages.GR:
                         ((ToolStripMenuItem)item).Checked = true;
                         language = Languages.GR.ToString().ToLower();
-                        Thread.CurrentThread.CurrentUICulture = new CultureInfo(language, false);
+                        Thread.CurrentThread.CurrentUICulture = GetCulture(language);
                         FillContextMenu();
                         WriteLanguage(Languages.GR.ToString());
                         break;
                     case Languages.FR:
                         ((ToolStripMenuItem)item).Checked = true;
                         language = Languages.FR.ToString().ToLower();
-                        Thread.CurrentThread.CurrentUICulture = new CultureInfo(language, false);
+                        Thread.CurrentThread.CurrentUICulture = GetCulture(language);
                         FillContextMenu();
                         WriteLanguage(Languages.FR.ToString());
                         break;
                     case Languages.HU:
                         ((ToolStripMenuItem)item).Checked = true;
                         language = Languages.HU.ToString().ToLower();
-                        Thread.CurrentThread.CurrentUICulture = new CultureInfo(language, false);
+                        Thread.CurrentThread.CurrentUICulture = GetCulture(language);
                         FillContextMenu();
                         WriteLanguage(Languages.HU.ToString());
                         break;
@@ -642,7 +643,15 @@ namespace Auto_Updater
                 {
                     MethodInfo mi = typeof(NotifyIcon).GetMethod("ShowContextMenu",
                                              BindingFlags.Instance | BindingFlags.NonPublic);
-                    mi.Invoke(ntfIcon, null);
+                    // Mono's NotifyIcon has no such method; the menu is then shown at the cursor.
+                    if (mi != null)
+                    {
+                        mi.Invoke(ntfIcon, null);
+                    }
+                    else
+                    {
+                        ctxMenuTray.Show(Cursor.Position);
+                    }
                 }
                 else
                 {
@@ -786,7 +795,7 @@ namespace Auto_Updater
                     break;
                 case NotificationType.Reminder:
                     // Reminders open no dialog: the link is opened and the tray closes.
-                    Process.Start(notifyObject.Link);
+                    OpenLink(notifyObject.Link);
                     Close();
                     break;
             }
@@ -859,6 +868,38 @@ namespace Auto_Updater
         }
 
         
+        /// <summary>
+        /// The culture for a lowercased language code. A code the system knows no culture for,
+        /// such as gr under Mono, gives the invariant culture and so the neutral texts.
+        /// </summary>
+        private static CultureInfo GetCulture(string name)
+        {
+            try
+            {
+                return new CultureInfo(name, false);
+            }
+            catch (CultureNotFoundException)
+            {
+                return CultureInfo.InvariantCulture;
+            }
+        }
+
+        /// <summary>
+        /// Hands a link to the system's handler for it; where there is none, as on a machine
+        /// without a browser, the failure is logged.
+        /// </summary>
+        private void OpenLink(string link)
+        {
+            try
+            {
+                Process.Start(link);
+            }
+            catch (Win32Exception ex)
+            {
+                logger.Log("Could not open " + link + ": " + ex.Message, LogErrorTypes.Warning);
+            }
+        }
+
         #region Language / GetRegistry
         /// <summary>
         /// Stores the chosen language code, such as EN, as a string value under the updater's key

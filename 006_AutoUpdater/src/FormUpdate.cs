@@ -5,6 +5,7 @@
  * stores as the product's AutoUpdate flag.
  */
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Windows.Forms;
 using Auto_Updater.Texts.UpdateTexts;
@@ -54,7 +55,14 @@ namespace Auto_Updater
         {
             if (!string.IsNullOrEmpty(notify.Link))
             {
-                Process.Start(notify.Link);
+                try
+                {
+                    Process.Start(notify.Link);
+                }
+                catch (Win32Exception)
+                {
+                    // No handler for links on this machine (no browser); the choice still counts.
+                }
             }
             DialogResult = DialogResult.OK;
         }

@@ -4,6 +4,7 @@
  * the "do not show" box, which FormTray stores in the product list.
  */
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Windows.Forms;
 using Auto_Updater.Texts.UpgradeTexts;
@@ -54,7 +55,14 @@ namespace Auto_Updater
         {
             if (!string.IsNullOrEmpty(notify.Link))
             {
-                Process.Start(notify.Link);
+                try
+                {
+                    Process.Start(notify.Link);
+                }
+                catch (Win32Exception)
+                {
+                    // No handler for links on this machine (no browser); the choice still counts.
+                }
             }
             DialogResult = DialogResult.OK;
         }
