@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -9,11 +10,14 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Auto_Updater;
+using Auto_Updater.AutoUpdateChecker;
 using LORVETRO.Messaging;
 using Logger;
 using MainData;
 using MainData.Classes;
 using Microsoft.Win32;
+using NotificationsServer;
+using Redemption;
 using Xunit;
 
 namespace vCardWizard.Tests
@@ -64,7 +68,7 @@ namespace vCardWizard.Tests
             server.Dispose();
             ClearRegistry();
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldConfigHome);
-            //Directory.Delete(root, true);
+            Directory.Delete(root, true);
         }
 
         static void ClearRegistry()
@@ -123,6 +127,10 @@ namespace vCardWizard.Tests
             return (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
         }
 
+        static DateTime CheckDate() => DateTime.ParseExact((string)Read(UpdaterKey, "CheckDate"), CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern, CultureInfo.InvariantCulture);
+
+        static string Log() => File.ReadAllText(LogManager.Instance.GetLogger().FilePath);
+
         static Products Saved() => new Products().LoadFromXml(MainApplication.ProductXmlPath);
 
         /// <summary>
@@ -176,9 +184,14 @@ namespace vCardWizard.Tests
 
         static void ClickMenu(FormTray tray, string tag)
         {
-            tray.Invoke((Action)(() => Field<ContextMenuStrip>(tray, "ctxMenuTray").Items.Cast<ToolStripItem>()
-                                         .Concat(Field<ContextMenuStrip>(tray, "ctxMenuTray").Items.OfType<ToolStripMenuItem>().SelectMany(m => m.DropDownItems.Cast<ToolStripItem>()))
-                                         .First(i => tag.Equals(i.Tag)).PerformClick()));
+            tray.Invoke((Action)(() =>
+            {
+                var items = Field<ContextMenuStrip>(tray, "ctxMenuTray").Items.Cast<ToolStripItem>().ToList();
+                items.AddRange(items.OfType<ToolStripMenuItem>().SelectMany(m => m.DropDownItems.Cast<ToolStripItem>()).ToList());
+                ToolStripItem item = items.FirstOrDefault(i => tag.Equals(i.Tag));
+                Assert.True(item != null, "no menu item " + tag + " in " + string.Join(", ", items.Select(i => i.Tag)));
+                item.PerformClick();
+            }));
         }
 
         [Fact]
@@ -206,8 +219,195 @@ namespace vCardWizard.Tests
             Assert.False(product.HasUpdate);
             Assert.Equal(DateTime.Today.AddMonths(1).AddDays(-1), product.IgnoreDate);
             Assert.Equal(1, Read(ProductKey, "AutoUpdate"));
-            Assert.Equal(DateTime.Today.AddMonths(1), DateTime.ParseExact((string)Read(UpdaterKey, "CheckDate"),
-                         System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern, System.Globalization.CultureInfo.InvariantCulture));
+            Assert.Equal(DateTime.Today.AddMonths(1), CheckDate());
+        }
+
+        [Fact]
+        public void Upgrade_LicenceNoticeDue_BalloonMarksItShown_FormUpgradeStoresIgnore_CloseMovesCheckToTomorrow()
+        {
+            DateTime expires = DateTime.Today.AddDays(7);
+            File.WriteAllText(versions, $"1 1.0.0 {expires:yyyy-MM-dd} false\n");
+            Thread run = StartRun();
+            FormTray tray = WaitForTray();
+
+            Assert.True(WaitFor(() => Saved().Exists(1).Notifications.Any(n => n.Shown)), "no balloon shown");
+            List<Notification> notices = Saved().Exists(1).Notifications;
+            Assert.Equal(new[] { expires.AddMonths(-1), expires.AddDays(-7), expires, expires.AddDays(7), expires.AddMonths(1) }, notices.Select(n => n.Date));
+            Assert.Equal(new[] { true, true, false, false, false }, notices.Select(n => n.Shown));
+
+            LeftClick(tray);
+            Answer<FormUpgrade>(DialogResult.Cancel, true);
+            Assert.True(WaitFor(() => Saved().Exists(1).IgnoreUpgrades));
+            Assert.True(run.IsAlive);
+
+            ClickMenu(tray, "Close");
+            Assert.True(run.Join(TimeSpan.FromSeconds(20)));
+            Assert.Equal(DateTime.Today.AddDays(1), CheckDate());
+        }
+
+        [Fact]
+        public void Reminder_DueDateMovedByInterval_Menu_LinkLanguageAndNotifyLater()
+        {
+            new Products
+            {
+                FoundProducts = { new ProductInfo { Name = "Brave Product 1", Id = 1, Installed = true, InstallDate = new DateTime(2026, 1, 1), ReminderDate = DateTime.Today.AddDays(-1) } }
+            }.SaveToXml(MainApplication.ProductXmlPath);
+            SetUpdater("ReminderInterval", 30);
+            Thread run = StartRun();
+            FormTray tray = WaitForTray();
+            Assert.True(WaitFor(() => Saved().Exists(1).ReminderDate == DateTime.Today.AddDays(30)), "no balloon shown");
+
+            var menu = Field<ContextMenuStrip>(tray, "ctxMenuTray");
+            LeftClick(tray);
+            Assert.True(WaitFor(() => menu.Visible), "left click shows no menu");
+            ClickMenu(tray, "http://update.vendor.example/check_update.asp?prid=1&CLSID=&vers=1.0.0&lang=EN");
+            Assert.True(WaitFor(() => Log().Contains("Could not open http://update.vendor.example/check_update.asp?prid=1&CLSID=&vers=1.0.0&lang=EN")));
+
+            ClickMenu(tray, "GR");
+            Assert.Equal("GR", Read(UpdaterKey, "Language"));
+            ClickMenu(tray, "http://update.vendor.example/check_update.asp?prid=1&CLSID=&vers=1.0.0&lang=GR");
+
+            ClickMenu(tray, "NotifyLater");
+            Assert.True(run.Join(TimeSpan.FromSeconds(20)));
+            Assert.Equal(DateTime.Today.AddDays(14), Saved().NotifyAfter);
+        }
+
+        /// <summary>
+        /// Starts AutoUpdater.exe with its own, empty Mono registry (HOME and MONO_REGISTRY_PATH
+        /// under the test folder) holding StartDelay 0; returns the updater key's values.xml and log.
+        /// </summary>
+        string[] RunExe(string argument)
+        {
+            string home = Path.Combine(root, "home");
+            string values = Path.Combine(home, ".mono", "registry", "CurrentUser", "software", "bravebex", "bravebex-updater", "values.xml");
+            if (!File.Exists(values))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(values));
+                File.WriteAllText(values, "<values><value name=\"StartDelay\" type=\"int\">0</value></values>");
+            }
+            var start = new ProcessStartInfo("mono", "\"" + new Uri(typeof(MainApplication).Assembly.CodeBase).LocalPath + "\" " + argument) { UseShellExecute = false, RedirectStandardError = true };
+            start.EnvironmentVariables["HOME"] = home;
+            start.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(home, ".config");
+            start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(root, "machine");
+            using (Process process = Process.Start(start))
+            {
+                string errors = process.StandardError.ReadToEnd();
+                Assert.True(process.WaitForExit(60000));
+                Assert.True(process.ExitCode == 0, errors);
+            }
+            string log = Path.Combine(home, ".config", "braveBex", "braveBex-Updater", "Logs", "AutoUpdater.log");
+            string[] result = { File.ReadAllText(values), File.ReadAllText(log) };
+            File.Delete(log);
+            return result;
+        }
+
+        [Fact]
+        public void EnableDisable_FirstArgumentWritesEnabled_DisabledRunChecksOnlyMessages()
+        {
+            string[] run = RunExe("Disable");
+            Assert.Contains("<value name=\"Enabled\"\ntype=\"int\">0</value>", run[0]);
+            Assert.DoesNotContain("StartDelay from the registry", run[1]);
+            Assert.Contains("Application closed.", run[1]);
+
+            run = RunExe("Enable");
+            Assert.Contains("<value name=\"Enabled\"\ntype=\"int\">1</value>", run[0]);
+            Assert.Contains("Parsed StartDelay from the registry - 0", run[1]);
+            Assert.Contains("Did not find any installed products.", run[1]);
+        }
+
+        [Fact]
+        public void MessageOnlyRun_ObserverDeliversMessage_NoServerCheck()
+        {
+            SetUpdater("Enabled", 0);
+            Guid productGuid = Guid.NewGuid();
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(ProductKey))
+                key.SetValue("GUID", productGuid.ToString());
+            File.WriteAllText(versions, "1 2.0.0 - false\n");
+            string messages = Path.Combine(root, "messages");
+            Guid id = Guid.NewGuid();
+            Directory.CreateDirectory(Path.Combine(messages, id.ToString("N")));
+            File.WriteAllText(Path.Combine(messages, id.ToString("N"), "page.html"), "<html><head><title>News</title></head><body>For %GUID%</body></html>");
+            File.WriteAllText(Path.Combine(messages, "messages.json"), $"[{{\"Id\":\"{id}\",\"ProductId\":1,\"Link\":\"{id:N}\",\"Date\":\"{DateTime.Now.AddDays(-1):s}\",\"ExpirationDate\":\"{DateTime.Now.AddDays(1):s}\"}}]");
+            Environment.SetEnvironmentVariable(RDOSession.StoreVariable, Path.Combine(root, "mailbox"));
+            try
+            {
+                using (var service = new MessageService(messages))
+                {
+                    SetUpdater("NotificationsUrl", service.MessagesUrl);
+                    Assert.True(StartRun().Join(TimeSpan.FromSeconds(90)));
+                }
+                var session = new RDOSession();
+                session.Logon();
+                RDOMail mail = Assert.Single(session.GetDefaultFolder(RdoDefaultFolder.Inbox).Items);
+                Assert.Equal("News", mail.Subject);
+                Assert.Contains("For " + productGuid, mail.HTMLBody);
+                Assert.Null(Read(UpdaterKey, "CheckDate"));
+                Assert.Equal("0.0.0", Saved().Exists(1).VersionOnServer.ToString());
+            }
+            finally
+            {
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(UpdaterKey, true))
+                    key.DeleteValue("NotificationsUrl", false);
+                Environment.SetEnvironmentVariable(RDOSession.StoreVariable, null);
+            }
+        }
+
+        [Fact]
+        public void Rules_EnabledFlag_IntervalDefaults_NoticeSpacing()
+        {
+            foreach (var (stored, enabled) in new (object, bool)[] { (1, true), (0, false), (2, false), ("x", true), (null, true) })
+            {
+                if (stored == null)
+                    using (RegistryKey key = Registry.CurrentUser.OpenSubKey(UpdaterKey, true)) key.DeleteValue("Enabled", false);
+                else
+                    SetUpdater("Enabled", stored);
+                Assert.Equal(enabled, (bool)Call(typeof(MainApplication), "IsEnabled"));
+            }
+
+            typeof(MainApplication).GetField("_logger", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, LogManager.Instance.GetLogger());
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(UpdaterKey, true)) key.DeleteValue("StartDelay", false);
+            SetUpdater("CheckInterval", "soon");
+            Call(typeof(MainApplication), "ParseIntervals");
+            Assert.Equal(new object[] { 1, 1, 90 }, new[] { "StartDelay", "CheckInterval", "ReminderInterval" }.Select(n => Read(UpdaterKey, n)));
+            Assert.Equal(90, MainApplication.ReminderInterval);
+
+            SetUpdater("LastNotificationsShown", DateTime.Now.AddHours(-23).ToString("s"));
+            Assert.False((bool)Call(typeof(MainApplication), "IsTimeToShowNotifications"));
+            SetUpdater("LastNotificationsShown", DateTime.Now.AddHours(-24).ToString("s"));
+            Assert.True((bool)Call(typeof(MainApplication), "IsTimeToShowNotifications"));
+        }
+
+        [Fact]
+        public void UpdateProductInfo_ComparesVersions_RebuildsNoticesOnNewExpiry_HonoursIgnoreDate()
+        {
+            var list = new Products();
+            list.FoundProducts.Add(new ProductInfo { Name = "Brave Product 1", Id = 1, Installed = true, CurrentVersion = new ProductVersion(1, 10, 0) });
+            list.FoundProducts.Add(new ProductInfo { Name = "Brave Product 2", Id = 2, Installed = true, CurrentVersion = new ProductVersion(1, 2, 0), HasUpdate = true, IgnoreDate = DateTime.Today });
+            list.FoundProducts.Add(new ProductInfo { Name = "Brave Product 3", Id = 3, Installed = true, CurrentVersion = new ProductVersion(3, 0, 0) });
+            ServerProductInfo Info(int id, int major, int minor, int build, DateTime upgrade) =>
+                new ServerProductInfo { Id = id, UpgradeDate = upgrade, VersionOnServer = new ServerVersion { Major = major, Minor = minor, Build = build } };
+            var fromServer = new ServerProducts
+            {
+                InstalledProducts = new[] { Info(1, 1, 9, 5, new DateTime(2027, 5, 10)), Info(2, 1, 3, 0, DateTime.MinValue), Info(3, 3, 0, -1, DateTime.MinValue), Info(9, 9, 9, 9, DateTime.MinValue) }
+            };
+            var reinstalled = new List<string>();
+            string path = Path.Combine(root, "Products.xml");
+
+            ProductManagement.UpdateProductInfo(ref list, fromServer, path, LogManager.Instance.GetLogger(), 7, ref reinstalled);
+
+            Assert.Equal(new[] { false, false, false }, list.FoundProducts.Select(p => p.HasUpdate));
+            Assert.Equal(DateTime.Today.AddDays(7), list.Exists(2).ReminderDate);
+            Assert.Equal("3.0.0", list.Exists(3).VersionOnServer.ToString());
+            Assert.Equal(new DateTime(2027, 4, 10), list.Exists(1).Notifications[0].Date);
+            Assert.Empty(list.Exists(2).Notifications);
+
+            list.Exists(1).Notifications[0].Shown = true;
+            fromServer.InstalledProducts[0].VersionOnServer.Minor = 11;
+            ProductManagement.UpdateProductInfo(ref list, fromServer, path, LogManager.Instance.GetLogger(), 7, ref reinstalled);
+            Assert.True(list.Exists(1).HasUpdate);
+            Assert.True(list.Exists(1).Notifications[0].Shown);
+            Assert.Equal(DateTime.MinValue, list.NotifyAfter);
+            Assert.Equal(5, new Products().LoadFromXml(path).Exists(1).Notifications.Count);
         }
     }
 }

@@ -560,8 +560,10 @@ namespace Auto_Updater
             for (int i = 0; i < itemsToSort.Count; i++)
             {
                 // A product named in both the upgrade and the update list yields two items with
-                // the same Name, and only the first one after sorting is added.
-                if (!ctxMenuTray.Items.ContainsKey(((ToolStripMenuItem)itemsToSort[i]).Name))
+                // the same Name, and only the first one after sorting is added. Reminder items have
+                // no Name; Mono's ContainsKey would match them with the unnamed fixed items.
+                string itemName = ((ToolStripMenuItem)itemsToSort[i]).Name;
+                if (string.IsNullOrEmpty(itemName) || !ctxMenuTray.Items.ContainsKey(itemName))
                 {
                     ctxMenuTray.Items.Add((ToolStripMenuItem)itemsToSort[i]);
                 }
