@@ -127,15 +127,21 @@ namespace CardDav4Team
 			if (string.IsNullOrEmpty(url)) url = m_dav.ServerURL;
 			string body = DavClient.Propfind("<d:current-user-principal/><d:principal-URL/>");
 			DavClient.Response response = null;
+			string requested = url;
 			if (new Uri(url).AbsolutePath == "/")
 			{
 				// RFC 6764: the server root redirects /.well-known/carddav to the CardDAV context
-				response = m_dav.Send("PROPFIND", DavClient.Absolute(url, "/.well-known/carddav"), Encoding.UTF8.GetBytes(DavClient.XmlHead + body), "application/xml; charset=utf-8", "0");
+				requested = DavClient.Absolute(url, "/.well-known/carddav");
+				response = m_dav.Send("PROPFIND", requested, Encoding.UTF8.GetBytes(DavClient.XmlHead + body), "application/xml; charset=utf-8", "0");
 				if (response.Status == 401 || response.Status == 403) throw m_dav.Fail(response);
 				if (response.Status != 207) response = null;
 			}
-			if (response == null) response = m_dav.Check("PROPFIND", url, Encoding.UTF8.GetBytes(DavClient.XmlHead + body), "application/xml; charset=utf-8", "0");
-			RedirectedURL = response.Url == url ? "" : response.Url;
+			if (response == null)
+			{
+				requested = url;
+				response = m_dav.Check("PROPFIND", url, Encoding.UTF8.GetBytes(DavClient.XmlHead + body), "application/xml; charset=utf-8", "0");
+			}
+			RedirectedURL = response.Url == requested ? "" : response.Url;
 			List<DavClient.Item> items = DavClient.Parse(response.Body);
 			CurrentUserPrincipalURL = items.Count == 0 ? null : items[0].PropHref(DavClient.NsDav, "current-user-principal");
 			PrincipalURL = items.Count == 0 ? null : items[0].PropHref(DavClient.NsDav, "principal-URL") ?? CurrentUserPrincipalURL;

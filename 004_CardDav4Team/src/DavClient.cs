@@ -11,6 +11,7 @@ using System.Net;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.Text;
+using System.Threading;
 using System.Xml;
 
 namespace CardDav4Team
@@ -137,6 +138,9 @@ namespace CardDav4Team
 				if (depth != null) request.Headers["Depth"] = depth;
 				if (header != null) request.Headers[header] = headerValue;
 				Response response = new Response { Url = url };
+				// the wait below blocks this thread: completions must not be posted to its (UI) synchronization context
+				SynchronizationContext context = SynchronizationContext.Current;
+				SynchronizationContext.SetSynchronizationContext(null);
 				try
 				{
 					m_request = request;
@@ -179,6 +183,7 @@ namespace CardDav4Team
 				finally
 				{
 					m_request = null;
+					SynchronizationContext.SetSynchronizationContext(context);
 				}
 				if (RequestProgress != null)
 				{

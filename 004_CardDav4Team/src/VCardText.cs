@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -70,7 +71,7 @@ namespace CardDav4Team
 		/// <summary>Names, display name and organization: equal keys mark the same contact.</summary>
 		internal static string Key(string card)
 		{
-			return string.Join("|", new[] { Get(card, "N"), Get(card, "FN"), Get(card, "ORG"), Get(card, "TITLE") }).ToLowerInvariant();
+			return string.Join("|", new[] { "N", "FN", "ORG", "TITLE" }.Select(name => (Get(card, name) ?? "").TrimEnd(';', ' '))).ToLowerInvariant();
 		}
 
 		internal static DateTime? Rev(string card)
