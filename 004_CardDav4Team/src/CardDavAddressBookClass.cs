@@ -1,6 +1,6 @@
 /*
- * COM class for one address book; its own member, ToString, goes to the component through dispatch
- * ID 10 and returns a BSTR, in one line or several lines depending on bMultiLine.
+ * COM class for one address book; its own member, ToString (dispatch ID 10), returns its name and
+ * URL in one line, or name, URL and description in several lines, depending on bMultiLine.
  */
 using System;
 using System.Runtime.CompilerServices;

@@ -1,7 +1,7 @@
 /*
- * Managed entry point to the component's CardDAV operations; every member is an extern COM call
- * identified by its dispatch ID, so the work is done by the component and any failure it reports
- * comes back as a COM exception. The outputs feed the inputs along the parameter names.
+ * Managed entry point to the CardDAV operations; each member sends its WebDAV requests through the
+ * session's DavClient, and any failure comes back as a COM exception whose HRESULT carries the HTTP
+ * status or the abort. The outputs feed the inputs along the parameter names.
  * QueryPrincipalURLs gives a principal URL, QueryAddressBookHomeSetURL turns that into a home-set
  * URL, and QueryAddressBooks lists the address books under it. QueryItems, QueryContacts and the
  * add, modify and delete calls then work on an address book URL or a contact URL. QuerySyncToken

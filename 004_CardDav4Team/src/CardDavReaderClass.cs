@@ -97,7 +97,7 @@ namespace CardDav4Team
 		}
 
 		/// <summary>
-		/// Takes no arguments and is sent to this reader's own COM object, separate from the
+		/// Takes no arguments and aborts this reader's own running request, separate from the
 		/// writer's Abort.
 		/// </summary>
 		[DispId(14)]
