@@ -50,6 +50,11 @@ namespace vCardWizard.Tests
         }
     }
 
+    /// <summary>The sign-in window is a WinForms dialog: these tests run alone, not beside other windows' tests.</summary>
+    [CollectionDefinition("CardDav", DisableParallelization = true)]
+    public class CardDavCollection { }
+
+    [Collection("CardDav")]
     public class CardDavTests : IClassFixture<RadicaleFixture>
     {
         const int E_ABORT = unchecked((int)0x800704D3);
