@@ -86,6 +86,17 @@ namespace vCardWizard.Tests
             Assert.Equal(Session.ELoggedMode.Logged, s.LoggedMode);
             Assert.Equal("Contacts", s.ContactsFolderDisplayName);
             Assert.StartsWith("1.10.", s.ContactsFolderID);
+
+            // OAuth2 (Microsoft 365): the account is read back from a test post, which is then removed.
+            string m365 = Path.Combine(m_store, "outlook.office365.com", "bob");
+            Directory.CreateDirectory(m365);
+            File.WriteAllText(Path.Combine(m365, "account.txt"), "token=t0k\nemail=bob@m365.test\nname=Bob\n");
+            Session o = m_lib.CreateSession();
+            o.Credentials.eType = SessionCredentials.EType.OAuth2;
+            o.Credentials.OAuth2Token = "t0k";
+            Assert.True(o.Login(null).OK);
+            Assert.Equal("bob@m365.test", o.Credentials.OAuth2AccountDisplayName);
+            Assert.DoesNotContain("<item", File.ReadAllText(Path.Combine(m365, "mailbox.xml")));
         }
 
         [Fact]

@@ -18,5 +18,10 @@ namespace ZallaVo
     OK = 0,
     Cancel = 1,
     Abort = 2,
+
+    // COM-style names of the same values
+    S_OK = OK,
+    E_FAIL = errUnknown,
+    E_UNAUTHORIZED = errUnauthorized,
   }
 }
