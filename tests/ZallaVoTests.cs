@@ -10,6 +10,10 @@ using ZallaVo;
 
 namespace vCardWizard.Tests
 {
+    /// <summary>The picker runs a modal loop over Application.OpenForms: no other test runs meanwhile.</summary>
+    [CollectionDefinition("ZallaVo", DisableParallelization = true)]
+    public class ZallaVoCollection { }
+
     /// <summary>ZallaVo sessions against a mailbox of the Exchange stand-in's local store.</summary>
     [Collection("ZallaVo")]
     public class ZallaVoTests : IDisposable
@@ -169,7 +173,7 @@ namespace vCardWizard.Tests
             EventHandler idle = (o, e) =>
             {
                 foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-                    if (f.Visible && step(f))
+                    if ((f.Name == "FormPickFolder" || f.Name == "FormNewFolder") && f.Visible && step(f))
                         return;
             };
             Application.Idle += idle;
