@@ -1,0 +1,138 @@
+/*
+ * The wizard's shared objects and helpers, set up once by App at start: log, language texts,
+ * options, the licence objects, the card engines and the encoding lists. Nothing here needs the
+ * WPF assemblies, so services that use it also run where WPF is missing.
+ */
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using JaldaRel.IO;
+using JaldaRel.Licensing.Wrapper;
+
+[assembly: InternalsVisibleTo("vCardWizard.Tests")]
+
+namespace vCardWizard
+{
+    static partial class Globals
+    {
+        public static Log Log;
+        public static LangEx Lang;
+        public static OptionsEx Options;
+        public static int MainThreadID;
+
+        public static CLib4Team Lib4Team;
+        public static CLib4Team Lib4TeamProPlus;
+
+        public static CardConverter4Team.CardConverter CardConverter;
+        public static CardEncodings CardEncodings;
+
+        /// <summary> Image of each service for the service lists; filled by App. </summary>
+        public static readonly Dictionary<EWizardService, object> WizardService2Image = new Dictionary<EWizardService, object>();
+
+        /// <summary>
+        /// Joins the card buffers of several stores: trailing blanks of each are cut, empty ones
+        /// left out, the rest joined by CRLF. Null when no buffer holds a card.
+        /// </summary>
+        public static byte[] ConcatCards(List<byte[]> lstCards)
+        {
+            var lstLengths = new List<int>();
+            int cTotal = 0, cNonEmpty = 0;
+            foreach (byte[] arCards in lstCards ?? new List<byte[]>())
+            {
+                int iLength = arCards == null ? 0 : arCards.Length;
+                while (iLength > 0 && (arCards[iLength - 1] == ' ' || arCards[iLength - 1] == '\t' || arCards[iLength - 1] == '\r' || arCards[iLength - 1] == '\n'))
+                    --iLength;
+                lstLengths.Add(iLength);
+                cTotal += iLength;
+                if (iLength > 0)
+                    ++cNonEmpty;
+            }
+            if (cNonEmpty == 0)
+                return null;
+
+            byte[] arResult = new byte[cTotal + (cNonEmpty - 1) * 2];
+            int j = 0;
+            for (int i = 0; i < lstLengths.Count; i++)
+            {
+                if (lstLengths[i] == 0)
+                    continue;
+                if (j > 0)
+                {
+                    arResult[j++] = 13;
+                    arResult[j++] = 10;
+                }
+                Array.Copy(lstCards[i], 0, arResult, j, lstLengths[i]);
+                j += lstLengths[i];
+            }
+            return arResult;
+        }
+
+        /// <summary> Releases an engine object at once when it is a COM object; managed ones and null are left to the GC. </summary>
+        public static void ReleaseComObject(object o)
+        {
+            try
+            {
+                if (o != null && Marshal.IsComObject(o))
+                    Marshal.ReleaseComObject(o);
+            }
+            catch (Exception e)
+            {
+                Log.Error("Globals.ReleaseComObject", e);
+            }
+        }
+
+        /// <summary> Opens a document or address with the program the system has for it. </summary>
+        public static bool ShellExec(string sFile, object oArgs = null)
+        {
+            try
+            {
+                if (oArgs == null)
+                    Process.Start(sFile);
+                else
+                    Process.Start(sFile, oArgs.ToString());
+                return true;
+            }
+            catch (Exception e)
+            {
+                Log.Error("Globals.ShellExec", e, sFile);
+                return false;
+            }
+        }
+
+        /// <summary> A path as the user knows it: the user's folders are shown by their names. </summary>
+        public static string GetDisplayPath(string sPath)
+        {
+            if (string.IsNullOrEmpty(sPath))
+                return sPath;
+            foreach (Environment.SpecialFolder eFolder in new[] { Environment.SpecialFolder.Desktop, Environment.SpecialFolder.Personal })
+            {
+                string sFolder = Environment.GetFolderPath(eFolder);
+                if (!string.IsNullOrEmpty(sFolder) && sPath.StartsWith(sFolder, StringComparison.OrdinalIgnoreCase)
+                    && (sPath.Length == sFolder.Length || sPath[sFolder.Length] == Path.DirectorySeparatorChar))
+                    return Path.GetFileName(sFolder) + sPath.Substring(sFolder.Length);
+            }
+            return sPath;
+        }
+
+        /// <summary> The deepest folder that holds both paths; null when they share none. </summary>
+        public static string GetCommonDir(string sDir1, string sDir2)
+        {
+            if (sDir1 == null)
+                return sDir2;
+            if (sDir2 == null)
+                return sDir1;
+            string[] ar1 = sDir1.TrimEnd(Path.DirectorySeparatorChar).Split(Path.DirectorySeparatorChar);
+            string[] ar2 = sDir2.TrimEnd(Path.DirectorySeparatorChar).Split(Path.DirectorySeparatorChar);
+            int n = 0;
+            while (n < ar1.Length && n < ar2.Length && string.Compare(ar1[n], ar2[n], true) == 0)
+                n++;
+            if (n == 0)
+                return null;
+            string sCommon = string.Join(Path.DirectorySeparatorChar.ToString(), ar1, 0, n);
+            return sCommon.Length == 0 ? Path.DirectorySeparatorChar.ToString() : sCommon;
+        }
+    }
+}
