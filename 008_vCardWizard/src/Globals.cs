@@ -25,12 +25,43 @@ namespace vCardWizard
 
         public static CLib4Team Lib4Team;
         public static CLib4Team Lib4TeamProPlus;
+        public static ZallaVo.Lib LibEws;
 
         public static CardConverter4Team.CardConverter CardConverter;
         public static CardEncodings CardEncodings;
 
         /// <summary> Image of each service for the service lists; filled by App. </summary>
         public static readonly Dictionary<EWizardService, object> WizardService2Image = new Dictionary<EWizardService, object>();
+
+        private static readonly string[,] STARTUP_CODES = {
+            { "d2c_si", "ImportFromCloud" }, { "d2g_si", "ImportFromGoogle" }, { "d2e_si", "ImportFromExchange" },
+            { "d2v_si", "ImportFromCsv" }, { "d2x_si", "ImportFromXls" }, { "c2d_so", "ExportToCloud" },
+            { "g2d_so", "ExportToGoogle" }, { "e2d_so", "ExportToExchange" }, { "v2d_so", "ExportToCsv" },
+            { "x2d_so", "ExportToXls" }, { "m2d_si", "CsvMappingWizard" }, { "c2a_cv", "CardViewer" }, { "c2u_ce", "CardEditor" },
+        };
+
+        /// <summary>
+        /// The startup mode that the program's name or an argument gives by its code (d2c_si ...)
+        /// or by its name (ImportFromCloud ...); Default when none does.
+        /// </summary>
+        public static EWizardStartupMode ParseStartupMode(string[] arArgs, string sExeName)
+        {
+            var lstWords = new List<string>();
+            foreach (string sArg in arArgs ?? new string[0])
+                lstWords.Add(sArg.TrimStart('/', '-'));
+            lstWords.Add(sExeName ?? string.Empty);
+            foreach (string sWord in lstWords)
+            {
+                string sName = sWord;
+                for (int i = 0; i < STARTUP_CODES.GetLength(0); i++)
+                    if (string.Compare(sWord, STARTUP_CODES[i, 0], true) == 0)
+                        sName = STARTUP_CODES[i, 1];
+                EWizardStartupMode eMode;
+                if (sName.Length > 0 && char.IsLetter(sName[0]) && Enum.TryParse(sName, true, out eMode))
+                    return eMode;
+            }
+            return EWizardStartupMode.Default;
+        }
 
         /// <summary>
         /// Joins the card buffers of several stores: trailing blanks of each are cut, empty ones

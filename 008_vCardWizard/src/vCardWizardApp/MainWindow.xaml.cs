@@ -65,6 +65,7 @@ namespace vCardWizardApp
             base.OnClosed(e);
             if (WizardWnd.Instance == this)
                 WizardWnd.Instance = null;
+            Globals.ShutdownIfNotUsed(true);
         }
 
         private void Minimize_Click(object sender, RoutedEventArgs e)
