@@ -9,8 +9,6 @@ using System.Net;
 using CardDav4Team;
 using MVVM;
 using MVVM.Commands;
-using MVVM.Conversion;
-using MVVM.Validation;
 
 namespace vCardWizard
 {

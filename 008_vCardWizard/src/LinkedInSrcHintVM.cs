@@ -6,8 +6,6 @@ using System.Windows.Controls;
 using CardDav4Team;
 using MVVM;
 using MVVM.Commands;
-using MVVM.Conversion;
-using MVVM.Validation;
 
 namespace vCardWizard
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Xml.XPath;
 using System.IO;
-using Team.MVVM;
 using CardConverter4Team;
 using System.Windows;
 

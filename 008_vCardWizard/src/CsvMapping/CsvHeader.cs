@@ -6,7 +6,6 @@
  * it.
  */
 using CardConverter4Team;
-using CsvTools;
 using System;
 using System.Collections.Generic;
 

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Threading;
-using Team.MVVM;
 using CardConverter4Team;
 
 namespace vCardWizard.CsvMapping

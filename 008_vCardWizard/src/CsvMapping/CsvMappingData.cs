@@ -1,14 +1,10 @@
 using CardConverter4Team;
-using JaldaRel.License.Inspection;
-using JaldaRel.WinApp.Tools;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Windows;
-using vCardDbWrap.License;
-using WinFormsTools;
 
 namespace vCardWizard.CsvMapping
 {

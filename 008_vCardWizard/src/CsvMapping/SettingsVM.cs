@@ -6,7 +6,6 @@
  * code page at the front of the encoding list.
  */
 using CardConverter4Team;
-using CsvTools;
 using MVVM;
 using MVVM.Commands;
 using System;

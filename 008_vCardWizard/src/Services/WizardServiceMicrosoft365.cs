@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using vCardWizard.Extensions.Exchange;
 using vCardWizard.Services;
 
 namespace vCardWizard.Services

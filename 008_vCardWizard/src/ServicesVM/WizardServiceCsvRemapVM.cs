@@ -1,7 +1,6 @@
 using CardConverter4Team;
 using System.Windows;
 using System.Windows.Controls;
-using vCardWizardProPlus.Properties;
 using WinFormTools;
 
 namespace vCardWizard.ServicesVM

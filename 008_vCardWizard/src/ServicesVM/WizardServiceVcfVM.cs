@@ -10,7 +10,6 @@ using System;
 using System.Linq;
 using System.Windows;
 
-using WizardProgressBarLibrary;
 
 namespace vCardWizard.ServicesVM {
     internal class WizardServiceVcfVM : WizardServiceVM, IDisposable {
