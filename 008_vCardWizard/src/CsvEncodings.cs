@@ -52,6 +52,19 @@ namespace vCardWizard
 
     class CCsvOutlookLocales : List<CCsvOutlookLocale>
     {
+        /// <summary> The localised desktop Outlook files the engine reads: LID (language, Outlook year) and code page. </summary>
+        public static readonly KeyValuePair<string, int>[] ENGINE_LOCALES = { new KeyValuePair<string, int>("RU10", 1251) };
+
+        public CCsvOutlookLocales(IEnumerable<KeyValuePair<string, int>> locales)
+        {
+            foreach (var locale in locales)
+            {
+                string sLanguage = new System.Globalization.CultureInfo(locale.Key.Substring(0, 2)).DisplayName;
+                string sCodepage = Encoding.GetEncoding(locale.Value).EncodingName;
+                Add(new CCsvOutlookLocale(locale.Key, string.Format("{0} (Outlook 20{1})", sLanguage, locale.Key.Substring(2)), sLanguage, locale.Value, sCodepage));
+            }
+        }
+
         /// <summary> The locale of a LID; null for an unknown one. </summary>
         public CCsvOutlookLocale Find(string sLID)
         {

@@ -38,8 +38,8 @@ namespace vCardWizardApp
             Globals.CardConverter.InitEx(PRODUCT_SHORT_NAME, Type.Missing, null, true, PRODUCT_SHORT_NAME + ".CardConverter4Team");
             Globals.CardEncodings = new CardEncodings();
             Globals.CsvEncodings = new CsvEncodings();
-            Globals.CsvLocales = new CCsvOutlookLocales();
-            Globals.LibEws = new ZallaVo.Lib(PRODUCT_SHORT_NAME, PRODUCT_SHORT_NAME, null, null, Globals.Lang.Filename);
+            Globals.CsvLocales = new CCsvOutlookLocales(CCsvOutlookLocales.ENGINE_LOCALES);
+            Globals.LibEws = new ZallaVo.Lib(PRODUCT_SHORT_NAME, PRODUCT_SHORT_NAME, null, null, Path.Combine(Path.GetDirectoryName(sExe), "ZallaVo.lng"));
             foreach (EWizardService eService in Enum.GetValues(typeof(EWizardService)))
                 Globals.WizardService2Image[eService] = ServiceImage(eService);
 
