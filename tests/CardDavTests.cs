@@ -20,6 +20,8 @@ namespace vCardWizard.Tests
         readonly string m_dir = Path.Combine(Path.GetTempPath(), "radicale-" + Guid.NewGuid().ToString("N"));
         readonly Process m_process;
         public readonly string URL;
+        public const string REG_PATH = @"Software\CardDav4Team\Tests";
+        public readonly SessionClass Session = new SessionClass();
 
         public RadicaleFixture()
         {
@@ -29,7 +31,7 @@ namespace vCardWizard.Tests
             free.Stop();
             URL = "http://127.0.0.1:" + port + "/";
             Directory.CreateDirectory(m_dir);
-            File.WriteAllText(Path.Combine(m_dir, "users"), string.Join("\n", new[] { "auth", "books", "rw", "dr", "abort" }.Select(u => u + ":secret")) + "\n");
+            File.WriteAllText(Path.Combine(m_dir, "users"), "alice:secret\n");
             File.WriteAllText(Path.Combine(m_dir, "config"), "[server]\nhosts = 127.0.0.1:" + port + "\n[auth]\ntype = htpasswd\nhtpasswd_filename = " + Path.Combine(m_dir, "users")
                 + "\nhtpasswd_encryption = plain\ndelay = 0\n[rights]\ntype = owner_only\n[storage]\nfilesystem_folder = " + Path.Combine(m_dir, "collections") + "\n[logging]\nlevel = warning\n");
             m_process = Process.Start(new ProcessStartInfo("radicale", "--config " + Path.Combine(m_dir, "config")) { UseShellExecute = false, RedirectStandardError = true });
@@ -40,10 +42,42 @@ namespace vCardWizard.Tests
                 try { using (TcpClient client = new TcpClient("127.0.0.1", port)) break; }
                 catch (SocketException) { if (DateTime.Now > end || m_process.HasExited) throw new Exception("radicale did not start"); }
             }
+            Session.Init("vCardWizard", "en", "", "", "k3y", 256, "CardDavTests/1.0", Type.Missing, Type.Missing, false);
+            Login("alice", "secret").RegSave(REG_PATH, "alice");
+        }
+
+        /// <summary>Fills in and confirms the session's sign-in window, as the user does.</summary>
+        public DavAuth Login(string user, string password)
+        {
+            DavAuth auth = Session.CreateDavAuth();
+            Thread user32 = new Thread(() =>
+            {
+                for (DateTime end = DateTime.Now.AddSeconds(20); DateTime.Now < end; Thread.Sleep(50))
+                {
+                    try
+                    {
+                        Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Name == "CloudLoginForm" && f.Visible);
+                        if (form == null) continue;
+                        form.Invoke(new Action(() =>
+                        {
+                            form.Controls["txtUser"].Text = user;
+                            form.Controls["txtPassword"].Text = password;
+                            ((Button)form.AcceptButton).PerformClick();
+                        }));
+                        return;
+                    }
+                    catch (InvalidOperationException) { }
+                }
+            });
+            user32.Start();
+            Assert.True(Session.ShowCloudLogin(auth));
+            user32.Join();
+            return auth;
         }
 
         public void Dispose()
         {
+            Registry.CurrentUser.DeleteSubKeyTree(REG_PATH, false);
             if (!m_process.HasExited) m_process.Kill();
             m_process.WaitForExit(5000);
             try { Directory.Delete(m_dir, true); } catch (IOException) { }
@@ -59,12 +93,12 @@ namespace vCardWizard.Tests
     {
         const int E_ABORT = unchecked((int)0x800704D3);
         readonly RadicaleFixture m_server;
-        readonly SessionClass m_session = new SessionClass();
+        readonly SessionClass m_session;
 
         public CardDavTests(RadicaleFixture server)
         {
             m_server = server;
-            m_session.Init("vCardWizard", "en", "", "", "k3y", 256, "CardDavTests/1.0", Type.Missing, Type.Missing, false);
+            m_session = server.Session;
         }
 
         static string Cards(int count, string rev = "20200101T000000Z", int first = 1)
@@ -73,37 +107,25 @@ namespace vCardWizard.Tests
                 + "\r\nTEL:+1555000" + i + "\r\nREV:" + rev + "\r\nEND:VCARD\r\n"));
         }
 
-        /// <summary>Fills in and confirms the session's sign-in window, as the user does.</summary>
-        DavAuth Login(string user, string password)
+        /// <summary>The login the fixture saved, as the program loads it.</summary>
+        DavAuth Auth()
         {
             DavAuth auth = m_session.CreateDavAuth();
-            Thread user32 = new Thread(() =>
-            {
-                Form form = null;
-                for (DateTime end = DateTime.Now.AddSeconds(10); form == null && DateTime.Now < end; Thread.Sleep(20))
-                    form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Name == "CloudLoginForm" && f.Visible);
-                form.Invoke(new Action(() =>
-                {
-                    form.Controls["txtUser"].Text = user;
-                    form.Controls["txtPassword"].Text = password;
-                    ((Button)form.AcceptButton).PerformClick();
-                }));
-            });
-            user32.Start();
-            Assert.True(m_session.ShowCloudLogin(auth));
-            user32.Join();
+            auth.RegLoad(RadicaleFixture.REG_PATH, "alice");
             return auth;
         }
 
-        /// <summary>Discovery down to the home set, then a new address book there (extended MKCOL).</summary>
-        CardDav NewBook(DavAuth auth, out string home)
+        /// <summary>Discovery down to the home set, then a new address book there (extended MKCOL); its URL.</summary>
+        string NewBook(string name, out CardDav dav, out string home)
         {
-            CardDav dav = m_session.CreateCardDav(m_server.URL, auth, null);
+            dav = m_session.CreateCardDav(m_server.URL, Auth(), null);
             dav.QueryPrincipalURLs(out string principal, out string current, out string redirected);
             dav.QueryAddressBookHomeSetURL(principal, out home);
-            dav.QueryAddAddressBook(home + "contacts/", "Contacts", "Test book");
-            return dav;
+            dav.QueryAddAddressBook(home + name + "/", name, "Test book");
+            return home + name + "/";
         }
+
+        string NewBook(string name) => NewBook(name, out CardDav dav, out string home);
 
         class Progress : ICardDavReaderProgress, ICardDavWriterProgress
         {
@@ -133,50 +155,47 @@ namespace vCardWizard.Tests
             public void OnUploadEnd(int cItems, int cAdded, int cOverwrited, int cSkipped, int cErrors) { End = new[] { cItems, cAdded, cOverwrited, cSkipped, cErrors }; }
         }
 
-        int[] Write(DavAuth auth, string cards, EDRMethod eDR)
+        int[] Write(string book, string cards, EDRMethod eDR)
         {
             Progress progress = new Progress();
-            m_session.CreateCardDavWriter(m_server.URL, auth).WriteContactsEx(Encoding.UTF8.GetBytes(cards), null, eDR, null, null, true, progress);
+            m_session.CreateCardDavWriter(book, Auth()).WriteContactsEx(Encoding.UTF8.GetBytes(cards), null, eDR, null, null, true, progress);
             return progress.End;
         }
 
         [Fact]
-        public void Auth_WrongPasswordGives401_SavedLoginLoadsAgain()
+        public void Auth_WrongPasswordGives401_SavedLoginLoads()
         {
-            COMException ex = Assert.Throws<COMException>(() => m_session.CreateCardDavReader(m_server.URL, Login("auth", "wrong")).ReadContacts());
+            COMException ex = Assert.Throws<COMException>(() => m_session.CreateCardDavReader(m_server.URL, m_server.Login("alice", "wrong")).ReadContacts());
             Assert.Equal((int)ECardDavErrors.errStatusDenied, ex.ErrorCode);
             Assert.Equal(401, m_session.tools_HResult2HttpStatusCode(ex.ErrorCode));
 
-            Login("auth", "secret").RegSave(@"Software\CardDav4Team\Tests", "Login");
             DavAuth loaded = m_session.CreateDavAuth();
-            Assert.True(loaded.IsRegSaved(@"Software\CardDav4Team\Tests", "Login"));
-            loaded.RegLoad(@"Software\CardDav4Team\Tests", "Login");
-            Registry.CurrentUser.DeleteSubKey(@"Software\CardDav4Team\Tests");
-            Assert.Empty(m_session.CreateCardDavReader(m_server.URL, loaded).ReadContacts().GetHrefArray());
+            Assert.True(loaded.IsRegSaved(RadicaleFixture.REG_PATH, "alice"));
+            loaded.RegLoad(RadicaleFixture.REG_PATH, "alice");
+            m_session.CreateCardDavReader(m_server.URL, loaded).ReadContacts();
+            loaded.Clear();
+            Assert.Equal(401, m_session.tools_HResult2HttpStatusCode(Assert.Throws<COMException>(() => m_session.CreateCardDavReader(m_server.URL, loaded).ReadContacts()).ErrorCode));
         }
 
         [Fact]
         public void Discovery_WellKnownPrincipalHomeSet_ListsAddressBooks()
         {
-            CardDav dav = NewBook(Login("books", "secret"), out string home);
+            string book = NewBook("books", out CardDav dav, out string home);
             dav.QueryPrincipalURLs(out string principal, out string current, out string redirected);
-            Assert.Equal(m_server.URL + "books/", principal);
+            Assert.Equal(m_server.URL + "alice/", principal);
             Assert.Equal(m_server.URL, redirected);   // /.well-known/carddav redirects to the root
-            CardDavAddressBooks books = dav.QueryAddressBooks(home);
-            Assert.Equal(1, books.Count);
-            Assert.Equal("Contacts", books[0].DisplayName);
-            Assert.Equal(home + "contacts/", books[0].URL);
+            CardDavAddressBook found = dav.QueryAddressBooks(home).Cast<CardDavAddressBook>().Single(b => b.URL == book);
+            Assert.Equal("books", found.DisplayName);
         }
 
         [Fact]
         public void WriteThree_ThenReadThemBack()
         {
-            DavAuth auth = Login("rw", "secret");
-            NewBook(auth, out string home);
-            Assert.Equal(new[] { 3, 3, 0, 0, 0 }, Write(auth, Cards(3), EDRMethod.TransferAll));
+            string book = NewBook("rw");
+            Assert.Equal(new[] { 3, 3, 0, 0, 0 }, Write(book, Cards(3), EDRMethod.TransferAll));
 
             Progress progress = new Progress();
-            m_session.CreateCardDavReader(m_server.URL, auth).ReadContactsEx(out CardDavContacts contacts, out CardDavContacts groups, progress, ECardDavReaderFlags.ToExportVCardsOnly | ECardDavReaderFlags.ToDonwloadVCardPhotos, null);
+            m_session.CreateCardDavReader(book, Auth()).ReadContactsEx(out CardDavContacts contacts, out CardDavContacts groups, progress, ECardDavReaderFlags.ToExportVCardsOnly | ECardDavReaderFlags.ToDonwloadVCardPhotos, null);
             string text = Encoding.UTF8.GetString((byte[])contacts.GetVCardsAsBinary(false, true));
             Assert.Equal(3, progress.Downloaded);
             Assert.Equal(3, Regex(text, "BEGIN:VCARD"));
@@ -189,15 +208,14 @@ namespace vCardWizard.Tests
         [Fact]
         public void WriteAgain_DuplicateResolution_CountsPerMethod()
         {
-            DavAuth auth = Login("dr", "secret");
-            NewBook(auth, out string home);
-            Write(auth, Cards(3), EDRMethod.TransferAll);
+            string book = NewBook("dr");
+            Write(book, Cards(3), EDRMethod.TransferAll);
             // card 1 newer than the server copy, cards 2 and 3 older, card 4 new
             string again = Cards(1, "20240101T000000Z") + Cards(2, "20190101T000000Z", 2) + Cards(1, first: 4);
-            Assert.Equal(new[] { 4, 1, 1, 2, 0 }, Write(auth, again, EDRMethod.KeepNewest));
-            Assert.Equal(new[] { 4, 0, 0, 4, 0 }, Write(auth, again, EDRMethod.DoNotImport));
-            Assert.Equal(new[] { 4, 4, 0, 0, 0 }, Write(auth, again, EDRMethod.TransferAll));
-            string text = m_session.CreateCardDavReader(m_server.URL, auth).ReadContacts().GetVCardsAsText();
+            Assert.Equal(new[] { 4, 1, 1, 2, 0 }, Write(book, again, EDRMethod.KeepNewest));
+            Assert.Equal(new[] { 4, 0, 0, 4, 0 }, Write(book, again, EDRMethod.DoNotImport));
+            Assert.Equal(new[] { 4, 4, 0, 0, 0 }, Write(book, again, EDRMethod.TransferAll));
+            string text = m_session.CreateCardDavReader(book, Auth()).ReadContacts().GetVCardsAsText();
             Assert.Equal(8, Regex(text, "BEGIN:VCARD"));
             Assert.Equal(2, Regex(text, "REV:20240101T000000Z"));
         }
@@ -205,16 +223,15 @@ namespace vCardWizard.Tests
         [Fact]
         public void AbortFromWaitCallback_ThrowsRequestAborted()
         {
-            DavAuth auth = Login("abort", "secret");
-            NewBook(auth, out string home);
-            CardDavWriter writer = m_session.CreateCardDavWriter(m_server.URL, auth);
+            string book = NewBook("abort");
+            CardDavWriter writer = m_session.CreateCardDavWriter(book, Auth());
             Progress progress = new Progress();
             progress.OnWait = () => { if (progress.Begin >= 0) writer.Abort(); };
             COMException ex = Assert.Throws<COMException>(() => writer.WriteContactsEx(Encoding.UTF8.GetBytes(Cards(3)), null, EDRMethod.TransferAll, null, null, true, progress));
             Assert.Equal(E_ABORT, ex.ErrorCode);
             Assert.Null(progress.End);
 
-            CardDavReader reader = m_session.CreateCardDavReader(m_server.URL, auth);
+            CardDavReader reader = m_session.CreateCardDavReader(book, Auth());
             Progress readProgress = new Progress { OnWait = () => reader.Abort() };
             ex = Assert.Throws<COMException>(() => reader.ReadContacts(readProgress));
             Assert.Equal(E_ABORT, ex.ErrorCode);
