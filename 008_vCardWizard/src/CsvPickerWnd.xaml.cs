@@ -22,13 +22,15 @@ namespace vCardWizard
 		private System.Windows.Threading.DispatcherTimer m_tmrOnEnter;
 
 		#region construction/destruction
-		public CsvPickerWnd() {
+		public CsvPickerWnd() : this(source => new CsvPickerVM(source)) { }
+
+		/// <summary> XlsPickerWnd lists Excel files in this window with its own VM. </summary>
+		internal CsvPickerWnd(Func<CollectionViewSource, CsvPickerVM> createVM) {
 			InitializeComponent();
 			AdustWindowSizeToFitScreenWorkArea();
-			DataContext = new CsvPickerVM((CollectionViewSource)Resources["LVSource"]) {
-				Close = Close,
-				OkAction = Ok,
-			};
+			DataContext = createVM((CollectionViewSource)Resources["LVSource"]);
+			VM.Close = Close;
+			VM.OkAction = Ok;
 
 			Closing += VM.OnWindowClosing;
 

@@ -186,6 +186,8 @@ namespace vCardWizard
 
         public string TEXT_LBL_ENCODING         { get { return GetTEXT("LID_LBL_ENCODING"); } }
         public string TEXT_LBL_ENCODING_DESC    { get { return GetTEXT("LID_LBL_ENCODING_DESC"); } }
+        public string TEXT_CHK_SAVE_HEADERS     { get { return GetTEXT("LID_CHK_SAVE_HEADERS"); } }
+        public string TEXT_CHK_SAVE_TO_SINGLE_FILE { get { return GetTEXT("LID_CHK_SAVE_TO_SINGLE_FILE"); } }
 
         public string TEXT_BTN_HELP             { get { return GetTEXT("LID_BTN_HELP"); } }
         public string TEXT_BTN_OK               { get { return GetTEXT("LID_BTN_OK"); } }

@@ -14,17 +14,17 @@ using CardConverter4Team;
 
 namespace vCardWizard.Services
 {
-  class WizardServiceFiles : WizardService, ICardConverterProgress
+  class WizardServiceVcf : WizardService, ICardConverterProgress
   {
-    private const string MODULENAME = "WizardServiceFiles";
+    private const string MODULENAME = "WizardServiceVcf";
 
     private string[] m_arDstFilenames;
     private string m_sDstBaseName;
-    private PickFilesItem[] m_arSrcPickFiles;
+    private VcfPickerItem[] m_arSrcPickFiles;
     ECardVersion m_nImportVersion = ECardVersion.v3;
-    CardEncoding m_oImportEncoding = CardEncoding.UTF8;
+    TextEncoding m_oImportEncoding = TextEncoding.UTF8;
 
-    internal WizardServiceFiles()
+    internal WizardServiceVcf()
     {
       IsLogged = true;
       // Saving to one file is the default only when Globals.Lib4Team.GetRest() returns 0.
@@ -32,7 +32,7 @@ namespace vCardWizard.Services
     }
 
     public string[] SrcFiles { get { return GetSrcFiles(); } }
-    public PickFilesItem[] SrcPickFiles { get { return m_arSrcPickFiles; } set { m_arSrcPickFiles = value; } }
+    public VcfPickerItem[] SrcPickerFiles { get { return m_arSrcPickFiles; } set { m_arSrcPickFiles = value; } }
     public string DstDir { get; set; }
     public bool SaveToSingleFile { get; set; }
     public string SingleFileBaseName { get; set; }
@@ -41,7 +41,7 @@ namespace vCardWizard.Services
     /// Divides the version's enum value by ten, so a value of 30 is passed to the converter as 3.0.
     /// </summary>
     public double ImportVersionAsDouble { get { return ((double)this.ImportVersion) / 10.0; } }
-    public CardEncoding ImportEncoding { get { return m_oImportEncoding; } set { m_oImportEncoding = value; } }
+    public TextEncoding ImportEncoding { get { return m_oImportEncoding; } set { m_oImportEncoding = value; } }
     public string[] DstFilenames { get { return m_arDstFilenames; } protected set { m_arDstFilenames = value; } }
     public string DstBaseName
     {
@@ -62,7 +62,7 @@ namespace vCardWizard.Services
 
       if (m_arSrcPickFiles == null || m_arSrcPickFiles.GetLength(0) == 0)
         return null;
-      foreach (PickFilesItem data in m_arSrcPickFiles)
+      foreach (VcfPickerItem data in m_arSrcPickFiles)
       {
         if ( data.IsChecked )
           i++;
@@ -71,7 +71,7 @@ namespace vCardWizard.Services
         return null;
       arResult = new string[i];
       j = 0;
-      foreach (PickFilesItem data in m_arSrcPickFiles)
+      foreach (VcfPickerItem data in m_arSrcPickFiles)
       {
         if (data.IsChecked)
         {
@@ -84,7 +84,15 @@ namespace vCardWizard.Services
 
     public string SrcFilesToString(string sDelimitor = "\n", bool bRemoveCommonDir = true, int cMaxFiles = 0, int cMaxLen = 0)
     {
-      string[] arSrcFiles = GetSrcFiles();
+      return FilesToString(GetSrcFiles(), sDelimitor, bRemoveCommonDir, cMaxFiles, cMaxLen);
+    }
+
+    /// <summary>
+    /// The files as one text for captions and tooltips (the CSV and Excel services list theirs the
+    /// same way).
+    /// </summary>
+    internal static string FilesToString(string[] arSrcFiles, string sDelimitor, bool bRemoveCommonDir, int cMaxFiles, int cMaxLen)
+    {
       int iSrc = arSrcFiles == null ? 0 : arSrcFiles.GetLength(0);
       string sResult = "";
       int cBegin = 0;
@@ -125,7 +133,7 @@ namespace vCardWizard.Services
         {
           if (sFile.Length <= cBegin)
           {
-            Globals.Log.Assert(false, "WizardServiceFiles.SrcFilesToString", "121");
+            Globals.Log.Assert(false, "WizardServiceVcf.SrcFilesToString", "121");
           }
           else
           {
@@ -153,10 +161,19 @@ namespace vCardWizard.Services
 
 
 
-    protected override bool ShowLogin(ELoginFlags eFlags)
+    protected override bool LoginExec(object oWnd, ELoginFlags eFlags)
     {
       // Files need no sign-in, so login always succeeds.
       return true;
+    }
+
+    protected override void LogoutExec()
+    {
+    }
+
+    protected override void ClearSelection()
+    {
+      m_arSrcPickFiles = null;
     }
 
 
@@ -181,7 +198,7 @@ namespace vCardWizard.Services
       case EProgressState.Exporting:
         if (m_oExporting == null || m_oExporting.Stats == null)
         {
-          Globals.Log.Assert(false, "WizardServiceFiles.ICardConverterProgress.OnCardConverterProgress", "452");
+          Globals.Log.Assert(false, "WizardServiceVcf.ICardConverterProgress.OnCardConverterProgress", "452");
         }
         else
         {
@@ -202,7 +219,7 @@ namespace vCardWizard.Services
         fProgress = ((double)iContact / (double)cContacts);
         break;
       default:
-        Globals.Log.Assert(false, "WizardServiceFiles.ICardConverterProgress.OnCardConverterProgress", "ProgressState");
+        Globals.Log.Assert(false, "WizardServiceVcf.ICardConverterProgress.OnCardConverterProgress", "ProgressState");
         break;
       }
       if (m_onProgress != null)
@@ -227,7 +244,7 @@ namespace vCardWizard.Services
     /// so the result can pass cMaxCards; a converter failure is logged and the count so far is
     /// returned.
     /// </summary>
-    public int CountCardsToExport(int cMaxCards)
+    public override int CountCardsToExport(int cMaxCards)
     {
       int cSelected = 0;
 
@@ -260,16 +277,17 @@ namespace vCardWizard.Services
         }
         catch (Exception e)
         {
-          Globals.Log.Error("WizardServiceFiles.CountCardsToExport", e);
+          Globals.Log.Error("WizardServiceVcf.CountCardsToExport", e);
         }
       }
 
       return cSelected;
     }
 
-    protected override string[] ExportCards_GetStoreIDs()
+    public override string[] GetStoreIDs(out string[] arDisplayNames)
     {
-      return GetSrcFiles();
+      arDisplayNames = GetSrcFiles();
+      return arDisplayNames;
     }
 
     int m_cExportFiles;
@@ -281,7 +299,7 @@ namespace vCardWizard.Services
     /// when at least one file loaded without an exception. A negative cMaxContacts means no limit;
     /// otherwise it is a budget shared across the files.
     /// </summary>
-    protected override bool ExportCards_Run(string[] arStoreIDs, ECardVersion eVersion, CardEncoding oEncoding, int cMaxContacts)
+    protected override bool ExportCards_Run(string[] arStoreIDs, ECardVersion eVersion, TextEncoding oEncoding, int cMaxContacts)
     {
       int cSaved = 0;
       bool bSkipEmpty = false;
@@ -289,13 +307,13 @@ namespace vCardWizard.Services
 
       if (SrcFiles == null || SrcFiles.GetLength(0) == 0)
       {
-        Globals.Log.Assert(false, "WizardServiceFiles.ExportCards_Run", "0");
+        Globals.Log.Assert(false, "WizardServiceVcf.ExportCards_Run", "0");
         this.ExportedCardsEx.Stores.Clear();
         return false;
       }
       if ( this.ProgressState != EProgressState.None )
       {
-        Globals.Log.Assert(false, "WizardServiceFiles.ExportCards_Run", "ProgressState == EProgressState.None");
+        Globals.Log.Assert(false, "WizardServiceVcf.ExportCards_Run", "ProgressState == EProgressState.None");
       }
 
       ProgressState = EProgressState.Exporting;
@@ -339,7 +357,7 @@ namespace vCardWizard.Services
               cMaxContacts = 0;
           }
 
-          m_oExporting.SetSelected(arLoadedCards);
+          m_oExporting.SetSelected(arLoadedCards, null);
           // Skipped and error counts were set by the progress callback during loading, so Selected
           // totals all cards seen in the file.
           m_oExporting.Stats.Selected = iLoadedCards + m_oExporting.Stats.Errors + m_oExporting.Stats.Skipped;
@@ -352,7 +370,7 @@ namespace vCardWizard.Services
         }
         catch (Exception x)
         {
-          Globals.Log.Error("WizardServiceFiles.ExportCards_Run", x);
+          Globals.Log.Error("WizardServiceVcf.ExportCards_Run", x);
           if (m_oExporting != null)
           {
             m_oExporting.Stats.Exported = 0;
@@ -378,29 +396,30 @@ namespace vCardWizard.Services
     /// and the imported, skipped and error counts. Returns false when the folder or the buffer is
     /// missing or the save throws.
     /// </summary>
-    public override bool ImportCards(byte[] arCards, EDuplicateResolution eDR)
+    public override bool ImportCards(byte[] arCards, EDuplicateResolution eDR, int cStatsSelected)
     {
       int cImported = 0;
       int cSkipped = 0;
       int cError = 0;
 
       ImportStats.Clear();
+      ImportStats.Selected = cStatsSelected;
       m_arDstFilenames = null;
 
       if (string.IsNullOrEmpty(DstDir))
       {
-        Globals.Log.Assert(false, "WizardServiceFiles.ImportCards", "0");
+        Globals.Log.Assert(false, "WizardServiceVcf.ImportCards", "0");
         return false;
       }
       if (arCards == null || arCards.GetLength(0) == 0)
       {
-        Globals.Log.Assert(false, "WizardServiceFiles.ImportCards", "1");
+        Globals.Log.Assert(false, "WizardServiceVcf.ImportCards", "1");
         return false;
       }
 
       if ( this.ProgressState != EProgressState.None )
       {
-        Globals.Log.Assert(false, "WizardServiceFiles.ImportCards", "ProgressState == EProgressState.None");
+        Globals.Log.Assert(false, "WizardServiceVcf.ImportCards", "ProgressState == EProgressState.None");
       }
 
       try
@@ -435,7 +454,7 @@ namespace vCardWizard.Services
       }
       catch (Exception x)
       {
-        Globals.Log.Error("WizardServiceFiles.ImportCards", x);
+        Globals.Log.Error("WizardServiceVcf.ImportCards", x);
         // After a failure, every selected card that was not imported or skipped counts as an
         // error.
         ImportStats.Errors = ImportStats.Selected - ImportStats.Imported - ImportStats.Skipped;
