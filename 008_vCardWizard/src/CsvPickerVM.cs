@@ -19,12 +19,6 @@ using MVVM.ViewModels;
 
 namespace vCardWizard
 {
-	public class CsvPickerFile
-	{
-		public string FilePath;
-		public bool IsChecked;
-	}
-
 	public class CsvPickerFileVM : ViewModel
 	{
 		private bool m_bChecked;

@@ -14,12 +14,6 @@ using Microsoft.Win32;
 
 namespace vCardWizard
 {
-    public class VcfPickerItem
-    {
-        public string FilePath;
-        public bool IsChecked;
-    }
-
     public class VcfPickerItemVM : ViewModel
     {
         public event Action CheckedStateChanged;

@@ -11,6 +11,7 @@ using System.IO;
 using System;
 using System.Collections.Generic;
 using CardConverter4Team;
+using vCardWizard.Extensions;
 
 namespace vCardWizard.Services
 {

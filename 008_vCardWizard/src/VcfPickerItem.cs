@@ -1,0 +1,8 @@
+namespace vCardWizard
+{
+    public class VcfPickerItem
+    {
+        public string FilePath;
+        public bool IsChecked;
+    }
+}
