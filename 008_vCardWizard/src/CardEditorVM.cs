@@ -275,6 +275,7 @@ namespace vCardWizard
 				con = null;
 
 				m_arSrcFiles = arFiles;
+				SaveEnabled = !IsReadOnly && arFiles.Length == 1;
 
 				GotoContact(0, true);
 
@@ -342,6 +343,40 @@ namespace vCardWizard
 		{
 			bool cancel;
 			SaveAs2(out cancel);
+		}
+
+		/// <summary>
+		/// Writes the contacts back to the file they were loaded from, with the save settings; only
+		/// one loaded file can be written back (SaveEnabled).
+		/// </summary>
+		private void Save(object o)
+		{
+			try
+			{
+				if (!IsContacts || !SaveEnabled)
+				{
+					return;
+				}
+
+				if (Globals.Lib4Team.GetRest() != 0)
+				{
+					new FreeLimitsWnd(EFreeLimitsWnd.CardEditor) { Owner = CardEditorWnd.Instance }.ShowDialog();
+					if (Globals.Lib4Team.GetRest() != 0)
+					{
+						return;
+					}
+				}
+
+				if (Save(m_arSrcFiles[0], true))
+				{
+					m_contacts.ClearDirty();
+					OnPropertyChanged("CancelText");
+				}
+			}
+			catch (Exception ex)
+			{
+				Globals.Log.Error("CardEditorVM.Save", ex);
+			}
 		}
 
 		private void SaveAs2(out bool cancel)
@@ -2877,7 +2912,7 @@ namespace vCardWizard
 			{
 				if (Globals.Lib4Team.GetRest() != 0)
 				{
-					System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(new System.Action(() =>
+					System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Action(() =>
 						{
 							new FreeLimitsWnd(EFreeLimitsWnd.CardEditor) { Owner = CardEditorWnd.Instance }.ShowDialog();
 						}));
@@ -3075,7 +3110,9 @@ namespace vCardWizard
 			EPropsFilter.HideEmpties :
 			EPropsFilter.None;
 
-		private CollectionViewSource PropsSource;
+		// Held as object, so that the view model's type also loads where PresentationFramework is missing.
+		private object m_oPropsSource;
+		private CollectionViewSource PropsSource { get { return (CollectionViewSource)m_oPropsSource; } set { m_oPropsSource = value; } }
 		private ObservableCollection<CPropVM> m_propsAll;
 		private ObservableCollection<CPropVM> m_propsFiltered;
 		private CardEditorFlags m_eFlags;
