@@ -447,7 +447,6 @@ namespace CardDav4Team
         {
             return string.IsNullOrEmpty(m_sAccessToken) && string.IsNullOrEmpty(m_sRefreshToken);
         }
-
     }
 
 }

@@ -25,7 +25,6 @@ namespace CardDav4Team
 		{
 			return bMultiLine ? DisplayName + "\r\n" + URL + (string.IsNullOrEmpty(m_sDescription) ? "" : "\r\n" + m_sDescription) : DisplayName + " <" + URL + ">";
 		}
-
 	}
 
 	/// <summary>The address books QueryAddressBooks finds under a home set.</summary>

@@ -389,6 +389,5 @@ namespace CardDav4Team
 		{
 			MultiQueryTest(AddressBook, Filename, MaxRequests, out StatsAdded, out StatsAddErrors, bModifyTest, out StatsModified, out StatsModifyErrors, bDeleteTest, out StatsDeleted, out StatsDeleteErrors);
 		}
-
 	}
 }

@@ -38,6 +38,5 @@ namespace CardDav4Team
 		{
 			return Encoding.GetEncoding(nCodePage).GetString(m_arVCard ?? new byte[0]);
 		}
-
 	}
 }

@@ -46,6 +46,5 @@ namespace CardDav4Team
 			}
 			return sb.ToString();
 		}
-
 	}
 }

@@ -26,6 +26,5 @@ namespace CardDav4Team
 			string name = Uri.UnescapeDataString(segments[segments.Length - 1]);
 			return EnsureExt && !name.EndsWith(".vcf", StringComparison.OrdinalIgnoreCase) ? name + ".vcf" : name;
 		}
-
 	}
 }

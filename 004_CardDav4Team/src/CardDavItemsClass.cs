@@ -20,6 +20,5 @@ namespace CardDav4Team
 		{
 			return m_items.ConvertAll(item => item.URL).ToArray();
 		}
-
 	}
 }

@@ -105,6 +105,5 @@ namespace CardDav4Team
 		{
 			m_dav.Abort();
 		}
-
 	}
 }

@@ -131,6 +131,5 @@ namespace CardDav4Team
 		{
 			m_dav.Abort();
 		}
-
 	}
 }

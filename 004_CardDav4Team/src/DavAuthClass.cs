@@ -45,6 +45,5 @@ namespace CardDav4Team
 		{
 			return Settings.Load(m_session, bsRegPath, bsRegName) != null;
 		}
-
 	}
 }

@@ -416,7 +416,6 @@ namespace CardDav4Team
         {
             return (hr & unchecked((int)0xFFFF0000)) == unchecked((int)0x80190000) ? hr & 0xFFFF : 0;
         }
-
     }
 
     public enum __MIDL___MIDL_itf_CardDav4Team_0000_0000_0001
