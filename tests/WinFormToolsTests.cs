@@ -7,6 +7,8 @@ using Xunit;
 
 namespace vCardWizard.Tests
 {
+    // shares Application.OpenForms with the ZallaVo dialog tests, so they must not run side by side
+    [Collection("ZallaVo")]
     public class WinFormToolsTests
     {
         static bool WaitFor(Func<bool> cond, int ms = 10000)
