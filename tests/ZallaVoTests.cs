@@ -10,6 +10,10 @@ using ZallaVo;
 
 namespace vCardWizard.Tests
 {
+    /// <summary>The picker runs a modal loop over Application.OpenForms: no other test runs meanwhile.</summary>
+    [CollectionDefinition("ZallaVo", DisableParallelization = true)]
+    public class ZallaVoCollection { }
+
     /// <summary>ZallaVo sessions against a mailbox of the Exchange stand-in's local store.</summary>
     [Collection("ZallaVo")]
     public class ZallaVoTests : IDisposable
@@ -86,6 +90,17 @@ namespace vCardWizard.Tests
             Assert.Equal(Session.ELoggedMode.Logged, s.LoggedMode);
             Assert.Equal("Contacts", s.ContactsFolderDisplayName);
             Assert.StartsWith("1.10.", s.ContactsFolderID);
+
+            // OAuth2 (Microsoft 365): the account is read back from a test post, which is then removed.
+            string m365 = Path.Combine(m_store, "outlook.office365.com", "bob");
+            Directory.CreateDirectory(m365);
+            File.WriteAllText(Path.Combine(m365, "account.txt"), "token=t0k\nemail=bob@m365.test\nname=Bob\n");
+            Session o = m_lib.CreateSession();
+            o.Credentials.eType = SessionCredentials.EType.OAuth2;
+            o.Credentials.OAuth2Token = "t0k";
+            Assert.True(o.Login(null).OK);
+            Assert.Equal("bob@m365.test", o.Credentials.OAuth2AccountDisplayName);
+            Assert.DoesNotContain("<item", File.ReadAllText(Path.Combine(m365, "mailbox.xml")));
         }
 
         [Fact]
@@ -158,7 +173,7 @@ namespace vCardWizard.Tests
             EventHandler idle = (o, e) =>
             {
                 foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-                    if (f.Visible && step(f))
+                    if ((f.Name == "FormPickFolder" || f.Name == "FormNewFolder") && f.Visible && step(f))
                         return;
             };
             Application.Idle += idle;
