@@ -154,6 +154,19 @@ namespace vCardWizard.Tests
         }
 
         [Fact]
+        public void CsvSourceCountsAFileItCannotReadAsAnErrorAndReadsTheOthers()
+        {
+            TwoFiles();
+            var csv = new WizardServiceCsv { DstDir = Dir("csv") };
+            Assert.True(csv.ImportCards(Export(VcfSource(Path.Combine(m_sDir, "b.vcf"))), EDuplicateResolution.Default, 2));
+            string sEmpty = Write("empty.csv", "");
+            var src = new WizardServiceCsv { SrcPickerFiles = new[] { sEmpty, csv.DstFilenames[0] }.Select(f => new CsvPickerFile { FilePath = f, IsChecked = true }).ToArray() };
+            Assert.Equal(2, CountCards(Encoding.UTF8.GetString(Export(src))));
+            Assert.Equal(1, src.ExportStats.Errors);
+            Assert.Equal(WizardService.EFatalError.IOError, src.ExportStats.FatalErrors);
+        }
+
+        [Fact]
         public void PickerRefusesAFileThatIsNoVCard()
         {
             string sCsv = Write("contacts.vcf", "First Name,Last Name\r\nAnna,Novak\r\n");
