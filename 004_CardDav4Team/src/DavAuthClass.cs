@@ -17,6 +17,10 @@ namespace CardDav4Team
 		internal string m_sUser;
 		internal string m_sPassword;
 
+		/// <summary>The account and its password, as the caller's sign-in window takes them.</summary>
+		public virtual string UserName { get { return m_sUser; } set { m_sUser = value; } }
+		public virtual string Password { get { return m_sPassword; } set { m_sPassword = value; } }
+
 		[DispId(1)]
 		public virtual void Clear()
 		{

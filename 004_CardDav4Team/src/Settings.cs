@@ -12,13 +12,14 @@ using Microsoft.Win32;
 
 namespace CardDav4Team
 {
-	internal static class Settings
+	public static class Settings
 	{
-		internal const string GoogleAuthURL = "GoogleAuthURL";
-		internal const string GoogleTokenURL = "GoogleTokenURL";
-		internal const string GoogleCardDavURL = "GoogleCardDavURL";
+		public const string GoogleAuthURL = "GoogleAuthURL";
+		public const string GoogleTokenURL = "GoogleTokenURL";
+		public const string GoogleCardDavURL = "GoogleCardDavURL";
+		public const string CloudURL = "CloudURL";
 
-		internal static string Get(string name)
+		public static string Get(string name)
 		{
 			try
 			{
@@ -35,6 +36,7 @@ namespace CardDav4Team
 			{
 				case GoogleAuthURL: return "https://accounts.google.com/o/oauth2/v2/auth";
 				case GoogleTokenURL: return "https://oauth2.googleapis.com/token";
+				case CloudURL: return "https://contacts.icloud.com";
 				default: return "https://www.googleapis.com/.well-known/carddav";
 			}
 		}

@@ -9,8 +9,6 @@ using System.Net;
 using CardDav4Team;
 using MVVM;
 using MVVM.Commands;
-using MVVM.Conversion;
-using MVVM.Validation;
 
 namespace vCardWizard
 {
@@ -105,7 +103,7 @@ namespace vCardWizard
                 return;
             }
 
-            if (!Globals.ShellExec(m_auth.GetRequestURL2((EGoogleOAuth2Scope.scope_userinfo_email), m_sLocalHost), null))
+            if (!Globals.ShellExec(m_auth.GetRequestURL2((EGoogleOAuth2Scope.goasCardDAV | EGoogleOAuth2Scope.scope_userinfo_email), m_sLocalHost), null))
             {
                 SetState(EProgressState.ErrorShellExec, true);
                 Done();

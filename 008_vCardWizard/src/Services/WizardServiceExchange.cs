@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 
 using ZallaVo;
+using Team.Net;
 using vCardWizard.Extensions;
 
 namespace vCardWizard.Services

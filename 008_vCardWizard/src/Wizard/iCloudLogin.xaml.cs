@@ -1,5 +1,6 @@
 /*
- * Code-behind for a login window that only loads its XAML layout.
+ * Code-behind for the iCloud sign-in window: the account (LoginName) and its password
+ * (ctlPassword); OK closes it with a true result once both are filled in.
  */
 using System.Windows;
 
@@ -13,6 +14,13 @@ namespace vCardWizard.Wizard
     public iCloudLogin()
     {
       InitializeComponent();
+    }
+
+    private void OnOK(object sender, RoutedEventArgs e)
+    {
+      if (LoginName.Text.Trim().Length == 0 || ctlPassword.Password.Length == 0)
+        return;
+      DialogResult = true;
     }
   }
 }

@@ -1,0 +1,245 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using CardDav4Team;
+using JaldaRel.IO;
+using Microsoft.Win32;
+using vCardWizard.Factories;
+using vCardWizard.Services;
+using Xunit;
+
+namespace vCardWizard.Tests
+{
+    /// <summary> The iCloud and Google services as the factory makes them, against radicale and the Google token stand-in. </summary>
+    [Collection("CardDav4Team settings")]
+    public class WizardCloudTests : IClassFixture<RadicaleFixture>, IDisposable
+    {
+        const string SETTINGS = @"Software\CardDav4Team";
+        readonly RadicaleFixture m_server;
+
+        static WizardCloudTests()
+        {
+            Globals.Log = Globals.Log ?? Log.CreateDummyLog();
+            if (Globals.Lang == null)
+            {
+                var lang = new LangEx(Globals.Log);
+                lang.Init(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "vCardWizard.EN.lng"), "vCardWizard");
+                Globals.Lang = lang;
+            }
+            Globals.Options = new OptionsEx(null, "vCardWizardTests", "Cloud");
+        }
+
+        public WizardCloudTests(RadicaleFixture server)
+        {
+            m_server = server;
+            Globals.MainThreadID = System.Threading.Thread.CurrentThread.ManagedThreadId;
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(SETTINGS)) key.SetValue(Settings.CloudURL, server.URL);
+        }
+
+        public void Dispose()
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(SETTINGS)) key.DeleteValue(Settings.CloudURL, false);
+            Registry.CurrentUser.DeleteSubKeyTree(Globals.Options.RegPath, false);
+        }
+
+        static string Cards(int count, string rev = "20200101T000000Z", int first = 1)
+        {
+            return string.Concat(Enumerable.Range(first, count).Select(i => "BEGIN:VCARD\r\nVERSION:3.0\r\nN:Person" + i + ";Test;;;\r\nFN:Test Person" + i
+                + "\r\nREV:" + rev + "\r\nEND:VCARD\r\n"));
+        }
+
+        static int Count(byte[] cards) { return cards == null ? 0 : Encoding.UTF8.GetString(cards).Split(new[] { "BEGIN:VCARD" }, StringSplitOptions.None).Length - 1; }
+
+        /// <summary> An address book for the user, and the user saved as the iCloud login. </summary>
+        WizardService Cloud(string user, string password = "secret")
+        {
+            var auth = (DavAuthClass)Globals.CardDav.CreateDavAuth();
+            auth.UserName = user;
+            auth.Password = "secret";
+            NewBook(auth);
+            auth.Password = password;
+            auth.RegSave(Globals.Options.RegPath, WizardServiceCloud.REG_LOGIN);
+            WizardService service = WizardServiceFactory.Construct(EWizardService.iCloud);
+            Assert.True(service.Login(ELoginFlags.NoLoginIfItSaved));
+            Assert.Equal(user, service.LoginName);
+            return service;
+        }
+
+        void NewBook(DavAuth auth)
+        {
+            CardDav dav = Globals.CardDav.CreateCardDav(m_server.URL, auth, null);
+            dav.QueryPrincipalURLs(out string principal, out string current, out string redirected);
+            dav.QueryAddressBookHomeSetURL(principal, out string home);
+            dav.QueryAddAddressBook(home + "contacts/", "Contacts", "Test book");
+        }
+
+        static int[] Import(WizardService service, string cards, EDuplicateResolution eDR)
+        {
+            Assert.True(service.ImportCards(Encoding.UTF8.GetBytes(cards), eDR, Count(Encoding.UTF8.GetBytes(cards))));
+            var stats = service.ImportStats;
+            return new[] { stats.Selected, stats.Imported, stats.Skipped, stats.SkippedDups, stats.Errors };
+        }
+
+        class Progress : WizardService.IProgress
+        {
+            public bool Started, Cancel;
+            public bool IsCancelling() { return Cancel && Started; }
+            public void OnProgress(WizardService service, double dblProgress) { Started = true; }
+        }
+
+        [Fact]
+        public void Cloud_ImportWithEachDuplicateResolution_ThenExportAll_LogoutForgetsLogin()
+        {
+            WizardService service = Cloud("dr");
+            Assert.Equal(new[] { 3, 3, 0, 0, 0 }, Import(service, Cards(3), EDuplicateResolution.TransferAll));
+            // card 1 newer than the server copy, cards 2 and 3 older, card 4 new
+            string again = Cards(1, "20240101T000000Z") + Cards(2, "20190101T000000Z", 2) + Cards(1, first: 4);
+            Assert.Equal(new[] { 4, 2, 2, 2, 0 }, Import(service, again, EDuplicateResolution.KeepNewest));
+            Assert.Equal(new[] { 4, 0, 4, 4, 0 }, Import(service, again, EDuplicateResolution.DoNotImport));
+            Assert.Equal(new[] { 4, 4, 0, 0, 0 }, Import(service, again, EDuplicateResolution.TransferAll));
+
+            Assert.True(service.ExportCards(WizardService.EExportMode.Normal, -1));
+            Assert.Equal(8, service.ExportStats.Exported);
+            Assert.Equal(8, Count(service.ExportedCards.GetSelectedCards()));
+
+            service.Logout();
+            Assert.False(WizardServiceFactory.Construct(EWizardService.iCloud).Login(ELoginFlags.NoLoginIfItSaved));
+        }
+
+        [Fact]
+        public void Cloud_WrongPassword_EndsUnAuthorized()
+        {
+            WizardService service = Cloud("auth", "wrong");
+            Assert.False(service.ExportCards(WizardService.EExportMode.Normal, -1));
+            Assert.Equal(WizardService.EFatalError.UnAuthorized, service.ExportStats.FatalErrors);
+            Assert.False(service.ImportCards(Encoding.UTF8.GetBytes(Cards(2)), EDuplicateResolution.TransferAll, 2));
+            Assert.Equal(WizardService.EFatalError.UnAuthorized, service.ImportStats.FatalErrors);
+            Assert.Equal(2, service.ImportStats.Errors);
+        }
+
+        [Fact]
+        public void Cloud_CancelDuringTransfer_EndsCancelled()
+        {
+            WizardService service = Cloud("abort");
+            service.OnProgress = new Progress { Cancel = true };
+            Assert.False(service.ImportCards(Encoding.UTF8.GetBytes(Cards(3)), EDuplicateResolution.TransferAll, 3));
+            Assert.Equal(3, service.ImportStats.Skipped);
+            Assert.Equal(WizardService.EFatalError.None, service.ImportStats.FatalErrors);
+
+            service.OnProgress = null;
+            Assert.True(service.ExportCards(WizardService.EExportMode.Normal, -1));
+            Assert.Equal(0, service.ExportStats.Exported);
+        }
+
+        [Fact]
+        public void Google_CodeExchangeWithStandIn_ThenWriteAndReadWithBearerToken()
+        {
+            var basic = (DavAuthClass)Globals.CardDav.CreateDavAuth();
+            basic.UserName = "books";
+            basic.Password = "secret";
+            NewBook(basic);
+            using (var google = new GoogleOAuth.TokenEndpoint("client-1", "secret-1"))
+            using (var carddav = new BearerProxy(m_server.URL, google, "books:secret"))
+            using (RegistryKey settings = Registry.CurrentUser.CreateSubKey(SETTINGS))
+            {
+                settings.SetValue(Settings.GoogleAuthURL, google.AuthURL);
+                settings.SetValue(Settings.GoogleTokenURL, google.TokenURL);
+                settings.SetValue(Settings.GoogleCardDavURL, carddav.URL);
+                Globals.Options.WriteStringOptionCU("Google.ClientID", "client-1");
+                Globals.Options.WriteStringOptionCU("Google.ClientSecret", "secret-1");
+                try
+                {
+                    // the sign-in of GoogleLoginWnd: consent in the browser, the code back to the loopback address
+                    GoogleOAuth2Token token = Globals.CardDav.CreateDavAuthGoogle("client-1", "secret-1");
+                    const string redirect = "http://localhost:8765/vCardWizard/";
+                    string back = google.Authorize(token.GetRequestURL2(EGoogleOAuth2Scope.goasCardDAV | EGoogleOAuth2Scope.scope_userinfo_email, redirect));
+                    Assert.Contains("carddav", Uri.UnescapeDataString(back));
+                    token.QueryCreateEx(Uri.UnescapeDataString(back.Substring(back.IndexOf("code=") + 5).Split('&')[0]), redirect, null);
+                    token.QueryDisplayInfoFromCardDAV(null);
+                    token.RegSave(Globals.Options.RegPath, WizardServiceGoogle.REG_LOGIN);
+
+                    WizardService service = WizardServiceFactory.Construct(EWizardService.Google);
+                    Assert.True(service.Login(ELoginFlags.NoLoginIfItSaved));
+                    Assert.Equal("books", service.LoginName);
+                    Assert.Equal(new[] { 2, 2, 0, 0, 0 }, Import(service, Cards(2), EDuplicateResolution.TransferAll));
+                    Assert.True(service.ExportCards(WizardService.EExportMode.Normal, -1));
+                    Assert.Equal(2, Count(service.ExportedCards.GetSelectedCards()));
+                    Assert.Equal(3, google.AccessTokensIssued);   // the code, then a refresh before each transfer
+                }
+                finally
+                {
+                    settings.DeleteValue(Settings.GoogleAuthURL);
+                    settings.DeleteValue(Settings.GoogleTokenURL);
+                    settings.DeleteValue(Settings.GoogleCardDavURL);
+                }
+            }
+        }
+
+        /// <summary> Google's CardDAV server: requests with an access token of the stand-in go on to radicale as one user. </summary>
+        sealed class BearerProxy : IDisposable
+        {
+            readonly HttpListener m_listener = new HttpListener();
+            readonly string m_sTarget, m_sBasic;
+            readonly GoogleOAuth.TokenEndpoint m_google;
+            public readonly string URL;
+
+            public BearerProxy(string target, GoogleOAuth.TokenEndpoint google, string user)
+            {
+                m_sTarget = target.TrimEnd('/');
+                m_google = google;
+                m_sBasic = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user));
+                var free = new TcpListener(IPAddress.Loopback, 0);
+                free.Start();
+                URL = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
+                free.Stop();
+                m_listener.Prefixes.Add(URL);
+                m_listener.Start();
+                m_listener.BeginGetContext(OnRequest, null);
+            }
+
+            void OnRequest(IAsyncResult ar)
+            {
+                HttpListenerContext context;
+                try { context = m_listener.EndGetContext(ar); m_listener.BeginGetContext(OnRequest, null); }
+                catch (Exception) { return; }
+                string auth = context.Request.Headers["Authorization"] ?? "";
+                if (!auth.StartsWith("Bearer ") || !m_google.IsValidAccessToken(auth.Substring(7)))
+                {
+                    context.Response.StatusCode = 401;
+                    context.Response.Close();
+                    return;
+                }
+                var request = (HttpWebRequest)WebRequest.Create(m_sTarget + context.Request.RawUrl);
+                request.Method = context.Request.HttpMethod;
+                request.AllowAutoRedirect = false;
+                request.Host = context.Request.Url.Authority;
+                request.Headers["Authorization"] = m_sBasic;
+                foreach (string name in new[] { "Depth", "If-Match", "If-None-Match" })
+                    if (context.Request.Headers[name] != null) request.Headers[name] = context.Request.Headers[name];
+                byte[] body;
+                using (var ms = new MemoryStream()) { context.Request.InputStream.CopyTo(ms); body = ms.ToArray(); }
+                if (body.Length > 0 || context.Request.ContentType != null)
+                {
+                    request.ContentType = context.Request.ContentType;
+                    using (Stream s = request.GetRequestStream()) s.Write(body, 0, body.Length);
+                }
+                HttpWebResponse response;
+                try { response = (HttpWebResponse)request.GetResponse(); }
+                catch (WebException e) when (e.Response != null) { response = (HttpWebResponse)e.Response; }
+                using (response)
+                {
+                    context.Response.StatusCode = (int)response.StatusCode;
+                    foreach (string name in new[] { "ETag", "Location", "Content-Type" })
+                        if (response.Headers[name] != null) context.Response.Headers[name] = response.Headers[name];
+                    using (var ms = new MemoryStream()) { response.GetResponseStream().CopyTo(ms); context.Response.OutputStream.Write(ms.ToArray(), 0, (int)ms.Length); }
+                    context.Response.Close();
+                }
+            }
+
+            public void Dispose() { m_listener.Close(); }
+        }
+    }
+}
