@@ -7,14 +7,13 @@ using System.Text;
 using CardDav4Team;
 using JaldaRel.IO;
 using Microsoft.Win32;
-using vCardWizard.Factories;
 using vCardWizard.Services;
 using Xunit;
 
 namespace vCardWizard.Tests
 {
-    /// <summary> The iCloud and Google services as the factory makes them, against radicale and the Google token stand-in. </summary>
-    [Collection("CardDav4Team settings")]
+    /// <summary> The iCloud and Google services, against radicale and the Google token stand-in. </summary>
+    [Collection("CardDav")]
     public class WizardCloudTests : IClassFixture<RadicaleFixture>, IDisposable
     {
         const string SETTINGS = @"Software\CardDav4Team";
@@ -29,12 +28,12 @@ namespace vCardWizard.Tests
                 lang.Init(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "vCardWizard.EN.lng"), "vCardWizard");
                 Globals.Lang = lang;
             }
-            Globals.Options = new OptionsEx(null, "vCardWizardTests", "Cloud");
         }
 
         public WizardCloudTests(RadicaleFixture server)
         {
             m_server = server;
+            Globals.Options = new OptionsEx(null, "vCardWizardTests", "Cloud");
             Globals.MainThreadID = System.Threading.Thread.CurrentThread.ManagedThreadId;
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(SETTINGS)) key.SetValue(Settings.CloudURL, server.URL);
         }
@@ -62,7 +61,7 @@ namespace vCardWizard.Tests
             NewBook(auth);
             auth.Password = password;
             auth.RegSave(Globals.Options.RegPath, WizardServiceCloud.REG_LOGIN);
-            WizardService service = WizardServiceFactory.Construct(EWizardService.iCloud);
+            WizardService service = new WizardServiceCloud();
             Assert.True(service.Login(ELoginFlags.NoLoginIfItSaved));
             Assert.Equal(user, service.LoginName);
             return service;
@@ -106,7 +105,7 @@ namespace vCardWizard.Tests
             Assert.Equal(8, Count(service.ExportedCards.GetSelectedCards()));
 
             service.Logout();
-            Assert.False(WizardServiceFactory.Construct(EWizardService.iCloud).Login(ELoginFlags.NoLoginIfItSaved));
+            Assert.False(new WizardServiceCloud().Login(ELoginFlags.NoLoginIfItSaved));
         }
 
         [Fact]
@@ -161,7 +160,7 @@ namespace vCardWizard.Tests
                     token.QueryDisplayInfoFromCardDAV(null);
                     token.RegSave(Globals.Options.RegPath, WizardServiceGoogle.REG_LOGIN);
 
-                    WizardService service = WizardServiceFactory.Construct(EWizardService.Google);
+                    WizardService service = new WizardServiceGoogle();
                     Assert.True(service.Login(ELoginFlags.NoLoginIfItSaved));
                     Assert.Equal("books", service.LoginName);
                     Assert.Equal(new[] { 2, 2, 0, 0, 0 }, Import(service, Cards(2), EDuplicateResolution.TransferAll));

@@ -178,28 +178,6 @@ namespace vCardWizard.Extensions
                     throw new NotSupportedException();
             }
         }
-
-        /// <summary> Gets the corresponding <see cref="CardDav4Team.EDRMethod"/>. </summary>
-        /// <param name="eDR"> Current <see cref="EDuplicateResolution"/>. </param>
-        /// <returns> Returns the <see cref="CardDav4Team.EDRMethod"/> for the current <see cref="EDuplicateResolution"/>. </returns>
-        public static CardDav4Team.EDRMethod ToCardDavEnum(this EDuplicateResolution eDR)
-        {
-            // Same three-way mapping as ToCardRdoEnum, into CardDav4Team.EDRMethod.
-            switch (eDR)
-            {
-                case EDuplicateResolution.DoNotImport:
-                    return CardDav4Team.EDRMethod.DoNotImport;
-
-                case EDuplicateResolution.KeepNewest:
-                    return CardDav4Team.EDRMethod.KeepNewest;
-
-                case EDuplicateResolution.TransferAll:
-                    return CardDav4Team.EDRMethod.TransferAll;
-
-                default:
-                    throw new NotSupportedException();
-            }
-        }
     }
 
     /// <summary> Provides extensions for the List type. </summary>
