@@ -49,6 +49,5 @@ namespace CardDav4Team
 		{
 			return Settings.Load(m_session, bsRegPath, bsRegName) != null;
 		}
-
 	}
 }
