@@ -35,7 +35,6 @@ namespace vCardWizard.Tests
             m_server = server;
             Globals.Options = new OptionsEx(null, "vCardWizardTests", "Cloud");
             Globals.MainThreadID = System.Threading.Thread.CurrentThread.ManagedThreadId;
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(SETTINGS)) key.SetValue(Settings.CloudURL, server.URL);
         }
 
         public void Dispose()
@@ -52,27 +51,30 @@ namespace vCardWizard.Tests
 
         static int Count(byte[] cards) { return cards == null ? 0 : Encoding.UTF8.GetString(cards).Split(new[] { "BEGIN:VCARD" }, StringSplitOptions.None).Length - 1; }
 
-        /// <summary> An address book for the user, and the user saved as the iCloud login. </summary>
-        WizardService Cloud(string user, string password = "secret")
+        /// <summary> A new address book as the iCloud server, and the account saved as the iCloud login. </summary>
+        WizardService Cloud(string book, string password = "secret")
         {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(SETTINGS)) key.SetValue(Settings.CloudURL, NewBook(book));
             var auth = (DavAuthClass)Globals.CardDav.CreateDavAuth();
-            auth.UserName = user;
-            auth.Password = "secret";
-            NewBook(auth);
+            auth.UserName = "alice";
             auth.Password = password;
             auth.RegSave(Globals.Options.RegPath, WizardServiceCloud.REG_LOGIN);
             WizardService service = new WizardServiceCloud();
             Assert.True(service.Login(ELoginFlags.NoLoginIfItSaved));
-            Assert.Equal(user, service.LoginName);
+            Assert.Equal("alice", service.LoginName);
             return service;
         }
 
-        void NewBook(DavAuth auth)
+        /// <summary> A new address book of the fixture's user; its URL. </summary>
+        string NewBook(string name)
         {
-            CardDav dav = Globals.CardDav.CreateCardDav(m_server.URL, auth, null);
+            DavAuth auth = m_server.Session.CreateDavAuth();
+            auth.RegLoad(RadicaleFixture.REG_PATH, "alice");
+            CardDav dav = m_server.Session.CreateCardDav(m_server.URL, auth, null);
             dav.QueryPrincipalURLs(out string principal, out string current, out string redirected);
             dav.QueryAddressBookHomeSetURL(principal, out string home);
-            dav.QueryAddAddressBook(home + "contacts/", "Contacts", "Test book");
+            dav.QueryAddAddressBook(home + name + "/", name, "Test book");
+            return home + name + "/";
         }
 
         static int[] Import(WizardService service, string cards, EDuplicateResolution eDR)
@@ -136,17 +138,14 @@ namespace vCardWizard.Tests
         [Fact]
         public void Google_CodeExchangeWithStandIn_ThenWriteAndReadWithBearerToken()
         {
-            var basic = (DavAuthClass)Globals.CardDav.CreateDavAuth();
-            basic.UserName = "books";
-            basic.Password = "secret";
-            NewBook(basic);
+            string book = NewBook("google");
             using (var google = new GoogleOAuth.TokenEndpoint("client-1", "secret-1"))
-            using (var carddav = new BearerProxy(m_server.URL, google, "books:secret"))
+            using (var carddav = new BearerProxy(m_server.URL, google, "alice:secret"))
             using (RegistryKey settings = Registry.CurrentUser.CreateSubKey(SETTINGS))
             {
                 settings.SetValue(Settings.GoogleAuthURL, google.AuthURL);
                 settings.SetValue(Settings.GoogleTokenURL, google.TokenURL);
-                settings.SetValue(Settings.GoogleCardDavURL, carddav.URL);
+                settings.SetValue(Settings.GoogleCardDavURL, carddav.URL + new Uri(book).AbsolutePath.TrimStart('/'));
                 Globals.Options.WriteStringOptionCU("Google.ClientID", "client-1");
                 Globals.Options.WriteStringOptionCU("Google.ClientSecret", "secret-1");
                 try
@@ -162,7 +161,7 @@ namespace vCardWizard.Tests
 
                     WizardService service = new WizardServiceGoogle();
                     Assert.True(service.Login(ELoginFlags.NoLoginIfItSaved));
-                    Assert.Equal("books", service.LoginName);
+                    Assert.Equal("alice", service.LoginName);
                     Assert.Equal(new[] { 2, 2, 0, 0, 0 }, Import(service, Cards(2), EDuplicateResolution.TransferAll));
                     Assert.True(service.ExportCards(WizardService.EExportMode.Normal, -1));
                     Assert.Equal(2, Count(service.ExportedCards.GetSelectedCards()));
