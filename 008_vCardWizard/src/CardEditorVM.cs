@@ -358,16 +358,7 @@ namespace vCardWizard
 					return;
 				}
 
-				if (Globals.Lib4Team.GetRest() != 0)
-				{
-					new FreeLimitsWnd(EFreeLimitsWnd.CardEditor) { Owner = CardEditorWnd.Instance }.ShowDialog();
-					if (Globals.Lib4Team.GetRest() != 0)
-					{
-						return;
-					}
-				}
-
-				if (Save(m_arSrcFiles[0], true))
+				if (IsSaveAllowed() && Save(m_arSrcFiles[0], true))
 				{
 					m_contacts.ClearDirty();
 					OnPropertyChanged("CancelText");
@@ -377,6 +368,20 @@ namespace vCardWizard
 			{
 				Globals.Log.Error("CardEditorVM.Save", ex);
 			}
+		}
+
+		/// <summary>
+		/// Saving needs a licence: in the free mode FreeLimitsWnd tells so (a licence can be
+		/// activated there), and saving goes on only once licensed.
+		/// </summary>
+		private bool IsSaveAllowed()
+		{
+			if (Globals.Lib4Team.GetRest() != 0)
+			{
+				new FreeLimitsWnd(EFreeLimitsWnd.CardEditor) { Owner = CardEditorWnd.Instance }.ShowDialog();
+				return Globals.Lib4Team.GetRest() == 0;
+			}
+			return true;
 		}
 
 		private void SaveAs2(out bool cancel)
@@ -390,14 +395,10 @@ namespace vCardWizard
 					return;
 				}
 
-				if (Globals.Lib4Team.GetRest() != 0)
+				if (!IsSaveAllowed())
 				{
-					new FreeLimitsWnd(EFreeLimitsWnd.CardEditor) { Owner = CardEditorWnd.Instance }.ShowDialog();
-					if (Globals.Lib4Team.GetRest() != 0)
-					{
-						cancel = true;
-						return;
-					}
+					cancel = true;
+					return;
 				}
 
 				if (!m_oSaveSettings.SaveToSingleFile)
