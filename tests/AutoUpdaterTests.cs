@@ -302,7 +302,7 @@ namespace vCardWizard.Tests
         }
 
         [Fact]
-        public void EnableDisable_FirstArgumentWritesEnabled_DisabledRunChecksOnlyMessages()
+        public void EnableDisable_FirstArgumentWritesEnabled_DisabledOrSwitchRunChecksOnlyMessages()
         {
             string[] run = RunExe("Disable");
             Assert.Contains("<value name=\"Enabled\"\ntype=\"int\">0</value>", run[0]);
@@ -313,6 +313,10 @@ namespace vCardWizard.Tests
             Assert.Contains("<value name=\"Enabled\"\ntype=\"int\">1</value>", run[0]);
             Assert.Contains("Parsed StartDelay from the registry - 0", run[1]);
             Assert.Contains("Did not find any installed products.", run[1]);
+
+            run = RunExe(Consts.CheckOnlyMessages);
+            Assert.Contains("<value name=\"Enabled\"\ntype=\"int\">1</value>", run[0]);
+            Assert.DoesNotContain("StartDelay from the registry", run[1]);
         }
 
         [Fact]
