@@ -25,7 +25,7 @@ namespace vCardWizard.CsvMapping
         public List<String>       GroupKnownTypes { get; private set; }
         public int        GroupKnownTypesCount { get { return GroupKnownTypes == null ? 0 : GroupKnownTypes.Count; } }
      
-        public CsvHeader( int code, string innerName, string[] groupKnownTypes )
+        public CsvHeader( int code, string innerName, string[] groupKnownTypes = null )
         {
             Code = code;
             InnerName = innerName;

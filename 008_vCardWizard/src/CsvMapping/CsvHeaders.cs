@@ -147,7 +147,7 @@ namespace vCardWizard.CsvMapping
         /// <returns>true on success</returns>
         public bool LoadFromCsv(string sFilename, out int hr, int iRow = 0, CsvFileInfo fiOut = null)
         {
-            CsvCells cells = null;
+            CardConverter4Team.CsvCells cells = null;
             hr = -1;
 
             // check out param
@@ -186,7 +186,7 @@ namespace vCardWizard.CsvMapping
         /// <param name="bForceAutodetect">flag set - do not load headers codes, detect codes from names</param>
         /// <param name="fiOut">optional detailed load info</param>
         /// <returns>true on success</returns>
-        public virtual bool LoadFromCsvCells(CsvCells cells, int iRow = 0, bool bForceAutodetect = false, CsvFileInfo fiOut = null)
+        public virtual bool LoadFromCsvCells(CardConverter4Team.CsvCells cells, int iRow = 0, bool bForceAutodetect = false, CsvFileInfo fiOut = null)
         {
             // clear
             Clear();
@@ -256,7 +256,7 @@ namespace vCardWizard.CsvMapping
             if (string.IsNullOrEmpty(sHeaders)) return false;
             // parse string into list
             CsvContent cc = null;
-            CsvCells cels = null;
+            CardConverter4Team.CsvCells cels = null;
             System.Text.Encoding enc = System.Text.UTF8Encoding.UTF8;
             try
             {

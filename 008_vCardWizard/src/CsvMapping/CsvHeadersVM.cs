@@ -95,7 +95,7 @@ namespace vCardWizard.CsvMapping
                     // calculate mode
                     bool bIsMode = kvp.Value[0] < 0;
                     int i = bIsMode ? (-kvp.Value[0]) : kvp.Value[0];
-                    EMappingMode eMM = bIsMode ? EMappingMode.Append : EMappingMode.Set;
+                    EMappingMode eMM = bIsMode ? EMappingMode.Append_NameValue_byCrLf : EMappingMode.Set;
                     // add
                     CsvHeader ch = csvHeaders[i];
                     string sName = kvp.Key;

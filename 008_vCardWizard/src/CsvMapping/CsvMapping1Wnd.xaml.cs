@@ -429,7 +429,7 @@ namespace vCardWizard.CsvMapping
                 OnPropertyChanged("SrcFileSheet_Index");
                 if (indexNew >= 0 && indexPrev >= 0)
                 {
-                    if (!m_data.LoadSrcFile(SrcFilename, bShowFormatDialog: false, iSheetCurrent: m_iSrcSheet))
+                    if (!m_data.LoadSrcFile(SrcFilename, iSheet: m_iSrcSheet))
                     {
                         Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
                         {
@@ -506,7 +506,7 @@ namespace vCardWizard.CsvMapping
                 OpenFileDialog ofd = new OpenFileDialog()
                 {
                     Title = GetTEXT("LID_LOAD_PROFILE_DIALOG_TITLE"),
-                    Filter = GetTEXT("LID_LOAD_PROFILE_DIALOG_DISPLAY_MASK", CsvProfileUser.Extension) + string.Format("|*{0}|", CsvProfileUser.Extension) + Globals.Lang.GetFormText("CsvPickerWnd", "LID_OFD_ALL_FILES") + "|*.*",
+                    Filter = GetTEXT("LID_LOAD_PROFILE_DIALOG_DISPLAY_MASK", CsvProfileUser.CSVPROFILE_EXT) + string.Format("|*{0}|", CsvProfileUser.CSVPROFILE_EXT) + Globals.Lang.GetFormText("CsvPickerWnd", "LID_OFD_ALL_FILES") + "|*.*",
                     FilterIndex = 1,
                     InitialDirectory = CsvProfileUser.GetDefaultDirectory(true),
                     Multiselect = false,

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Windows;
 
 namespace vCardWizard.CsvMapping
@@ -87,9 +88,9 @@ namespace vCardWizard.CsvMapping
                     {
                         if (!bSilent)
                         {
-                            MessageBox.Show(Globals.Lang.GetFormText("CsvMapping1Wnd",
+                            ShowMessage(Globals.Lang.GetFormText("CsvMapping1Wnd",
                                iErrNo == unchecked((int)0x80070020) ? "LID_MSG_CANT_LOAD_SRC_CSV_SHARING_VIOLATION" : "LID_MSG_CANT_LOAD_SRC_CSV"),
-                               Globals.Lang.TEXT_APP_TITLE, MessageBoxButton.OK, MessageBoxImage.Error);
+                               Globals.Lang.TEXT_APP_TITLE, false);
                         }
                         return false;
                     }
@@ -101,14 +102,14 @@ namespace vCardWizard.CsvMapping
                     {
                         if (!bSilent)
                         {
-                            MessageBox.Show(Globals.Lang.GetFormText("CsvMapping1Wnd", "LID_MSG_CANT_LOAD_SRC_EXCEL"), Globals.Lang.TEXT_APP_TITLE, MessageBoxButton.OK, MessageBoxImage.Error);
+                            ShowMessage(Globals.Lang.GetFormText("CsvMapping1Wnd", "LID_MSG_CANT_LOAD_SRC_EXCEL"), Globals.Lang.TEXT_APP_TITLE, false);
                         }
                         return false;
                     }
                 }
                 else
                 {
-                    MessageBox.Show(Globals.Lang.GetFormText("CsvMapping1Wnd", "LID_MSG_SRC_FILE_NOT_SUPPORTED"), Globals.Lang.TEXT_APP_TITLE, MessageBoxButton.OK, MessageBoxImage.Error);
+                    ShowMessage(Globals.Lang.GetFormText("CsvMapping1Wnd", "LID_MSG_SRC_FILE_NOT_SUPPORTED"), Globals.Lang.TEXT_APP_TITLE, false);
                     return false;
                 }
 
@@ -278,8 +279,8 @@ namespace vCardWizard.CsvMapping
                     {
                         if (!bSilent)
                         {
-                            MessageBox.Show(Globals.Lang.GetFormText("CsvMapping1Wnd", "LID_MSG_SELECT_COMPATIBLE_PROFILE"),
-                                Globals.Lang.TEXT_APP_TITLE, MessageBoxButton.OK, MessageBoxImage.Warning);
+                            ShowMessage(Globals.Lang.GetFormText("CsvMapping1Wnd", "LID_MSG_SELECT_COMPATIBLE_PROFILE"),
+                                Globals.Lang.TEXT_APP_TITLE, true);
                         }
                         return false;
                     }
@@ -308,7 +309,7 @@ namespace vCardWizard.CsvMapping
                         case ECsvProfileVirtual.ToCustom:
                             if (!bSilent && string.IsNullOrEmpty(sCustomHeadersFilename) && string.IsNullOrEmpty(CustomHeadersFilename))
                             {
-                                sCustomHeadersFilename = PickCustomHeadersFilename(CsvMapping2Wnd.Instance);
+                                sCustomHeadersFilename = PickCustomHeadersFilename(Step2Window());
                                 if (string.IsNullOrEmpty(sCustomHeadersFilename))
                                     return false;
                             }
@@ -467,8 +468,8 @@ namespace vCardWizard.CsvMapping
                 {
                     if (!bSilent)
                     {
-                        MessageBox.Show(Globals.Lang.GetFormText("CsvMapping1Wnd", "LID_MSG_CANT_LOAD_CUSTOM_HEADERS_UNKNOWN_EXT"),
-                            Globals.Lang.TEXT_APP_TITLE, MessageBoxButton.OK, MessageBoxImage.Error);
+                        ShowMessage(Globals.Lang.GetFormText("CsvMapping1Wnd", "LID_MSG_CANT_LOAD_CUSTOM_HEADERS_UNKNOWN_EXT"),
+                            Globals.Lang.TEXT_APP_TITLE, false);
                     }
                     return null;
                 }
@@ -482,8 +483,8 @@ namespace vCardWizard.CsvMapping
                         if (!bSilent)
                         {
                             string sMsgLID = iErrNo == unchecked((int)0x80070020) ? "LID_MSG_CANT_LOAD_CUSTOM_HEADERS_SHARING_VIOLATION" : "LID_MSG_CANT_LOAD_CUSTOM_HEADERS";
-                            MessageBox.Show(Globals.Lang.GetFormText("CsvMapping1Wnd", sMsgLID),
-                                Globals.Lang.TEXT_APP_TITLE, MessageBoxButton.OK, MessageBoxImage.Error);
+                            ShowMessage(Globals.Lang.GetFormText("CsvMapping1Wnd", sMsgLID),
+                                Globals.Lang.TEXT_APP_TITLE, false);
                         }
                         return null;
                     }
@@ -507,8 +508,8 @@ namespace vCardWizard.CsvMapping
                     {
                         if (!bSilent)
                         {
-                            MessageBox.Show(Globals.Lang.GetFormText("CsvMapping1Wnd", "LID_MSG_CANT_LOAD_CUSTOM_HEADERS"),
-                                Globals.Lang.TEXT_APP_TITLE, MessageBoxButton.OK, MessageBoxImage.Error);
+                            ShowMessage(Globals.Lang.GetFormText("CsvMapping1Wnd", "LID_MSG_CANT_LOAD_CUSTOM_HEADERS"),
+                                Globals.Lang.TEXT_APP_TITLE, false);
                         }
                         return null;
                     }
@@ -598,6 +599,17 @@ namespace vCardWizard.CsvMapping
                 return null;
             }
         }
+
+        // Message boxes and windows are reached through methods of their own, so that the class
+        // also runs where WPF is missing (a method is compiled with all the types it names).
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void ShowMessage(string sText, string sTitle, bool bWarning)
+        {
+            MessageBox.Show(sText, sTitle, MessageBoxButton.OK, bWarning ? MessageBoxImage.Warning : MessageBoxImage.Error);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static object Step2Window() { return CsvMapping2Wnd.Instance; }
 
         public string PickCustomHeadersFilename(object o)
         {

@@ -374,7 +374,7 @@ namespace vCardWizard.CsvMapping
     public ELoadResult Load(String sFilename)
     {
       DateTime tLMT;
-      CsvCells cells = null;
+      CardConverter4Team.CsvCells cells = null;
       ECsvType? eSrcType;
       CCsvOutlookLocale locSrcOutlook;
       List<string> lstSrcHeader;

@@ -79,6 +79,7 @@ namespace vCardWizard.CsvMapping
         }
       }
       m_lstUser = new List<CsvProfileBase>();
+      LoadUserProfiles();
 
       // CAREFULLY sync me with AddUser and ReplaceUser
       m_lstAll = new List<CsvProfileBase>();            
@@ -116,7 +117,7 @@ namespace vCardWizard.CsvMapping
             string sFilename = Path.GetFileName(sPath);
             CsvProfileUser oProfile = new CsvProfileUser();
             CsvProfileUser.ELoadResult eLoad = oProfile.Load(sPath);
-            if (eLoad == CsvProfileUser.ELoadResult.Ok)
+            if (eLoad == CsvProfileUser.ELoadResult.OK)
             { m_lstUser.Add(oProfile); }
             else { Globals.Log.ErrorFormat("CsvProfiles.LoadUserProfiles", 0, "Cant load user profile, result = {0}, filename = {1}", eLoad.ToString(), sFilename);}
           }

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using CardConverter4Team;
-using CardRdo4Team;
 
 namespace vCardWizard.CsvMapping
 {
@@ -27,11 +26,11 @@ namespace vCardWizard.CsvMapping
         private const ECsvParseFlags PARSE_FLAGS_TRIM_BY_HEADER = (ECsvParseFlags)15;
         private const ECsvParseFlags PARSE_FLAGS_DEFAULT = (ECsvParseFlags)12;
 
-        public static CsvCells LoadCsvCells(string sFilename, out int hr, CsvFileInfo fiOut = null, Int32? pcMaxRows = null, bool bTrimCellsbyHeaderRow = true, int nDefaultCodepage = 0)
+        public static CardConverter4Team.CsvCells LoadCsvCells(string sFilename, out int hr, CsvFileInfo fiOut = null, Int32? pcMaxRows = null, bool bTrimCellsbyHeaderRow = true, int nDefaultCodepage = 0)
         {
             ECsvParseFlags dwFlags = bTrimCellsbyHeaderRow ? PARSE_FLAGS_TRIM_BY_HEADER : PARSE_FLAGS_DEFAULT;
             CsvContent csvContent = null;
-            CsvCells csvCells = null;
+            CardConverter4Team.CsvCells csvCells = null;
             bool bLoadOk = true;
 
             hr = -1;
