@@ -72,7 +72,10 @@ namespace vCardWizard
             switch (eMode)
             {
                 case EWizardStartupMode.CsvMappingWizard:
-                    wnd = new CsvMapping1Wnd(new CsvMappingData());
+                    var data = new CsvMappingData();
+                    if (oOwner is string sSrcFile)   // a file the wizard wrote, to remap
+                        data.LoadSrcFile(sSrcFile);
+                    wnd = new CsvMapping1Wnd(data);
                     break;
                 case EWizardStartupMode.CardViewer:
                     wnd = new CardEditorWnd(null, CardEditorFlags.ReadOnly | CardEditorFlags.ShutdownOnClose);

@@ -623,7 +623,7 @@ namespace vCardWizard.CsvMapping
                 for (int n = 0; n < dstExt.Count; n++)
                 {
                     string ext = dstExt[n];
-                    sFilter += string.Format("{0}{1}|{2}", sFilter.Length == 0 ? "" : "|", GetTEXT("LID_DST_FILE_PICK_SFD_" + ext.Substring(1).ToUpper()), ext);
+                    sFilter += string.Format("{0}{1}|*{2}", sFilter.Length == 0 ? "" : "|", GetTEXT("LID_DST_FILE_PICK_SFD_" + ext.Substring(1).ToUpper()), ext);
                     dstExtIndex[ext] = n + 1;
                 }
 
