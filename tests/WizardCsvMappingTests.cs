@@ -81,6 +81,7 @@ namespace vCardWizard.Tests
             var data = new CsvMappingData();
             Assert.True(data.LoadSrcFile(sSrc, true));
             CsvProfileUser map = CsvMappingWriter.DefaultMapping(data);
+            string[] arHeaders = WriteAndRead(data, "first.csv").Row(0);
             string sProfile = Path.Combine(CsvProfileUser.GetDefaultDirectory(true), "wcm-" + Guid.NewGuid().ToString("N") + CsvProfileUser.CSVPROFILE_EXT);
             try
             {
@@ -97,6 +98,7 @@ namespace vCardWizard.Tests
                 Assert.True(data2.LoadSrcFile(sSrc, true));
                 Assert.True(data2.SetProfile(loaded, true));
                 CsvCells result = WriteAndRead(data2, "again.csv");
+                Assert.Equal(arHeaders, result.Row(0));
                 Assert.Equal("Bob", Value(result, 2, "Given Name"));
                 Assert.Equal("Novak", Value(result, 1, "Family Name"));
             }
@@ -104,6 +106,27 @@ namespace vCardWizard.Tests
             {
                 File.Delete(sProfile);
             }
+        }
+
+        [Fact]
+        public void GroupedColumnsGetAnInstanceEachAndAppendedColumnsGoToNotes()
+        {
+            var data = new CsvMappingData();
+            Assert.True(data.LoadSrcFile(Write("two.csv", "First Name,E-mail Address,E-mail 2 Address,Mobile Phone\r\nAnna,a@example.org,b@example.org,+1 555 0100\r\n"), true));
+            CsvProfileUser map = CsvMappingWriter.NewMapping(data);
+            int iEmail = map.DstHeaders.FindHeaderIndex(CsvTools.BuildHeaderCode(CardConverter4Team.ECsvHeaderGroup.Email, CardConverter4Team.ECsvHeaderGroupProp.Value));
+            map.AddPair(1, iEmail, "Work");
+            map.AddPair(2, iEmail, "Home");
+            map.AddPair(3, map.DstHeaders.NotesHeaderIndex, EMappingMode.Append_NameValue_byCrLf);
+
+            List<string[]> rows = CsvMappingWriter.BuildRows(data.SrcCells, map, -1);
+            Func<string, string> cell = sHeader => rows[1][Array.IndexOf(rows[0], sHeader)];
+            Assert.Equal("Work", cell("E-mail 1 - Type"));
+            Assert.Equal("a@example.org", cell("E-mail 1 - Value"));
+            Assert.Equal("Home", cell("E-mail 2 - Type"));
+            Assert.Equal("b@example.org", cell("E-mail 2 - Value"));
+            Assert.Equal("Mobile Phone: +1 555 0100", cell("Notes"));
+            Assert.DoesNotContain("Phone 2 - Value", rows[0]);
         }
 
         [Fact]

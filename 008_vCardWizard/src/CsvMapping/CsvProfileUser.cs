@@ -246,7 +246,7 @@ namespace vCardWizard.CsvMapping
         CsvHeader h = DstHeaders[i];
         if (DstType != ECsvType.Custom || !h.IsGrouped)
         {
-          string key = h.Name.ToLower();
+          string key = SavedName(h).ToLower();
           int idx;
           if (!dicDstHeads.TryGetValue(key, out idx))
           {
@@ -290,7 +290,7 @@ namespace vCardWizard.CsvMapping
         int idx = 2;
         if (DstType != ECsvType.Custom || !h.IsGrouped)
         {
-          s.Append(CSVPROFILE_DST_HEADER + sSep + CsvTools.EscapeString(h.Name, ECsvTextQualifer.DoubleQuotes, sSep));
+          s.Append(CSVPROFILE_DST_HEADER + sSep + CsvTools.EscapeString(SavedName(h), ECsvTextQualifer.DoubleQuotes, sSep));
         }
         else
         {
@@ -316,7 +316,7 @@ namespace vCardWizard.CsvMapping
         sSrcName = srcHeader.Name;
         nSrcIndex = dicSrcHeads[sSrcName.ToLower()] > 1 ? p.srcHeaderIndex : (int?)null;
         //
-        sDstName = dstHeader != null ? dstHeader.Name : p.dstHeaderName;
+        sDstName = dstHeader != null ? SavedName(dstHeader) : p.dstHeaderName;
         nDstIndex = null;
         sMapType = string.Empty;
         sMapTypeName = string.Empty;
@@ -633,6 +633,12 @@ namespace vCardWizard.CsvMapping
         Globals.ReleaseComObject(cells);
       }
     } //Load
+
+    //Name a destination header is saved under: a grouped one by its first column ("E-mail 1 - Value"), so that loading finds its group again
+    private static string SavedName(CsvHeader h)
+    {
+      return h.IsGrouped ? CsvTools.BuildHeaderName(h.GroupCode, h.GroupPropCode, 0) : h.Name;
+    } //SavedName
 
     //Escapes backslashes in header name and appends optional column index & mapping mode commands
     private string EncodeHeaderName(string sHeaderName, int? pnColumnIndex, EMappingMode? peMappingMode = null)
