@@ -39,6 +39,8 @@ namespace vCardWizard.CsvMapping
             /// <summary> The column's own name, its destination in a new layout. </summary>
             public string DstName { get; set; }
             public CsvHeadersVM DstHeaders { get; private set; }
+            /// <summary> Leaves the column out of the destination. </summary>
+            public RelayCommand ClearCommand { get; private set; }
 
             public CsvHeaderVM DstHeader
             {
@@ -62,6 +64,7 @@ namespace vCardWizard.CsvMapping
                 SrcCell = cells.Rows > 1 ? cells.CellDisplayValue(1, SrcColumn, out eCell) : null;
                 eSrcCell = eCell;
                 DstHeaders = dstHeaders;
+                ClearCommand = new RelayCommand(o => { DstName = null; DstHeader = null; OnPropertyChanged("DstName"); });
             }
         }
 
