@@ -8,9 +8,9 @@ namespace vCardWizard
     /// </summary>
     public partial class ExchangeBasicLoginWnd : Window, IPasswordSource
     {
-        readonly ExchangeBasicLoginVM m_vm = null;
+        readonly ExchangeLoginVM m_vm = null;
 
-        internal ExchangeBasicLoginVM VM { get { return (m_vm); } }
+        internal ExchangeLoginVM VM { get { return (m_vm); } }
 
         string IPasswordSource.Password { get { return (ctlPassword.Password); } set { ctlPassword.Password = value; } }
 
@@ -18,7 +18,7 @@ namespace vCardWizard
         {
             InitializeComponent();
 
-            this.DataContext = m_vm = new ExchangeBasicLoginVM(oSession, this) { Close = () => this.Close(), OkAction = () => this.OK() };
+            this.DataContext = m_vm = new ExchangeLoginVM(oSession, this) { Close = () => this.Close(), OkAction = () => this.OK() };
 
             ShowInTaskbar = false;
             this.Closing += new System.ComponentModel.CancelEventHandler(OnClosing);

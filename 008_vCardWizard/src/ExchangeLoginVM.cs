@@ -5,6 +5,7 @@ using System.Windows;
 using System.Net.Sockets;
 using JaldaRel.Licensing.Wrapper;
 using ZallaVo;
+using Team.Net;
 using MVVM.Commands;
 using MVVM;
 using System.Windows.Controls;

@@ -18,9 +18,9 @@ namespace vCardWizard
         private const string MODULENAME = "ExchangeOAuth2LoginVM";
         private const string LANG_SECTION = "ExchangeOAuth2LoginWnd";
 
-        // Data of the app id and tenant id:
-        private const string              VCARDWIZARD_APPLICATION_ID = "YOUR_APPLICATION_ID";
-        private const string              VCARDWIZARD_DIRECTORY_ID   = "YOUR_DIRECTORY_ID";
+        // Data of the app id and tenant id (options Microsoft365.ClientId, Microsoft365.TenantId):
+        private static string             VCARDWIZARD_APPLICATION_ID => Globals.Options.ReadStringOptionCU("Microsoft365.ClientId", "YOUR_APPLICATION_ID");
+        private static string             VCARDWIZARD_DIRECTORY_ID   => Globals.Options.ReadStringOptionCU("Microsoft365.TenantId", "YOUR_DIRECTORY_ID");
 
         private ZallaVo.Session m_session;
         private Task<AuthenticationResult> m_authTask;

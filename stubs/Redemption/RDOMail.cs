@@ -9,9 +9,12 @@ using System.Xml.Serialization;
 
 namespace Redemption
 {
+    [XmlInclude(typeof(RDOContactItem))]
     public class RDOMail
     {
         public string EntryID { get; set; }
+        public string MessageClass { get; set; } = "IPM.Note";
+        public DateTime LastModificationTime { get; set; }
         public string Subject { get; set; }
         public string HTMLBody { get; set; }
         public string To { get; set; }
@@ -34,11 +37,17 @@ namespace Redemption
                 EntryID = Guid.NewGuid().ToString("N").ToUpperInvariant();
                 ReceivedTime = DateTime.Now;
             }
+            LastModificationTime = DateTime.Now;
             Directory.CreateDirectory(FolderPath);
             using (var stream = File.Create(Path.Combine(FolderPath, EntryID + ".xml")))
             {
                 new XmlSerializer(typeof(RDOMail)).Serialize(stream, this);
             }
+        }
+
+        public void Delete()
+        {
+            File.Delete(Path.Combine(FolderPath, EntryID + ".xml"));
         }
 
         internal static RDOMail Load(string file)

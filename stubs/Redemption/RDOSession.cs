@@ -14,7 +14,8 @@ namespace Redemption
 {
     public enum RdoDefaultFolder
     {
-        Inbox
+        Inbox,
+        Contacts
     }
 
     public interface IRDOSession
@@ -41,7 +42,13 @@ namespace Redemption
 
         public void Logon()
         {
-            StorePath = DefaultStorePath;
+            Logon(null);
+        }
+
+        /// <summary>Logs on to a profile: a named profile keeps its mailbox in a subfolder of the same name.</summary>
+        public void Logon(string profileName)
+        {
+            StorePath = string.IsNullOrEmpty(profileName) ? DefaultStorePath : Path.Combine(DefaultStorePath, profileName);
             Directory.CreateDirectory(StorePath);
             LoggedOn = true;
         }
@@ -69,8 +76,19 @@ namespace Redemption
 
         public RDOFolder GetDefaultFolder(RdoDefaultFolder folder)
         {
-            string name = folder.ToString();
-            return new RDOFolder(name, Path.Combine(Store, name));
+            return new RDOFolder(Store, Path.Combine(Store, folder.ToString()));
+        }
+
+        /// <summary>The folder of an entry id in the store of a store id (RDOFolder.EntryID, StoreID); a missing one throws.</summary>
+        public RDOFolder GetFolderFromID(string entryID, string storeID = null)
+        {
+            string store = string.IsNullOrEmpty(storeID) ? Store : RDOFolder.FromID(storeID);
+            string path = Path.Combine(store, RDOFolder.FromID(entryID));
+            if (!Directory.Exists(path))
+            {
+                throw new DirectoryNotFoundException("No folder with the entry id " + entryID);
+            }
+            return new RDOFolder(store, path);
         }
 
         /// <summary>An entry id that carries the address itself, for a recipient outside any address book.</summary>

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 
 using ZallaVo;
+using Team.Net;
 using vCardWizard.Extensions;
 
 namespace vCardWizard.Services
@@ -115,16 +116,11 @@ namespace vCardWizard.Services
 					}
 				}
 				if (bShow) {
-					ExchangeBasicLoginWnd wnd = null;
 					bool? bWnd = null;
 					if ((eFlags & ELoginFlags._FlagResetOnEdit) != 0) {
 						Globals.Log.Error3(MODULENAME + ".LoginExec", 0, "_FlagResetOnEdit is not implemented");
 					}
-					wnd = new ExchangeBasicLoginWnd(m_session);
-					if (wndOwner is Window) {
-						wnd.Owner = (Window)wndOwner;
-					}
-					bWnd = wnd.ShowDialog();
+					bWnd = ShowLoginWnd(wndOwner);
 					bShowSucceeded = bWnd.HasValue && bWnd.Value;
 					if (bShowSucceeded.Value) {
 						m_session.Credentials.RegSave(Globals.Options.RegPath, REG_LOGIN);
@@ -148,6 +144,16 @@ namespace vCardWizard.Services
 				bResult = false;
 			}
 			return bResult;
+		}
+
+		// The window is shown outside LoginExec, so that the service runs where WPF is missing.
+		private bool? ShowLoginWnd(object wndOwner)
+		{
+			ExchangeBasicLoginWnd wnd = new ExchangeBasicLoginWnd(m_session);
+			if (wndOwner is Window) {
+				wnd.Owner = (Window)wndOwner;
+			}
+			return wnd.ShowDialog();
 		}
 
 		//-----------------------------------------------------------------------
@@ -178,10 +184,7 @@ namespace vCardWizard.Services
 					);
 				} else {
 					hr = m_session.PickFolders(arCurrentIDs,
-						EPickFolderFlags.SpecialFoldersShow |
-						EPickFolderFlags.CheckChildsFromMain |
-						EPickFolderFlags.DefaultItemsNontabular |
-						EPickFolderFlags.ExpandMainList,
+						EPickFolderFlags.DefaultContactsExport,
 						IntPtr.Zero,
 						out arFolderIDs,
 						out arFolderPaths
@@ -267,10 +270,7 @@ namespace vCardWizard.Services
 					);
 				} else {
 					hr = m_session.PickFolder(DstFolderID,
-						EPickFolderFlags.BreakOnFirstError |
-						EPickFolderFlags.SpecialFoldersShow |
-						EPickFolderFlags.DefaultItemsNontabular |
-						EPickFolderFlags.ExpandMainList,
+						EPickFolderFlags.DefaultContactsImport,
 						IntPtr.Zero,
 						out sFolderID,
 						out sFolderPath

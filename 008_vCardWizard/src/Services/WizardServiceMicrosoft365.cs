@@ -35,9 +35,7 @@ namespace vCardWizard.Services
                     }
                 } if (bShow)
                 {
-                    var dlg = new ExchangeOAuth2LoginWnd(wndOwner as Window, m_session, 500);
-                    dlg.ShowDialog();
-                    bResultShow = dlg.Result;
+                    bResultShow = ShowLoginWnd(wndOwner);
                     if (bResultShow.Value)
                     {
                         m_session.Credentials.RegSave(Globals.Options.RegPath, REG_LOGIN);
@@ -62,6 +60,13 @@ namespace vCardWizard.Services
             }
             catch (Exception ex) { Globals.Log.Error("WizardServiceMicrosoft365.LoginExec", ex); bResult = false; }
             return bResult;
+        }
+        // The window is shown outside LoginExec, so that the service runs where WPF is missing.
+        private bool? ShowLoginWnd(object wndOwner)
+        {
+            var dlg = new ExchangeOAuth2LoginWnd(wndOwner as Window, m_session, 500);
+            dlg.ShowDialog();
+            return dlg.Result;
         }
     }
 }
