@@ -163,6 +163,15 @@ namespace vCardWizard.Tests
             return tray;
         }
 
+        /// <summary>
+        /// The balloon closes (as on its timeout), so the tray's balloon loop stops calling into the
+        /// UI from its pool thread, which this long-lived test process would otherwise keep doing.
+        /// </summary>
+        static void CloseBalloon(FormTray tray)
+        {
+            Call(tray, "NtfIconBalloonTipClosed", tray, EventArgs.Empty);
+        }
+
         /// <summary>Left click on the tray icon, handled on the tray's thread.</summary>
         static void LeftClick(FormTray tray)
         {
@@ -206,6 +215,7 @@ namespace vCardWizard.Tests
             Assert.Equal("1.2.3", product.VersionOnServer.ToString());
             Assert.True(Field<NotifyIcon>(tray, "ntfIcon").Visible);
             Assert.True(WaitFor(() => Field<bool>(tray, "balloonIsShowing")), "no balloon shown");
+            CloseBalloon(tray);
 
             LeftClick(tray);
             Answer<FormUpdate>(DialogResult.Retry, true);
@@ -231,6 +241,7 @@ namespace vCardWizard.Tests
             FormTray tray = WaitForTray();
 
             Assert.True(WaitFor(() => Saved().Exists(1).Notifications.Any(n => n.Shown)), "no balloon shown");
+            CloseBalloon(tray);
             List<Notification> notices = Saved().Exists(1).Notifications;
             Assert.Equal(new[] { expires.AddMonths(-1), expires.AddDays(-7), expires, expires.AddDays(7), expires.AddMonths(1) }, notices.Select(n => n.Date));
             Assert.Equal(new[] { true, true, false, false, false }, notices.Select(n => n.Shown));
@@ -256,6 +267,7 @@ namespace vCardWizard.Tests
             Thread run = StartRun();
             FormTray tray = WaitForTray();
             Assert.True(WaitFor(() => Saved().Exists(1).ReminderDate == DateTime.Today.AddDays(30)), "no balloon shown");
+            CloseBalloon(tray);
 
             var menu = Field<ContextMenuStrip>(tray, "ctxMenuTray");
             LeftClick(tray);
@@ -285,15 +297,14 @@ namespace vCardWizard.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(values));
                 File.WriteAllText(values, "<values><value name=\"StartDelay\" type=\"int\">0</value></values>");
             }
-            var start = new ProcessStartInfo("mono", "\"" + new Uri(typeof(MainApplication).Assembly.CodeBase).LocalPath + "\" " + argument) { UseShellExecute = false, RedirectStandardError = true };
+            var start = new ProcessStartInfo("mono", "\"" + new Uri(typeof(MainApplication).Assembly.CodeBase).LocalPath + "\" " + argument) { UseShellExecute = false };
             start.EnvironmentVariables["HOME"] = home;
             start.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(home, ".config");
             start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(root, "machine");
             using (Process process = Process.Start(start))
             {
-                string errors = process.StandardError.ReadToEnd();
                 Assert.True(process.WaitForExit(60000));
-                Assert.True(process.ExitCode == 0, errors);
+                Assert.Equal(0, process.ExitCode);
             }
             string log = Path.Combine(home, ".config", "braveBex", "braveBex-Updater", "Logs", "AutoUpdater.log");
             string[] result = { File.ReadAllText(values), File.ReadAllText(log) };
