@@ -284,18 +284,25 @@ namespace vCardWizard.Tests
             Assert.Equal(DateTime.Today.AddDays(14), Saved().NotifyAfter);
         }
 
+        /// <summary>Writes a key of the Mono registry kept in files: folder/values.xml.</summary>
+        static void WriteKey(string folder, string values)
+        {
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "values.xml"), "<values>" + values + "</values>");
+        }
+
+        string ChildUpdaterKey => Path.Combine(root, "home", ".mono", "registry", "CurrentUser", "software", "bravebex", "bravebex-updater");
+
         /// <summary>
-        /// Starts AutoUpdater.exe with its own, empty Mono registry (HOME and MONO_REGISTRY_PATH
-        /// under the test folder) holding StartDelay 0; returns the updater key's values.xml and log.
+        /// Starts AutoUpdater.exe with its own Mono registry (HOME and MONO_REGISTRY_PATH under the
+        /// test folder; StartDelay 0 unless seeded); returns the updater key's values.xml and log.
         /// </summary>
-        string[] RunExe(string argument)
+        string[] RunExe(string argument, int seconds = 60)
         {
             string home = Path.Combine(root, "home");
-            string values = Path.Combine(home, ".mono", "registry", "CurrentUser", "software", "bravebex", "bravebex-updater", "values.xml");
-            if (!File.Exists(values))
+            if (!File.Exists(Path.Combine(ChildUpdaterKey, "values.xml")))
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(values));
-                File.WriteAllText(values, "<values><value name=\"StartDelay\" type=\"int\">0</value></values>");
+                WriteKey(ChildUpdaterKey, "<value name=\"StartDelay\" type=\"int\">0</value>");
             }
             var start = new ProcessStartInfo("mono", "\"" + new Uri(typeof(MainApplication).Assembly.CodeBase).LocalPath + "\" " + argument) { UseShellExecute = false };
             start.EnvironmentVariables["HOME"] = home;
@@ -303,11 +310,11 @@ namespace vCardWizard.Tests
             start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(root, "machine");
             using (Process process = Process.Start(start))
             {
-                Assert.True(process.WaitForExit(60000));
+                Assert.True(process.WaitForExit(seconds * 1000));
                 Assert.Equal(0, process.ExitCode);
             }
             string log = Path.Combine(home, ".config", "braveBex", "braveBex-Updater", "Logs", "AutoUpdater.log");
-            string[] result = { File.ReadAllText(values), File.ReadAllText(log) };
+            string[] result = { File.ReadAllText(Path.Combine(ChildUpdaterKey, "values.xml")), File.ReadAllText(log) };
             File.Delete(log);
             return result;
         }
@@ -333,11 +340,10 @@ namespace vCardWizard.Tests
         [Fact]
         public void MessageOnlyRun_ObserverDeliversMessage_NoServerCheck()
         {
-            SetUpdater("Enabled", 0);
             Guid productGuid = Guid.NewGuid();
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(ProductKey))
-                key.SetValue("GUID", productGuid.ToString());
-            File.WriteAllText(versions, "1 2.0.0 - false\n");
+            WriteKey(Path.Combine(root, "home", ".mono", "registry", "CurrentUser", "software", "bravebex", "product1"), $"<value name=\"GUID\" type=\"string\">{productGuid}</value>");
+            WriteKey(Path.Combine(root, "machine", "LocalMachine", "software", "microsoft", "windows", "currentversion", "uninstall", "braveproduct1"),
+                     "<value name=\"Publisher\" type=\"string\">braveBex Corporation</value><value name=\"DisplayName\" type=\"string\">Brave Product 1</value>");
             string messages = Path.Combine(root, "messages");
             Guid id = Guid.NewGuid();
             Directory.CreateDirectory(Path.Combine(messages, id.ToString("N")));
@@ -346,23 +352,22 @@ namespace vCardWizard.Tests
             Environment.SetEnvironmentVariable(RDOSession.StoreVariable, Path.Combine(root, "mailbox"));
             try
             {
+                string[] run;
                 using (var service = new MessageService(messages))
                 {
-                    SetUpdater("NotificationsUrl", service.MessagesUrl);
-                    Assert.True(StartRun().Join(TimeSpan.FromSeconds(90)));
+                    WriteKey(ChildUpdaterKey, $"<value name=\"NotificationsUrl\" type=\"string\">{service.MessagesUrl}</value>");
+                    run = RunExe(Consts.CheckOnlyMessages, 120);
                 }
                 var session = new RDOSession();
                 session.Logon();
                 RDOMail mail = Assert.Single(session.GetDefaultFolder(RdoDefaultFolder.Inbox).Items);
                 Assert.Equal("News", mail.Subject);
                 Assert.Contains("For " + productGuid, mail.HTMLBody);
-                Assert.Null(Read(UpdaterKey, "CheckDate"));
-                Assert.Equal("0.0.0", Saved().Exists(1).VersionOnServer.ToString());
+                Assert.DoesNotContain("CheckDate", run[0]);
+                Assert.DoesNotContain("Sending installed products ids", run[1]);
             }
             finally
             {
-                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(UpdaterKey, true))
-                    key.DeleteValue("NotificationsUrl", false);
                 Environment.SetEnvironmentVariable(RDOSession.StoreVariable, null);
             }
         }
