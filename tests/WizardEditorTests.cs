@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using CardConverter4Team;
 using JaldaRel.IO;
@@ -12,7 +11,7 @@ using Xunit;
 namespace vCardWizard.Tests
 {
     /// <summary> The card editor's model (load, browse, edit, the generated card) and the duplicate-resolution choice, without WPF. </summary>
-    public class WizardEditorTests : IDisposable
+    public partial class WizardEditorTests : IDisposable
     {
         readonly string m_sDir = Path.Combine(Path.GetTempPath(), "WizardEditorTests." + Guid.NewGuid().ToString("N"));
 
