@@ -1,8 +1,10 @@
 using System;
 using System.IO;
+using System.Text;
 using CardConverter4Team;
 using JaldaRel.IO;
 using vCardWizard.CsvMapping;
+using vCardWizard.Services;
 using Xunit;
 
 namespace vCardWizard.Tests
@@ -24,10 +26,28 @@ namespace vCardWizard.Tests
             Globals.Options = Globals.Options ?? new OptionsEx(null, "braveBex", "vCardWizard", Globals.Log);
             Globals.CardConverter = Globals.CardConverter ?? new CardConverter();
             Globals.CsvLocales = Globals.CsvLocales ?? new CCsvOutlookLocales(CCsvOutlookLocales.ENGINE_LOCALES);
+            Globals.MainThreadID = System.Threading.Thread.CurrentThread.ManagedThreadId;
         }
 
         public WizardCsvMappingTests() { Directory.CreateDirectory(m_sDir); }
         public void Dispose() { try { Directory.Delete(m_sDir, true); } catch (IOException) { } }
+
+        [Fact]
+        public void RemapDestinationHandsTheFileItWroteToTheMappingWizard()
+        {
+            string[] arHanded = null;
+            var remap = new WizardServiceCsvRemap { DstDir = m_sDir, CsvType = ECsvType.Outlook, HandOver = arFiles => arHanded = arFiles };
+            string sCards = "BEGIN:VCARD\r\nVERSION:3.0\r\nN:Novak;Anna;;;\r\nFN:Anna Novak\r\nEND:VCARD\r\n"
+                + "BEGIN:VCARD\r\nVERSION:3.0\r\nN:Stone;Bob;;;\r\nFN:Bob Stone\r\nEND:VCARD\r\n";
+            Assert.True(remap.ImportCards(Encoding.UTF8.GetBytes(sCards), EDuplicateResolution.TransferAll, 2));
+
+            Assert.Equal(remap.DstFilenames, arHanded);
+            var headers = new vCardWizard.CsvMapping.CsvHeaders();
+            var info = new CsvFileInfo();
+            int hr;
+            Assert.True(headers.LoadFromCsv(arHanded[0], out hr, 0, info));
+            Assert.Equal(ECsvType.Outlook, info.CsvType);
+        }
 
         [Fact]
         public void OutlookToGoogleMappingSavedAsProfileComesBackInTheList()
