@@ -3,7 +3,8 @@
  * mailbox is a folder of files, one subfolder per mail folder and one XML file per item, so a run
  * can see what arrived. The mailbox folder is the REDEMPTION_STORE environment variable, or
  * Redemption\Mailbox under the user's local application data. The mailbox owner is read from
- * owner.xml in that folder (an RDOAddressEntry), else taken from the user name.
+ * owner.xml in that folder (an RDOAddressEntry), else taken from the user name. A named profile
+ * keeps its mailbox in a subfolder of that name; a folder's ids are its paths, hex-coded.
  */
 using System;
 using System.IO;
