@@ -4,100 +4,83 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using JaldaRel.IO;
+using JaldaRel.Licensing.Wrapper;
 using vCardWizard.Services;
 using Xunit;
 
 namespace vCardWizard.Tests
 {
     /// <summary> The wizard's transfer, start mode and texts, without WPF. </summary>
-    public class WizardCoreTests
+    public class WizardCoreTests : IDisposable
     {
+        readonly string m_sDir = Path.Combine(Path.GetTempPath(), "wct-" + Guid.NewGuid().ToString("N"));
+
         static WizardCoreTests()
         {
-            Globals.Log = Log.CreateDummyLog();
+            Globals.Log = Globals.Log ?? Log.CreateDummyLog();
             Globals.MainThreadID = System.Threading.Thread.CurrentThread.ManagedThreadId;
-            Globals.Lang = new LangEx(Globals.Log);
-            Globals.Lang.Init(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "vCardWizard.EN.lng"), "vCardWizard");
-        }
-
-        static string Card(string sName) { return "BEGIN:VCARD\r\nVERSION:3.0\r\nFN:" + sName + "\r\nEND:VCARD\r\n"; }
-
-        static int CountCards(byte[] ar) { return ar == null ? 0 : Encoding.UTF8.GetString(ar).Split(new[] { "BEGIN:VCARD" }, StringSplitOptions.None).Length - 1; }
-
-        /// <summary> A source holding cards in memory; it gives at most the cap it is asked for. </summary>
-        class MemorySource : WizardService
-        {
-            readonly string[] m_arCards;
-            public Action OnExport;
-            public MemorySource(params string[] arNames) { m_arCards = arNames.Select(Card).ToArray(); IsLogged = true; }
-            public override int CountCardsToExport(int cMax) { return Math.Min(m_arCards.Length, cMax); }
-            public override string[] GetStoreIDs(out string[] arDisplayNames) { arDisplayNames = new[] { "memory" }; return new[] { "memory" }; }
-            protected override bool ExportCards_Run(string[] arStoreIDs, ECardVersion eVersion, TextEncoding oEncoding, int cMax)
+            if (Globals.Lang == null)
             {
-                OnExport?.Invoke();
-                int c = cMax < 0 ? m_arCards.Length : Math.Min(cMax, m_arCards.Length);
-                var stats = new StatsExport { Selected = c, Exported = c };
-                ExportedCardsEx.Stores.Add(new CExportedCardsStore("memory", Encoding.UTF8.GetBytes(string.Concat(m_arCards.Take(c))), null, eVersion, oEncoding, stats));
-                return true;
+                var lang = new LangEx(Globals.Log);
+                lang.Init(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "vCardWizard.EN.lng"), "vCardWizard");
+                Globals.Lang = lang;
             }
-            public override bool ImportCards(byte[] arCards, EDuplicateResolution eDR, int cStatsSelected) { throw new NotSupportedException(); }
-            protected override void Release() { }
-            protected override bool LoginExec(object oWnd, ELoginFlags eFlags) { return true; }
-            protected override void LogoutExec() { }
-            protected override void ClearSelection() { }
+            Globals.CardConverter = Globals.CardConverter ?? new CardConverter4Team.CardConverter();
+            Globals.Lib4Team = Globals.Lib4Team ?? new CLib4Team("vCardWizard");
         }
 
-        /// <summary> A destination that keeps what it is given. </summary>
-        class MemoryDestination : WizardService
+        public void Dispose() { try { Directory.Delete(m_sDir, true); } catch (IOException) { } }
+
+        static string Cards(params string[] arNames) { return string.Concat(arNames.Select(s => "BEGIN:VCARD\r\nVERSION:3.0\r\nN:" + s + ";;;;\r\nFN:" + s + "\r\nEND:VCARD\r\n")); }
+
+        /// <summary> Two vCard-file sources with 4 and 3 contacts and a vCard-folder destination, as the progress page hands them over. </summary>
+        WizardTransfer TwoFilesToFolder(out string sDstDir)
         {
-            public byte[] Imported;
-            public MemoryDestination() { IsLogged = true; }
-            public override string[] GetStoreIDs(out string[] arDisplayNames) { arDisplayNames = null; return null; }
-            protected override bool ExportCards_Run(string[] arStoreIDs, ECardVersion eVersion, TextEncoding oEncoding, int cMax) { throw new NotSupportedException(); }
-            public override bool ImportCards(byte[] arCards, EDuplicateResolution eDR, int cStatsSelected)
-            {
-                Imported = arCards;
-                ImportStats.Selected = cStatsSelected;
-                ImportStats.Imported = CountCards(arCards);
-                return true;
-            }
-            protected override void Release() { }
-            protected override bool LoginExec(object oWnd, ELoginFlags eFlags) { return true; }
-            protected override void LogoutExec() { }
-            protected override void ClearSelection() { }
+            Directory.CreateDirectory(m_sDir);
+            File.WriteAllText(Path.Combine(m_sDir, "a.vcf"), Cards("Anna", "Bob", "Cyril", "Dana"));
+            File.WriteAllText(Path.Combine(m_sDir, "b.vcf"), Cards("Emil", "Fred", "Gina"));
+            sDstDir = Directory.CreateDirectory(Path.Combine(m_sDir, "out")).FullName;
+            var sources = new[] { "a.vcf", "b.vcf" }.Select(f => (WizardService)new WizardServiceVcf { SrcPickerFiles = new[] { new VcfPickerItem { FilePath = Path.Combine(m_sDir, f), IsChecked = true } } });
+            return new WizardTransfer(sources, new WizardServiceVcf { DstDir = sDstDir }) { FreeMode = Globals.Lib4Team.GetRest() != 0 };
         }
+
+        static string AllText(string sDir) { return string.Concat(Directory.GetFiles(sDir).Select(File.ReadAllText)); }
+
+        static int CountCards(string s) { return s.Split(new[] { "BEGIN:VCARD" }, StringSplitOptions.None).Length - 1; }
 
         [Fact]
-        public void FreeTransferFromTwoSourcesStopsAtFiveAndCountsTheRestSkipped()
+        public void FreeTransferFromTwoVcardFilesStopsAtFiveAndCountsTheRestSkipped()
         {
-            var dst = new MemoryDestination();
-            var transfer = new WizardTransfer(new WizardService[] { new MemorySource("a1", "a2", "a3", "a4"), new MemorySource("b1", "b2", "b3") }, dst);
+            string sDst;
+            WizardTransfer transfer = TwoFilesToFolder(out sDst);
 
             Assert.Equal(EOverallProgressState.FinishedSomeSkipped, transfer.Run());
-            Assert.Equal(WizardService.MAX_CONTACTS_TO_FREE_TRANSFER, CountCards(dst.Imported));
-            Assert.Contains("FN:b1", Encoding.UTF8.GetString(dst.Imported));
-            Assert.DoesNotContain("FN:b2", Encoding.UTF8.GetString(dst.Imported));
-            Assert.Equal(5, transfer.Exported);
+            string sOut = AllText(sDst);
+            Assert.Equal(WizardService.MAX_CONTACTS_TO_FREE_TRANSFER, CountCards(sOut));
+            Assert.Contains("Emil", sOut);
+            Assert.DoesNotContain("Fred", sOut);
             Assert.Equal(2, transfer.SkippedByCap);
+            Assert.Equal(5, transfer.Destination.ImportStats.Imported);
         }
 
         [Fact]
         public void LicensedTransferTakesAllAndCancelStopsBeforeTheImport()
         {
-            var dst = new MemoryDestination();
-            var all = new WizardTransfer(new WizardService[] { new MemorySource("a1", "a2", "a3", "a4"), new MemorySource("b1", "b2", "b3") }, dst) { FreeMode = false };
+            string sDst;
+            WizardTransfer all = TwoFilesToFolder(out sDst);
+            all.FreeMode = false;
             Assert.Equal(EOverallProgressState.FinishedSuccess, all.Run());
-            Assert.Equal(7, CountCards(dst.Imported));
+            Assert.Equal(7, CountCards(AllText(sDst)));
 
-            var dst2 = new MemoryDestination();
-            var src = new MemorySource("a1");
-            var cancelled = new WizardTransfer(new WizardService[] { src }, dst2);
+            WizardTransfer cancelled = TwoFilesToFolder(out sDst);
+            foreach (string f in Directory.GetFiles(sDst))
+                File.Delete(f);
             var states = new List<EOverallProgressState>();
             cancelled.StateChanged += t => states.Add(t.State);
-            src.OnExport = cancelled.Cancel;
+            cancelled.Progress += (service, progress) => cancelled.Cancel();
             Assert.Equal(EOverallProgressState.CancelledExport, cancelled.Run());
             Assert.Contains(EOverallProgressState.CancellingExport, states);
-            Assert.Null(dst2.Imported);
+            Assert.Empty(Directory.GetFiles(sDst));
         }
 
         [Fact]

@@ -6,7 +6,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using vCardWizard.CsvMapping;
 using WinForms = System.Windows.Forms;
 
 namespace vCardWizard
@@ -68,28 +67,19 @@ namespace vCardWizard
         /// <summary> Opens the window of a startup mode: the wizard, or the CSV mapping wizard, the card viewer or editor. </summary>
         public static void ShowWizard(EWizardStartupMode eMode, object oOwner = null, CSize szResize = null)
         {
-            Window wnd;
-            switch (eMode)
-            {
-                case EWizardStartupMode.CsvMappingWizard:
-                    wnd = new CsvMapping1Wnd(new CsvMappingData());
-                    break;
-                case EWizardStartupMode.CardViewer:
-                    wnd = new CardEditorWnd(null, CardEditorFlags.ReadOnly | CardEditorFlags.ShutdownOnClose);
-                    break;
-                case EWizardStartupMode.CardEditor:
-                    wnd = new CardEditorWnd(null, CardEditorFlags.ShutdownOnClose);
-                    break;
-                default:
-                    wnd = new vCardWizardApp.MainWindow(eMode, szResize);
-                    break;
-            }
+            Window wnd = null;
+            CreateStartupWindow(eMode, ref wnd);
+            if (wnd == null)
+                wnd = new vCardWizardApp.MainWindow(eMode, szResize);
             if (oOwner is Window owner && owner.IsVisible)
                 wnd.Owner = owner;
             if (Application.Current != null && Application.Current.MainWindow == null)
                 Application.Current.MainWindow = wnd;
             wnd.Show();
         }
+
+        /// <summary> The window of the modes that aren't the wizard's (Globals.StartupWindows.cs). </summary>
+        static partial void CreateStartupWindow(EWizardStartupMode eMode, ref Window wnd);
 
         /// <summary> Ends the program when no window of it is left open; with bForce hidden windows don't count. </summary>
         public static void ShutdownIfNotUsed(bool bForce)
