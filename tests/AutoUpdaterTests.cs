@@ -105,14 +105,28 @@ namespace vCardWizard.Tests
                 return key?.GetValue(name);
         }
 
+        /// <summary>Polls the condition; one that throws (a file being written) counts as not yet.</summary>
         static bool WaitFor(Func<bool> condition, int seconds = 20)
         {
             DateTime end = DateTime.Now.AddSeconds(seconds);
-            while (!condition() && DateTime.Now < end)
+            while (true)
             {
+                try
+                {
+                    if (condition())
+                    {
+                        return true;
+                    }
+                }
+                catch (InvalidOperationException)
+                {
+                }
+                if (DateTime.Now > end)
+                {
+                    return false;
+                }
                 Thread.Sleep(50);
             }
-            return condition();
         }
 
         static object Call(object target, string method, params object[] args)
