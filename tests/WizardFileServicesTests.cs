@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using JaldaRel.IO;
 using JaldaRel.Licensing.Wrapper;
+using vCardWizard.Factories;
 using vCardWizard.Services;
 using Xunit;
 
@@ -47,10 +48,18 @@ namespace vCardWizard.Tests
 
         static int CountCards(string sText) { return sText.Split(new[] { "BEGIN:VCARD" }, StringSplitOptions.None).Length - 1; }
 
+        /// <summary> A service as the wizard's factory creates it, then set up as its VM and the progress page set it. </summary>
+        static T Svc<T>(EWizardService eService, Action<T> setUp) where T : WizardService
+        {
+            var service = (T)WizardServiceFactory.Construct(eService);
+            setUp(service);
+            return service;
+        }
+
         /// <summary> A vCard-file source with the files checked, as the picker hands them to the service. </summary>
         static WizardServiceVcf VcfSource(params string[] arFiles)
         {
-            return new WizardServiceVcf { SrcPickerFiles = arFiles.Select(f => new VcfPickerItem { FilePath = f, IsChecked = true }).ToArray() };
+            return Svc<WizardServiceVcf>(EWizardService.Vcf, s => { s.SrcPickerFiles = arFiles.Select(f => new VcfPickerItem { FilePath = f, IsChecked = true }).ToArray(); });
         }
 
         static byte[] Export(WizardService src, int cMax = -1)
@@ -74,7 +83,7 @@ namespace vCardWizard.Tests
             TwoFiles();
             byte[] arCards = Export(VcfSource(Path.Combine(m_sDir, "a.vcf"), Path.Combine(m_sDir, "b.vcf")));
 
-            var single = new WizardServiceVcf { DstDir = Dir("v21"), SaveToSingleFile = true, ImportVersion = ECardVersion.v21 };
+            var single = Svc<WizardServiceVcf>(EWizardService.Vcf, s => { s.DstDir = Dir("v21"); s.SaveToSingleFile = true; s.ImportVersion = ECardVersion.v21; });
             Assert.True(single.ImportCards(arCards, EDuplicateResolution.TransferAll, 5));
             Assert.Single(single.DstFilenames);
             string s21 = AllText(single.DstDir);
@@ -82,7 +91,7 @@ namespace vCardWizard.Tests
             Assert.Contains("VERSION:2.1", s21);
             Assert.Equal(5, single.ImportStats.Imported);
 
-            var each = new WizardServiceVcf { DstDir = Dir("v30"), SaveToSingleFile = false, ImportVersion = ECardVersion.v3 };
+            var each = Svc<WizardServiceVcf>(EWizardService.Vcf, s => { s.DstDir = Dir("v30"); s.SaveToSingleFile = false; s.ImportVersion = ECardVersion.v3; });
             Assert.True(each.ImportCards(arCards, EDuplicateResolution.TransferAll, 5));
             Assert.Equal(5, Directory.GetFiles(each.DstDir).Length);
             Assert.Contains("VERSION:3.0", File.ReadAllText(Directory.GetFiles(each.DstDir)[0]));
@@ -95,7 +104,7 @@ namespace vCardWizard.Tests
             string sDst = Dir("dst");
             File.WriteAllText(Path.Combine(sDst, "old.vcf"), Card("Anna", "Novak", "2020-01-01T00:00:00Z") + Card("Bob", "Stone", "2020-01-01T00:00:00Z"));
             byte[] arCards = Encoding.UTF8.GetBytes(Card("Anna", "Novak", "2024-01-01T00:00:00Z") + Card("Bob", "Stone", "2019-01-01T00:00:00Z") + Card("Cyril", "Brown"));
-            var dst = new WizardServiceVcf { DstDir = sDst, SaveToSingleFile = true };
+            var dst = Svc<WizardServiceVcf>(EWizardService.Vcf, s => { s.DstDir = sDst; s.SaveToSingleFile = true; });
 
             Assert.True(dst.ImportCards(arCards, EDuplicateResolution.DoNotImport, 3));
             Assert.Equal(new[] { 1, 2 }, new[] { dst.ImportStats.Imported, dst.ImportStats.Skipped });
@@ -114,12 +123,12 @@ namespace vCardWizard.Tests
             byte[] arCards = Export(VcfSource(Path.Combine(m_sDir, "a.vcf")));
             foreach (var eType in new[] { CardConverter4Team.ECsvType.Outlook, CardConverter4Team.ECsvType.Google })
             {
-                var csvDst = new WizardServiceCsv { DstDir = Dir("csv" + eType), CsvType = eType };
+                var csvDst = Svc<WizardServiceCsv>(EWizardService.Csv, s => { s.DstDir = Dir("csv" + eType); s.CsvType = eType; });
                 Assert.True(csvDst.ImportCards(arCards, EDuplicateResolution.Default, 3));
                 Assert.Equal(3, csvDst.ImportStats.Imported);
 
-                var csvSrc = new WizardServiceCsv { SrcPickerFiles = new[] { new CsvPickerFile { FilePath = csvDst.DstFilenames[0], IsChecked = true } } };
-                var vcfDst = new WizardServiceVcf { DstDir = Dir("back" + eType), SaveToSingleFile = true };
+                var csvSrc = Svc<WizardServiceCsv>(EWizardService.Csv, s => { s.SrcPickerFiles = new[] { new CsvPickerFile { FilePath = csvDst.DstFilenames[0], IsChecked = true } }; });
+                var vcfDst = Svc<WizardServiceVcf>(EWizardService.Vcf, s => { s.DstDir = Dir("back" + eType); s.SaveToSingleFile = true; });
                 Assert.True(vcfDst.ImportCards(Export(csvSrc), EDuplicateResolution.Default, 3));
                 string sBack = AllText(vcfDst.DstDir);
                 Assert.Equal(3, CountCards(sBack));
@@ -133,19 +142,19 @@ namespace vCardWizard.Tests
         {
             TwoFiles();
             byte[] arCards = Export(VcfSource(Path.Combine(m_sDir, "a.vcf")));
-            var perContact = new WizardServiceCsv { DstDir = Dir("each"), SaveToSingleFile = false, SaveHeaders = false };
+            var perContact = Svc<WizardServiceCsv>(EWizardService.Csv, s => { s.DstDir = Dir("each"); s.SaveToSingleFile = false; s.SaveHeaders = false; });
             Assert.True(perContact.ImportCards(arCards, EDuplicateResolution.Default, 3));
             Assert.Equal(3, perContact.DstFilenames.Length);
             Assert.DoesNotContain("First Name", File.ReadAllText(perContact.DstFilenames[0]));
 
-            var csv = new WizardServiceCsv { DstDir = Dir("csv"), CsvType = CardConverter4Team.ECsvType.Outlook };
+            var csv = Svc<WizardServiceCsv>(EWizardService.Csv, s => { s.DstDir = Dir("csv"); s.CsvType = CardConverter4Team.ECsvType.Outlook; });
             Assert.True(csv.ImportCards(arCards, EDuplicateResolution.Default, 3));
-            var csvSrc = new WizardServiceCsv { SrcPickerFiles = new[] { new CsvPickerFile { FilePath = csv.DstFilenames[0], IsChecked = true } } };
-            var xls = new WizardServiceXls { DstDir = Dir("xls"), ExcelExt = EXlsDstExt.xlsx, CsvType = CardConverter4Team.ECsvType.Google };
+            var csvSrc = Svc<WizardServiceCsv>(EWizardService.Csv, s => { s.SrcPickerFiles = new[] { new CsvPickerFile { FilePath = csv.DstFilenames[0], IsChecked = true } }; });
+            var xls = Svc<WizardServiceXls>(EWizardService.Xls, s => { s.DstDir = Dir("xls"); s.ExcelExt = EXlsDstExt.xlsx; s.CsvType = CardConverter4Team.ECsvType.Google; });
             Assert.True(xls.ImportCards(Export(csvSrc), EDuplicateResolution.Default, 3));
             Assert.EndsWith(".xlsx", xls.DstFilename);
 
-            var xlsSrc = new WizardServiceXls { SrcFiles = new[] { new XlsFileInfo { FilePath = xls.DstFilename, IsChecked = true }, new XlsFileInfo { FilePath = "unchecked.xlsx" } } };
+            var xlsSrc = Svc<WizardServiceXls>(EWizardService.Xls, s => { s.SrcFiles = new[] { new XlsFileInfo { FilePath = xls.DstFilename, IsChecked = true }, new XlsFileInfo { FilePath = "unchecked.xlsx" } }; });
             Assert.Equal(1, xlsSrc.SrcFiles_SelectedCount);
             string sBack = Encoding.UTF8.GetString(Export(xlsSrc));
             Assert.Equal(3, CountCards(sBack));
@@ -157,10 +166,10 @@ namespace vCardWizard.Tests
         public void CsvSourceCountsAFileItCannotReadAsAnErrorAndReadsTheOthers()
         {
             TwoFiles();
-            var csv = new WizardServiceCsv { DstDir = Dir("csv") };
+            var csv = Svc<WizardServiceCsv>(EWizardService.Csv, s => { s.DstDir = Dir("csv"); });
             Assert.True(csv.ImportCards(Export(VcfSource(Path.Combine(m_sDir, "b.vcf"))), EDuplicateResolution.Default, 2));
             string sEmpty = Write("empty.csv", "");
-            var src = new WizardServiceCsv { SrcPickerFiles = new[] { sEmpty, csv.DstFilenames[0] }.Select(f => new CsvPickerFile { FilePath = f, IsChecked = true }).ToArray() };
+            var src = Svc<WizardServiceCsv>(EWizardService.Csv, s => { s.SrcPickerFiles = new[] { sEmpty, csv.DstFilenames[0] }.Select(f => new CsvPickerFile { FilePath = f, IsChecked = true }).ToArray(); });
             Assert.Equal(2, CountCards(Encoding.UTF8.GetString(Export(src))));
             Assert.Equal(1, src.ExportStats.Errors);
             Assert.Equal(WizardService.EFatalError.IOError, src.ExportStats.FatalErrors);
@@ -187,15 +196,15 @@ namespace vCardWizard.Tests
             Assert.Equal(5, src.CountCardsToExport(100));
             Assert.Equal(4, CountCards(Encoding.UTF8.GetString(Export(src, 4))));
 
-            var dst = new WizardServiceVcf { DstDir = Dir("dst"), SaveToSingleFile = true };
+            var dst = Svc<WizardServiceVcf>(EWizardService.Vcf, s => { s.DstDir = Dir("dst"); s.SaveToSingleFile = true; });
             var transfer = new WizardTransfer(new WizardService[] { VcfSource(a, b), VcfSource(c) }, dst) { FreeMode = true };
             Assert.Equal(EOverallProgressState.FinishedSomeSkipped, transfer.Run());
             Assert.Equal(WizardService.MAX_CONTACTS_TO_FREE_TRANSFER, CountCards(AllText(dst.DstDir)));
             Assert.Equal(2, transfer.SkippedByCap);
 
-            var csv = new WizardServiceCsv { DstDir = Dir("csv") };
+            var csv = Svc<WizardServiceCsv>(EWizardService.Csv, s => { s.DstDir = Dir("csv"); });
             Assert.True(csv.ImportCards(Export(VcfSource(a, b)), EDuplicateResolution.Default, 5));
-            var csvSrc = new WizardServiceCsv { SrcPickerFiles = new[] { new CsvPickerFile { FilePath = csv.DstFilenames[0], IsChecked = true } } };
+            var csvSrc = Svc<WizardServiceCsv>(EWizardService.Csv, s => { s.SrcPickerFiles = new[] { new CsvPickerFile { FilePath = csv.DstFilenames[0], IsChecked = true } }; });
             Assert.Equal(2, CountCards(Encoding.UTF8.GetString(Export(csvSrc, 2))));
         }
     }
