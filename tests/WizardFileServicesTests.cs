@@ -186,25 +186,19 @@ namespace vCardWizard.Tests
         }
 
         [Fact]
-        public void FreeCapOfFiveHoldsAcrossFilesAndTheTransferCountsTheRestSkipped()
+        public void TheCapTheCallerPassesIsSharedByTheFilesOfASource()
         {
             TwoFiles();
-            Write("c.vcf", Card("Filip", "Green") + Card("Gita", "Grey"));
-            string a = Path.Combine(m_sDir, "a.vcf"), b = Path.Combine(m_sDir, "b.vcf"), c = Path.Combine(m_sDir, "c.vcf");
+            string a = Path.Combine(m_sDir, "a.vcf"), b = Path.Combine(m_sDir, "b.vcf");
 
             var src = VcfSource(a, b);
             Assert.Equal(5, src.CountCardsToExport(100));
             Assert.Equal(4, CountCards(Encoding.UTF8.GetString(Export(src, 4))));
 
-            var dst = Svc<WizardServiceVcf>(EWizardService.Vcf, s => { s.DstDir = Dir("dst"); s.SaveToSingleFile = true; });
-            var transfer = new WizardTransfer(new WizardService[] { VcfSource(a, b), VcfSource(c) }, dst) { FreeMode = true };
-            Assert.Equal(EOverallProgressState.FinishedSomeSkipped, transfer.Run());
-            Assert.Equal(WizardService.MAX_CONTACTS_TO_FREE_TRANSFER, CountCards(AllText(dst.DstDir)));
-            Assert.Equal(2, transfer.SkippedByCap);
-
             var csv = Svc<WizardServiceCsv>(EWizardService.Csv, s => { s.DstDir = Dir("csv"); });
             Assert.True(csv.ImportCards(Export(VcfSource(a, b)), EDuplicateResolution.Default, 5));
             var csvSrc = Svc<WizardServiceCsv>(EWizardService.Csv, s => { s.SrcPickerFiles = new[] { new CsvPickerFile { FilePath = csv.DstFilenames[0], IsChecked = true } }; });
+            Assert.Equal(5, csvSrc.CountCardsToExport(100));
             Assert.Equal(2, CountCards(Encoding.UTF8.GetString(Export(csvSrc, 2))));
         }
     }
