@@ -5,6 +5,7 @@ using System.Text;
 using JaldaRel.IO;
 using Microsoft.Win32;
 using Redemption;
+using vCardWizard.Factories;
 using vCardWizard.Services;
 using Xunit;
 
@@ -98,7 +99,7 @@ namespace vCardWizard.Tests
             // What the service does when the window closes with OK.
             Assert.True(session.Credentials.RegSave(Globals.Options.RegPath, "Exchange.Login"));
 
-            var svc = new WizardServiceExchange();
+            var svc = (WizardServiceExchange)WizardServiceFactory.Construct(EWizardService.Exchange);
             Assert.True(svc.Login(ELoginFlags.Silent));
             Assert.Equal(User, svc.LoginName);
             Assert.Equal("Contacts", svc.DstFolderPath);
@@ -131,7 +132,7 @@ namespace vCardWizard.Tests
 
             // The password changed on the server since it was saved.
             File.WriteAllText(Path.Combine(m_root, "ews", "mail.zallavo.test", User, "account.txt"), "password=changed\nemail=anna@zallavo.test\nname=Anna\n");
-            var svc = new WizardServiceExchange();
+            var svc = (WizardServiceExchange)WizardServiceFactory.Construct(EWizardService.Exchange);
             Assert.True(svc.Login(ELoginFlags.Silent));
             Export(svc);
             Assert.Equal(WizardService.EFatalError.UnAuthorized, svc.ExportStats.FatalErrors);
@@ -148,7 +149,7 @@ namespace vCardWizard.Tests
             Assert.True(session.Login(null).OK);
             Assert.True(session.Credentials.RegSave(Globals.Options.RegPath, "Microsoft365.Login"));
 
-            var svc = new WizardServiceMicrosoft365();
+            var svc = WizardServiceFactory.Construct(EWizardService.Microsoft365);
             Assert.True(svc.Login(ELoginFlags.Silent));
             Assert.Equal("bob@m365.test", svc.LoginName);
             Assert.True(svc.ImportCards(Bytes(Card("Ann", "20010101T000000Z"), Card("Ben", "20010101T000000Z")), EDuplicateResolution.KeepNewest, 2));
@@ -175,7 +176,7 @@ namespace vCardWizard.Tests
                 item.Save();
             }
 
-            var src = new WizardServiceOutlook(null);
+            var src = (WizardServiceOutlook)WizardServiceFactory.Construct(EWizardService.Outlook);
             Assert.True(src.IsAvailable);
             Assert.Equal(1, src.SrcFoldersCount);
             string cards = Export(src);
@@ -185,7 +186,7 @@ namespace vCardWizard.Tests
             Assert.Equal(1, src.ExportStats.Skipped);
 
             // Another profile's Contacts folder.
-            var dst = new WizardServiceOutlook("Work");
+            var dst = (WizardServiceOutlook)WizardServiceFactory.Construct(EWizardService.Outlook, "Work");
             Assert.EndsWith(@"\Contacts", dst.DstFolderPath);
             Assert.True(dst.ImportCards(Encoding.UTF8.GetBytes(cards), EDuplicateResolution.TransferAll, 3));
             Assert.Equal(3, dst.ImportStats.Imported);
