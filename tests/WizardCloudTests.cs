@@ -7,12 +7,13 @@ using System.Text;
 using CardDav4Team;
 using JaldaRel.IO;
 using Microsoft.Win32;
+using vCardWizard.Factories;
 using vCardWizard.Services;
 using Xunit;
 
 namespace vCardWizard.Tests
 {
-    /// <summary> The iCloud and Google services, against radicale and the Google token stand-in. </summary>
+    /// <summary> The iCloud and Google services as the factory makes them, against radicale and the Google token stand-in. </summary>
     [Collection("CardDav")]
     public class WizardCloudTests : IClassFixture<RadicaleFixture>, IDisposable
     {
@@ -59,7 +60,7 @@ namespace vCardWizard.Tests
             auth.UserName = "alice";
             auth.Password = password;
             auth.RegSave(Globals.Options.RegPath, WizardServiceCloud.REG_LOGIN);
-            WizardService service = new WizardServiceCloud();
+            WizardService service = WizardServiceFactory.Construct(EWizardService.iCloud);
             Assert.True(service.Login(ELoginFlags.NoLoginIfItSaved));
             Assert.Equal("alice", service.LoginName);
             return service;
@@ -107,7 +108,7 @@ namespace vCardWizard.Tests
             Assert.Equal(8, Count(service.ExportedCards.GetSelectedCards()));
 
             service.Logout();
-            Assert.False(new WizardServiceCloud().Login(ELoginFlags.NoLoginIfItSaved));
+            Assert.False(WizardServiceFactory.Construct(EWizardService.iCloud).Login(ELoginFlags.NoLoginIfItSaved));
         }
 
         [Fact]
@@ -159,7 +160,7 @@ namespace vCardWizard.Tests
                     token.QueryDisplayInfoFromCardDAV(null);
                     token.RegSave(Globals.Options.RegPath, WizardServiceGoogle.REG_LOGIN);
 
-                    WizardService service = new WizardServiceGoogle();
+                    WizardService service = WizardServiceFactory.Construct(EWizardService.Google);
                     Assert.True(service.Login(ELoginFlags.NoLoginIfItSaved));
                     Assert.Equal("alice", service.LoginName);
                     Assert.Equal(new[] { 2, 2, 0, 0, 0 }, Import(service, Cards(2), EDuplicateResolution.TransferAll));
