@@ -105,14 +105,28 @@ namespace vCardWizard.Tests
                 return key?.GetValue(name);
         }
 
+        /// <summary>Polls the condition; one that throws (a file being written) counts as not yet.</summary>
         static bool WaitFor(Func<bool> condition, int seconds = 20)
         {
             DateTime end = DateTime.Now.AddSeconds(seconds);
-            while (!condition() && DateTime.Now < end)
+            while (true)
             {
+                try
+                {
+                    if (condition())
+                    {
+                        return true;
+                    }
+                }
+                catch (InvalidOperationException)
+                {
+                }
+                if (DateTime.Now > end)
+                {
+                    return false;
+                }
                 Thread.Sleep(50);
             }
-            return condition();
         }
 
         static object Call(object target, string method, params object[] args)
@@ -163,6 +177,15 @@ namespace vCardWizard.Tests
             return tray;
         }
 
+        /// <summary>
+        /// The balloon closes (as on its timeout), so the tray's balloon loop stops calling into the
+        /// UI from its pool thread, which this long-lived test process would otherwise keep doing.
+        /// </summary>
+        static void CloseBalloon(FormTray tray)
+        {
+            Call(tray, "NtfIconBalloonTipClosed", tray, EventArgs.Empty);
+        }
+
         /// <summary>Left click on the tray icon, handled on the tray's thread.</summary>
         static void LeftClick(FormTray tray)
         {
@@ -206,6 +229,7 @@ namespace vCardWizard.Tests
             Assert.Equal("1.2.3", product.VersionOnServer.ToString());
             Assert.True(Field<NotifyIcon>(tray, "ntfIcon").Visible);
             Assert.True(WaitFor(() => Field<bool>(tray, "balloonIsShowing")), "no balloon shown");
+            CloseBalloon(tray);
 
             LeftClick(tray);
             Answer<FormUpdate>(DialogResult.Retry, true);
@@ -231,6 +255,7 @@ namespace vCardWizard.Tests
             FormTray tray = WaitForTray();
 
             Assert.True(WaitFor(() => Saved().Exists(1).Notifications.Any(n => n.Shown)), "no balloon shown");
+            CloseBalloon(tray);
             List<Notification> notices = Saved().Exists(1).Notifications;
             Assert.Equal(new[] { expires.AddMonths(-1), expires.AddDays(-7), expires, expires.AddDays(7), expires.AddMonths(1) }, notices.Select(n => n.Date));
             Assert.Equal(new[] { true, true, false, false, false }, notices.Select(n => n.Shown));
@@ -256,6 +281,7 @@ namespace vCardWizard.Tests
             Thread run = StartRun();
             FormTray tray = WaitForTray();
             Assert.True(WaitFor(() => Saved().Exists(1).ReminderDate == DateTime.Today.AddDays(30)), "no balloon shown");
+            CloseBalloon(tray);
 
             var menu = Field<ContextMenuStrip>(tray, "ctxMenuTray");
             LeftClick(tray);
@@ -272,37 +298,43 @@ namespace vCardWizard.Tests
             Assert.Equal(DateTime.Today.AddDays(14), Saved().NotifyAfter);
         }
 
+        /// <summary>Writes a key of the Mono registry kept in files: folder/values.xml.</summary>
+        static void WriteKey(string folder, string values)
+        {
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "values.xml"), "<values>" + values + "</values>");
+        }
+
+        string ChildUpdaterKey => Path.Combine(root, "home", ".mono", "registry", "CurrentUser", "software", "bravebex", "bravebex-updater");
+
         /// <summary>
-        /// Starts AutoUpdater.exe with its own, empty Mono registry (HOME and MONO_REGISTRY_PATH
-        /// under the test folder) holding StartDelay 0; returns the updater key's values.xml and log.
+        /// Starts AutoUpdater.exe with its own Mono registry (HOME and MONO_REGISTRY_PATH under the
+        /// test folder; StartDelay 0 unless seeded); returns the updater key's values.xml and log.
         /// </summary>
-        string[] RunExe(string argument)
+        string[] RunExe(string argument, int seconds = 60)
         {
             string home = Path.Combine(root, "home");
-            string values = Path.Combine(home, ".mono", "registry", "CurrentUser", "software", "bravebex", "bravebex-updater", "values.xml");
-            if (!File.Exists(values))
+            if (!File.Exists(Path.Combine(ChildUpdaterKey, "values.xml")))
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(values));
-                File.WriteAllText(values, "<values><value name=\"StartDelay\" type=\"int\">0</value></values>");
+                WriteKey(ChildUpdaterKey, "<value name=\"StartDelay\" type=\"int\">0</value>");
             }
-            var start = new ProcessStartInfo("mono", "\"" + new Uri(typeof(MainApplication).Assembly.CodeBase).LocalPath + "\" " + argument) { UseShellExecute = false, RedirectStandardError = true };
+            var start = new ProcessStartInfo("mono", "\"" + new Uri(typeof(MainApplication).Assembly.CodeBase).LocalPath + "\" " + argument) { UseShellExecute = false };
             start.EnvironmentVariables["HOME"] = home;
             start.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(home, ".config");
             start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(root, "machine");
             using (Process process = Process.Start(start))
             {
-                string errors = process.StandardError.ReadToEnd();
-                Assert.True(process.WaitForExit(60000));
-                Assert.True(process.ExitCode == 0, errors);
+                Assert.True(process.WaitForExit(seconds * 1000));
+                Assert.Equal(0, process.ExitCode);
             }
             string log = Path.Combine(home, ".config", "braveBex", "braveBex-Updater", "Logs", "AutoUpdater.log");
-            string[] result = { File.ReadAllText(values), File.ReadAllText(log) };
+            string[] result = { File.ReadAllText(Path.Combine(ChildUpdaterKey, "values.xml")), File.ReadAllText(log) };
             File.Delete(log);
             return result;
         }
 
         [Fact]
-        public void EnableDisable_FirstArgumentWritesEnabled_DisabledRunChecksOnlyMessages()
+        public void EnableDisable_FirstArgumentWritesEnabled_DisabledOrSwitchRunChecksOnlyMessages()
         {
             string[] run = RunExe("Disable");
             Assert.Contains("<value name=\"Enabled\"\ntype=\"int\">0</value>", run[0]);
@@ -313,16 +345,19 @@ namespace vCardWizard.Tests
             Assert.Contains("<value name=\"Enabled\"\ntype=\"int\">1</value>", run[0]);
             Assert.Contains("Parsed StartDelay from the registry - 0", run[1]);
             Assert.Contains("Did not find any installed products.", run[1]);
+
+            run = RunExe(Consts.CheckOnlyMessages);
+            Assert.Contains("<value name=\"Enabled\"\ntype=\"int\">1</value>", run[0]);
+            Assert.DoesNotContain("StartDelay from the registry", run[1]);
         }
 
         [Fact]
         public void MessageOnlyRun_ObserverDeliversMessage_NoServerCheck()
         {
-            SetUpdater("Enabled", 0);
             Guid productGuid = Guid.NewGuid();
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(ProductKey))
-                key.SetValue("GUID", productGuid.ToString());
-            File.WriteAllText(versions, "1 2.0.0 - false\n");
+            WriteKey(Path.Combine(root, "home", ".mono", "registry", "CurrentUser", "software", "bravebex", "product1"), $"<value name=\"GUID\" type=\"string\">{productGuid}</value>");
+            WriteKey(Path.Combine(root, "machine", "LocalMachine", "software", "microsoft", "windows", "currentversion", "uninstall", "braveproduct1"),
+                     "<value name=\"Publisher\" type=\"string\">braveBex Corporation</value><value name=\"DisplayName\" type=\"string\">Brave Product 1</value>");
             string messages = Path.Combine(root, "messages");
             Guid id = Guid.NewGuid();
             Directory.CreateDirectory(Path.Combine(messages, id.ToString("N")));
@@ -331,23 +366,22 @@ namespace vCardWizard.Tests
             Environment.SetEnvironmentVariable(RDOSession.StoreVariable, Path.Combine(root, "mailbox"));
             try
             {
+                string[] run;
                 using (var service = new MessageService(messages))
                 {
-                    SetUpdater("NotificationsUrl", service.MessagesUrl);
-                    Assert.True(StartRun().Join(TimeSpan.FromSeconds(90)));
+                    WriteKey(ChildUpdaterKey, $"<value name=\"NotificationsUrl\" type=\"string\">{service.MessagesUrl}</value>");
+                    run = RunExe(Consts.CheckOnlyMessages, 120);
                 }
                 var session = new RDOSession();
                 session.Logon();
                 RDOMail mail = Assert.Single(session.GetDefaultFolder(RdoDefaultFolder.Inbox).Items);
                 Assert.Equal("News", mail.Subject);
                 Assert.Contains("For " + productGuid, mail.HTMLBody);
-                Assert.Null(Read(UpdaterKey, "CheckDate"));
-                Assert.Equal("0.0.0", Saved().Exists(1).VersionOnServer.ToString());
+                Assert.DoesNotContain("CheckDate", run[0]);
+                Assert.DoesNotContain("Sending installed products ids", run[1]);
             }
             finally
             {
-                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(UpdaterKey, true))
-                    key.DeleteValue("NotificationsUrl", false);
                 Environment.SetEnvironmentVariable(RDOSession.StoreVariable, null);
             }
         }
