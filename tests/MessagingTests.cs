@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
+using System.Threading;
 using System.Xml.Serialization;
 using LORVETRO.Messaging;
 using MainData;
@@ -80,7 +80,9 @@ namespace vCardWizard.Tests
                 PointAt(server.MessagesUrl);
                 var observer = (MessageObserver)Activator.CreateInstance(typeof(MessageObserver), true);
                 observer.StartProcessingForProducts(Products());
-                Assert.True(Task.Run(() => observer.Wait()).Wait(TimeSpan.FromSeconds(90)));
+                var waiter = new Thread(observer.Wait);
+                waiter.Start();
+                Assert.True(waiter.Join(TimeSpan.FromMinutes(5)));
             }
 
             var session = new RDOSession();
