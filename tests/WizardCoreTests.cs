@@ -84,6 +84,22 @@ namespace vCardWizard.Tests
         }
 
         [Fact]
+        public void RemapOnHandsTheWrittenCsvOrExcelFileToTheMappingWizard()
+        {
+            Directory.CreateDirectory(m_sDir);
+            File.WriteAllText(Path.Combine(m_sDir, "a.vcf"), Cards("Anna", "Bob"));
+            foreach (WizardServiceTableFiles dst in new WizardServiceTableFiles[] { new WizardServiceCsv { DstDir = m_sDir }, new WizardServiceXls { DstDir = m_sDir } })
+            {
+                string[] arHanded = null;
+                dst.HandOver = arFiles => arHanded = arFiles;
+                var src = new WizardServiceVcf { SrcPickerFiles = new[] { new VcfPickerItem { FilePath = Path.Combine(m_sDir, "a.vcf"), IsChecked = true } } };
+                Assert.Equal(EOverallProgressState.FinishedSuccess, new WizardTransfer(new[] { src }, dst) { FreeMode = false }.Run());
+                Assert.Equal(dst is WizardServiceCsv ? ".csv" : ".xlsx", Path.GetExtension(arHanded.Single()));
+                Assert.True(File.Exists(arHanded[0]));
+            }
+        }
+
+        [Fact]
         public void StartupModeComesFromTheCodeOrNameElseDefault()
         {
             Assert.Equal(EWizardStartupMode.ExportToGoogle, Globals.ParseStartupMode(new string[0], "g2d_so"));

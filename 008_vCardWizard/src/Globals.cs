@@ -63,42 +63,10 @@ namespace vCardWizard
             return EWizardStartupMode.Default;
         }
 
-        /// <summary>
-        /// Joins the card buffers of several stores: trailing blanks of each are cut, empty ones
-        /// left out, the rest joined by CRLF. Null when no buffer holds a card.
-        /// </summary>
+        /// <summary> Joins the card buffers of several stores, as ZallaVo.Tools.ConcatCards does. </summary>
         public static byte[] ConcatCards(List<byte[]> lstCards)
         {
-            var lstLengths = new List<int>();
-            int cTotal = 0, cNonEmpty = 0;
-            foreach (byte[] arCards in lstCards ?? new List<byte[]>())
-            {
-                int iLength = arCards == null ? 0 : arCards.Length;
-                while (iLength > 0 && (arCards[iLength - 1] == ' ' || arCards[iLength - 1] == '\t' || arCards[iLength - 1] == '\r' || arCards[iLength - 1] == '\n'))
-                    --iLength;
-                lstLengths.Add(iLength);
-                cTotal += iLength;
-                if (iLength > 0)
-                    ++cNonEmpty;
-            }
-            if (cNonEmpty == 0)
-                return null;
-
-            byte[] arResult = new byte[cTotal + (cNonEmpty - 1) * 2];
-            int j = 0;
-            for (int i = 0; i < lstLengths.Count; i++)
-            {
-                if (lstLengths[i] == 0)
-                    continue;
-                if (j > 0)
-                {
-                    arResult[j++] = 13;
-                    arResult[j++] = 10;
-                }
-                Array.Copy(lstCards[i], 0, arResult, j, lstLengths[i]);
-                j += lstLengths[i];
-            }
-            return arResult;
+            return ZallaVo.Tools.ConcatCards(Log, lstCards);
         }
 
         /// <summary> Releases an engine object at once when it is a COM object; managed ones and null are left to the GC. </summary>

@@ -73,8 +73,8 @@ namespace vCardWizard
             var summary = (WizardPageSummaryVM)m_wizard.Pages[EWizardPage.Summary];
             WizardServiceVM dst = m_wizard.DestinationServices.First(s => s.DstCheckedInner);
             ApplySummarySettings(dst.Service, summary);
-            if (dst.Service is WizardServiceCsvRemap remap)
-                remap.HandOver = arFiles => m_wizard.ShowCsvWizard(arFiles[0]);
+            if (dst.Service is WizardServiceTableFiles table)
+                table.HandOver = summary.CsvRemapValue ? arFiles => m_wizard.ShowCsvWizard(arFiles[0]) : (Action<string[]>)null;
 
             m_transfer = new WizardTransfer(m_wizard.SourceServices.Where(s => s.SrcChecked).Select(s => s.Service), dst.Service)
             {

@@ -7,7 +7,7 @@ using Microsoft.Exchange.WebServices.Data;
 
 namespace ZallaVo
 {
-	class Tools
+	public class Tools
 	{
 	// https://msdn.microsoft.com/en-us/library/office/aa579437(v=exchg.140).aspx
 

@@ -507,16 +507,5 @@ namespace vCardWizard.Services
 	class WizardServiceCsvRemap: WizardServiceCsv
 	{
 		public WizardServiceCsvRemap() : base() { }
-
-		/// <summary> Takes the files written, to open them in the CSV mapping wizard. </summary>
-		public Action<string[]> HandOver;
-
-		public override bool ImportCards(byte[] arCards, EDuplicateResolution eDR, int cStatsSelected)
-		{
-			bool bImported = base.ImportCards(arCards, eDR, cStatsSelected);
-			if (bImported && HandOver != null && DstFilenames != null && DstFilenames.Length > 0)
-				HandOver(DstFilenames);
-			return bImported;
-		}
 	}
 }

@@ -122,6 +122,8 @@ namespace vCardWizard.Services
 					}
 				}
 				DstFilenames = lstFiles.ToArray();
+				if (HandOver != null && DstFilenames.Length > 0)
+					HandOver(DstFilenames);
 				return true;
 			}
 			catch (Exception e)

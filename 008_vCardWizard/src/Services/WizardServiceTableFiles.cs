@@ -17,6 +17,8 @@ namespace vCardWizard.Services
 
 		public ECsvType CsvType { get; set; } = ECsvType.Google;
 		public string OutlookLID { get; set; }
+		/// <summary> Set when the summary's remap is on: takes the files written, to open them in the CSV mapping wizard. </summary>
+		public Action<string[]> HandOver;
 
 		protected override bool LoginExec(object oWnd, ELoginFlags eFlags) { return true; }
 		protected override void LogoutExec() { }

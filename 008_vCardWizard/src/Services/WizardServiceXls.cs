@@ -92,6 +92,8 @@ namespace vCardWizard.Services
 				ImportStats.Imported = arRows.Length - 1;
 				if (m_onProgress != null)
 					m_onProgress.OnProgress(this, 1);
+				if (HandOver != null)
+					HandOver(new[] { sPath });
 				return true;
 			}
 			catch (Exception e)
