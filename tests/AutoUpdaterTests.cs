@@ -322,6 +322,7 @@ namespace vCardWizard.Tests
             start.EnvironmentVariables["HOME"] = home;
             start.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(home, ".config");
             start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(root, "machine");
+            start.EnvironmentVariables["PATH"] = AppDomain.CurrentDomain.BaseDirectory + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
             using (Process process = Process.Start(start))
             {
                 Assert.True(process.WaitForExit(seconds * 1000));
@@ -341,10 +342,19 @@ namespace vCardWizard.Tests
             Assert.DoesNotContain("StartDelay from the registry", run[1]);
             Assert.Contains("Application closed.", run[1]);
 
+            // Every start keeps the logon task (schtasks stand-in): created first, then pointed at the program again.
+            string exe = new Uri(typeof(MainApplication).Assembly.CodeBase).LocalPath;
+            string taskFile = Path.Combine(root, "home", ".config", "schtasks", "braveBex updater.xml");
+            System.Xml.Linq.XDocument task = System.Xml.Linq.XDocument.Load(taskFile);
+            Assert.Equal(new[] { Auto_Updater.Texts.OtherTexts.OtherTexts.TaskDescription, exe }, new[] { "Description", "Command" }.Select(n => task.Descendants().Single(e => e.Name.LocalName == n).Value));
+            Assert.Single(task.Descendants().Where(e => e.Name.LocalName == "LogonTrigger"));
+            File.WriteAllText(taskFile, task.ToString().Replace(exe, "old.exe"));
+
             run = RunExe("Enable");
             Assert.Contains("<value name=\"Enabled\"\ntype=\"int\">1</value>", run[0]);
             Assert.Contains("Parsed StartDelay from the registry - 0", run[1]);
             Assert.Contains("Did not find any installed products.", run[1]);
+            Assert.Contains(exe, File.ReadAllText(taskFile));
 
             run = RunExe(Consts.CheckOnlyMessages);
             Assert.Contains("<value name=\"Enabled\"\ntype=\"int\">1</value>", run[0]);
