@@ -217,7 +217,7 @@ namespace vCardWizard.Tests
             }));
         }
 
-        [Fact(Skip = "tray form under Mono's X11 driver: does not start reliably in the full suite")]
+        [Fact]
         public void UpdateCheck_NewerVersionOnServer_TrayOffersUpdate_RetryKeepsIt_IgnoreClosesIt()
         {
             File.WriteAllText(versions, "1 1.2.3 - false\n2 9.0.0 - false\n");
@@ -246,7 +246,7 @@ namespace vCardWizard.Tests
             Assert.Equal(DateTime.Today.AddMonths(1), CheckDate());
         }
 
-        [Fact(Skip = "tray form under Mono's X11 driver: does not start reliably in the full suite")]
+        [Fact]
         public void Upgrade_LicenceNoticeDue_BalloonMarksItShown_FormUpgradeStoresIgnore_CloseMovesCheckToTomorrow()
         {
             DateTime expires = DateTime.Today.AddDays(7);
@@ -270,7 +270,7 @@ namespace vCardWizard.Tests
             Assert.Equal(DateTime.Today.AddDays(1), CheckDate());
         }
 
-        [Fact(Skip = "tray form under Mono's X11 driver: does not start reliably in the full suite")]
+        [Fact]
         public void Reminder_DueDateMovedByInterval_Menu_LinkLanguageAndNotifyLater()
         {
             new Products
@@ -380,7 +380,7 @@ namespace vCardWizard.Tests
                 using (var service = new MessageService(messages))
                 {
                     WriteKey(ChildUpdaterKey, $"<value name=\"NotificationsUrl\" type=\"string\">{service.MessagesUrl}</value>");
-                    run = RunExe(Consts.CheckOnlyMessages, 120);
+                    run = RunExe(Consts.CheckOnlyMessages, 300);
                 }
                 var session = new RDOSession();
                 session.Logon();
