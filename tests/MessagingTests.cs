@@ -82,7 +82,7 @@ namespace vCardWizard.Tests
                 observer.StartProcessingForProducts(Products());
                 var waiter = new Thread(observer.Wait);
                 waiter.Start();
-                Assert.True(waiter.Join(TimeSpan.FromMinutes(5)));
+                Assert.True(waiter.Join(TimeSpan.FromMinutes(5)), File.Exists(Logger.LogManager.Instance.GetLogger().FilePath) ? File.ReadAllText(Logger.LogManager.Instance.GetLogger().FilePath) : "no log");
             }
 
             var session = new RDOSession();
