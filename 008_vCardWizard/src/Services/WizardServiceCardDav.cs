@@ -124,6 +124,66 @@ namespace vCardWizard.Services
         }
         #endregion
 
+        #region Login
+        /// <summary> The account's sign-in details, kept in the registry under RegLogin. </summary>
+        protected abstract IDavAuth Auth { get; }
+        protected abstract string RegLogin { get; }
+        /// <summary> Whether Auth holds a sign-in, and the name shown for it. </summary>
+        protected abstract bool IsAuthSet { get; }
+        protected abstract string AuthName { get; }
+        /// <summary> Asks the user to sign in into Auth; false when cancelled. </summary>
+        protected abstract bool ShowLoginWnd(object wndOwner);
+
+        /// <summary> Takes the sign-in saved in the registry, else (or when asked to show) the login window's, and saves it. </summary>
+        protected override bool LoginExec(object wndOwner, ELoginFlags eFlags)
+        {
+            bool bResult = false;
+            try
+            {
+                bool bSaved = false;
+                bool bShow = (eFlags & ELoginFlags._FlagShow) != 0;
+                if ((eFlags & ELoginFlags._FlagInit) != 0 && Auth.IsRegSaved(Globals.Options.RegPath, RegLogin))
+                {
+                    Auth.RegLoad(Globals.Options.RegPath, RegLogin);
+                    bSaved = IsAuthSet;
+                }
+                if (bShow && bSaved && (eFlags & ELoginFlags._FlagIfEmpty) != 0)
+                    bShow = false;
+                if (bShow)
+                {
+                    bResult = ShowLoginWnd(wndOwner);
+                    if (bResult)
+                        Auth.RegSave(Globals.Options.RegPath, RegLogin);
+                }
+                else
+                    bResult = bSaved;
+                if (bResult)
+                    SetLoginName(AuthName, null);
+            }
+            catch (Exception e)
+            {
+                Globals.Log.Error(GetType().Name + ".LoginExec", e);
+                bResult = false;
+            }
+            return bResult;
+        }
+
+        /// <summary> Forgets the sign-in, in the registry too when it was saved there. </summary>
+        protected override void LogoutExec()
+        {
+            try
+            {
+                Auth.Clear();
+                if (Auth.IsRegSaved(Globals.Options.RegPath, RegLogin))
+                    Auth.RegSave(Globals.Options.RegPath, RegLogin);
+            }
+            catch (Exception e)
+            {
+                Globals.Log.Error(GetType().Name + ".LogoutExec", e);
+            }
+        }
+        #endregion
+
         #region  Private properties, methods
 
         /// <summary>

@@ -11,7 +11,6 @@ namespace vCardWizard.Services
 {
     class WizardServiceCloud : WizardServiceCardDav
     {
-        private const string MODULENAME = "WizardServiceCloud";
         internal const string REG_LOGIN = "iCloud.Login";
 
         private DavAuthClass m_auth;
@@ -37,42 +36,14 @@ namespace vCardWizard.Services
         {
         }
 
-        protected override bool LoginExec(object wndOwner, ELoginFlags eFlags)
-        {
-            bool bResult = false;
-            try
-            {
-                bool bSaved = false;
-                bool bShow = (eFlags & ELoginFlags._FlagShow) != 0;
-                if ((eFlags & ELoginFlags._FlagInit) != 0 && m_auth.IsRegSaved(Globals.Options.RegPath, REG_LOGIN))
-                {
-                    m_auth.RegLoad(Globals.Options.RegPath, REG_LOGIN);
-                    bSaved = !string.IsNullOrEmpty(m_auth.UserName);
-                }
-                if (bShow && bSaved && (eFlags & ELoginFlags._FlagIfEmpty) != 0)
-                    bShow = false;
-                if (bShow)
-                {
-                    bResult = ShowLoginWnd(wndOwner);
-                    if (bResult)
-                        m_auth.RegSave(Globals.Options.RegPath, REG_LOGIN);
-                }
-                else
-                    bResult = bSaved;
-                if (bResult)
-                    SetLoginName(m_auth.UserName, null);
-            }
-            catch (Exception e)
-            {
-                Globals.Log.Error(MODULENAME + ".LoginExec", e);
-                bResult = false;
-            }
-            return bResult;
-        }
+        protected override IDavAuth Auth => m_auth;
+        protected override string RegLogin => REG_LOGIN;
+        protected override bool IsAuthSet => !string.IsNullOrEmpty(m_auth.UserName);
+        protected override string AuthName => m_auth.UserName;
 
         /// <summary> Asks for the account and password; kept apart so that the service loads where WPF is missing. </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool ShowLoginWnd(object wndOwner)
+        protected override bool ShowLoginWnd(object wndOwner)
         {
             var wnd = new Wizard.iCloudLogin();
             if (wndOwner is System.Windows.Window)
@@ -83,20 +54,6 @@ namespace vCardWizard.Services
             m_auth.UserName = wnd.LoginName.Text.Trim();
             m_auth.Password = wnd.ctlPassword.Password;
             return true;
-        }
-
-        protected override void LogoutExec()
-        {
-            try
-            {
-                m_auth.Clear();
-                if (m_auth.IsRegSaved(Globals.Options.RegPath, REG_LOGIN))
-                    m_auth.RegSave(Globals.Options.RegPath, REG_LOGIN);
-            }
-            catch (Exception e)
-            {
-                Globals.Log.Error(MODULENAME + ".LogoutExec", e);
-            }
         }
     }
 }

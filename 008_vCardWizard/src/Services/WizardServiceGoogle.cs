@@ -13,7 +13,6 @@ namespace vCardWizard.Services
 {
     class WizardServiceGoogle : WizardServiceCardDav
     {
-        private const string MODULENAME = "WizardServiceGoogle";
         internal const string REG_LOGIN = "Google.Login";
 
         private GoogleOAuth2Token m_auth;
@@ -52,61 +51,19 @@ namespace vCardWizard.Services
         {
         }
 
-        protected override bool LoginExec(object wndOwner, ELoginFlags eFlags)
-        {
-            bool bResult = false;
-            try
-            {
-                bool bSaved = false;
-                bool bShow = (eFlags & ELoginFlags._FlagShow) != 0;
-                if ((eFlags & ELoginFlags._FlagInit) != 0 && m_auth.IsRegSaved(Globals.Options.RegPath, REG_LOGIN))
-                {
-                    m_auth.RegLoad(Globals.Options.RegPath, REG_LOGIN);
-                    bSaved = !m_auth.IsEmpty();
-                }
-                if (bShow && bSaved && (eFlags & ELoginFlags._FlagIfEmpty) != 0)
-                    bShow = false;
-                if (bShow)
-                {
-                    bResult = ShowLoginWnd(wndOwner);
-                    if (bResult)
-                        m_auth.RegSave(Globals.Options.RegPath, REG_LOGIN);
-                }
-                else
-                    bResult = bSaved;
-                if (bResult)
-                    SetLoginName(m_auth.DisplayInfo, null);
-            }
-            catch (Exception e)
-            {
-                Globals.Log.Error(MODULENAME + ".LoginExec", e);
-                bResult = false;
-            }
-            return bResult;
-        }
+        protected override IDavAuth Auth => m_auth;
+        protected override string RegLogin => REG_LOGIN;
+        protected override bool IsAuthSet => !m_auth.IsEmpty();
+        protected override string AuthName => m_auth.DisplayInfo;
 
         /// <summary> Signs in through the browser; kept apart so that the service loads where WPF is missing. </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool ShowLoginWnd(object wndOwner)
+        protected override bool ShowLoginWnd(object wndOwner)
         {
             var wnd = new GoogleLoginWnd(m_auth);
             if (wndOwner is System.Windows.Window)
                 wnd.Owner = (System.Windows.Window)wndOwner;
             return wnd.ShowDialog() == true;
-        }
-
-        protected override void LogoutExec()
-        {
-            try
-            {
-                m_auth.Clear();
-                if (m_auth.IsRegSaved(Globals.Options.RegPath, REG_LOGIN))
-                    m_auth.RegSave(Globals.Options.RegPath, REG_LOGIN);
-            }
-            catch (Exception e)
-            {
-                Globals.Log.Error(MODULENAME + ".LogoutExec", e);
-            }
         }
     }
 }
