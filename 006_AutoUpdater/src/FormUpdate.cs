@@ -4,32 +4,19 @@
  * window returns Cancel. DoNotCheck holds the state of the "do not check" box, which FormTray
  * stores as the product's AutoUpdate flag.
  */
-using System;
-using System.ComponentModel;
-using System.Diagnostics;
 using System.Windows.Forms;
 using Auto_Updater.Texts.UpdateTexts;
 using MainData.Classes;
 
 namespace Auto_Updater
 {
-    public class FormUpdate : Form
+    public class FormUpdate : FormNotice
     {
-        private readonly NotifyObject notify;
         private readonly CheckBox chkDoNotCheck;
 
         public FormUpdate(NotifyObject notify, bool doNotAutoCheck)
+            : base(notify, string.Format(UpdateTexts.TrayUpdateTitle, notify.Name))
         {
-            this.notify = notify;
-            Text = string.Format(UpdateTexts.TrayUpdateTitle, notify.Name);
-            Icon = Properties.Resources.AutoUpdater;
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            StartPosition = FormStartPosition.CenterScreen;
-            AutoSize = true;
-            AutoSizeMode = AutoSizeMode.GrowAndShrink;
-
             FlowLayoutPanel panel = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true, Padding = new Padding(10) };
             panel.Controls.Add(new Label { Text = string.Format(UpdateTexts.FormUpdateText, notify.Name), AutoSize = true });
             chkDoNotCheck = new CheckBox { Text = UpdateTexts.FormUpdateDoNotCheck, Checked = doNotAutoCheck, AutoSize = true };
@@ -37,7 +24,7 @@ namespace Auto_Updater
 
             FlowLayoutPanel buttons = new FlowLayoutPanel { AutoSize = true };
             Button btnDownload = new Button { Text = UpdateTexts.FormUpdateDownload, AutoSize = true };
-            btnDownload.Click += BtnDownloadClick;
+            btnDownload.Click += BtnOpenLinkClick;
             buttons.Controls.Add(btnDownload);
             buttons.Controls.Add(new Button { Text = UpdateTexts.FormUpdateLater, DialogResult = DialogResult.Retry, AutoSize = true });
             buttons.Controls.Add(new Button { Text = UpdateTexts.FormUpdateIgnore, DialogResult = DialogResult.Ignore, AutoSize = true });
@@ -50,21 +37,5 @@ namespace Auto_Updater
         /// True when the user does not want this product checked automatically.
         /// </summary>
         public bool DoNotCheck => chkDoNotCheck.Checked;
-
-        private void BtnDownloadClick(object sender, EventArgs e)
-        {
-            if (!string.IsNullOrEmpty(notify.Link))
-            {
-                try
-                {
-                    Process.Start(notify.Link);
-                }
-                catch (Win32Exception)
-                {
-                    // No handler for links on this machine (no browser); the choice still counts.
-                }
-            }
-            DialogResult = DialogResult.OK;
-        }
     }
 }

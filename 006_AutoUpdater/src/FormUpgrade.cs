@@ -3,32 +3,19 @@
  * and returns OK; Close, or closing the window, returns Cancel. IgnoreUpgrades holds the state of
  * the "do not show" box, which FormTray stores in the product list.
  */
-using System;
-using System.ComponentModel;
-using System.Diagnostics;
 using System.Windows.Forms;
 using Auto_Updater.Texts.UpgradeTexts;
 using MainData.Classes;
 
 namespace Auto_Updater
 {
-    public class FormUpgrade : Form
+    public class FormUpgrade : FormNotice
     {
-        private readonly NotifyObject notify;
         private readonly CheckBox chkIgnore;
 
         public FormUpgrade(NotifyObject notify, bool ignoreUpgrades)
+            : base(notify, string.Format(UpgradeTexts.TrayUpgradeTitle, notify.Name))
         {
-            this.notify = notify;
-            Text = string.Format(UpgradeTexts.TrayUpgradeTitle, notify.Name);
-            Icon = Properties.Resources.AutoUpdater;
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            StartPosition = FormStartPosition.CenterScreen;
-            AutoSize = true;
-            AutoSizeMode = AutoSizeMode.GrowAndShrink;
-
             FlowLayoutPanel panel = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true, Padding = new Padding(10) };
             panel.Controls.Add(new Label { Text = string.Format(UpgradeTexts.FormUpgradeText, notify.Name, notify.Date), AutoSize = true });
             chkIgnore = new CheckBox { Text = UpgradeTexts.FormUpgradeIgnore, Checked = ignoreUpgrades, AutoSize = true };
@@ -36,7 +23,7 @@ namespace Auto_Updater
 
             FlowLayoutPanel buttons = new FlowLayoutPanel { AutoSize = true };
             Button btnRenew = new Button { Text = UpgradeTexts.FormUpgradeRenew, AutoSize = true };
-            btnRenew.Click += BtnRenewClick;
+            btnRenew.Click += BtnOpenLinkClick;
             buttons.Controls.Add(btnRenew);
             Button btnClose = new Button { Text = UpgradeTexts.FormUpgradeClose, DialogResult = DialogResult.Cancel, AutoSize = true };
             buttons.Controls.Add(btnClose);
@@ -50,21 +37,5 @@ namespace Auto_Updater
         /// True when the user does not want licence notices for this product.
         /// </summary>
         public bool IgnoreUpgrades => chkIgnore.Checked;
-
-        private void BtnRenewClick(object sender, EventArgs e)
-        {
-            if (!string.IsNullOrEmpty(notify.Link))
-            {
-                try
-                {
-                    Process.Start(notify.Link);
-                }
-                catch (Win32Exception)
-                {
-                    // No handler for links on this machine (no browser); the choice still counts.
-                }
-            }
-            DialogResult = DialogResult.OK;
-        }
     }
 }
