@@ -148,6 +148,12 @@ namespace vCardWizard.Tests
         static Products Saved() => new Products().LoadFromXml(MainApplication.ProductXmlPath);
 
         /// <summary>
+        /// The running tray's product list. While the tray runs, the tests read this rather than
+        /// Products.xml: a read could overlap the tray's own write of the file, which then fails.
+        /// </summary>
+        static Products Live(FormTray tray) => Field<Products>(tray, "productList");
+
+        /// <summary>
         /// Runs the steps of MainApplication.Main after its argument handling (Main itself needs
         /// an entry assembly, which a test host lacks) on a UI thread, and returns that thread.
         /// </summary>
@@ -254,20 +260,23 @@ namespace vCardWizard.Tests
             Thread run = StartRun();
             FormTray tray = WaitForTray();
 
-            Assert.True(WaitFor(() => Saved().Exists(1).Notifications.Any(n => n.Shown)), "no balloon shown");
+            Assert.True(WaitFor(() => Live(tray).Exists(1).Notifications.Any(n => n.Shown)), "no balloon shown");
             CloseBalloon(tray);
-            List<Notification> notices = Saved().Exists(1).Notifications;
+            List<Notification> notices = Live(tray).Exists(1).Notifications;
             Assert.Equal(new[] { expires.AddMonths(-1), expires.AddDays(-7), expires, expires.AddDays(7), expires.AddMonths(1) }, notices.Select(n => n.Date));
             Assert.Equal(new[] { true, true, false, false, false }, notices.Select(n => n.Shown));
 
             LeftClick(tray);
             Answer<FormUpgrade>(DialogResult.Cancel, true);
-            Assert.True(WaitFor(() => Saved().Exists(1).IgnoreUpgrades));
+            Assert.True(WaitFor(() => Live(tray).Exists(1).IgnoreUpgrades));
             Assert.True(run.IsAlive);
 
             ClickMenu(tray, "Close");
             Assert.True(run.Join(TimeSpan.FromSeconds(20)));
             Assert.Equal(DateTime.Today.AddDays(1), CheckDate());
+            ProductInfo saved = Saved().Exists(1);
+            Assert.True(saved.IgnoreUpgrades);
+            Assert.Equal(new[] { true, true, false, false, false }, saved.Notifications.Select(n => n.Shown));
         }
 
         [Fact]
@@ -280,7 +289,7 @@ namespace vCardWizard.Tests
             SetUpdater("ReminderInterval", 30);
             Thread run = StartRun();
             FormTray tray = WaitForTray();
-            Assert.True(WaitFor(() => Saved().Exists(1).ReminderDate == DateTime.Today.AddDays(30)), "no balloon shown");
+            Assert.True(WaitFor(() => Live(tray).Exists(1).ReminderDate == DateTime.Today.AddDays(30)), "no balloon shown");
             CloseBalloon(tray);
 
             var menu = Field<ContextMenuStrip>(tray, "ctxMenuTray");
@@ -296,6 +305,7 @@ namespace vCardWizard.Tests
             ClickMenu(tray, "NotifyLater");
             Assert.True(run.Join(TimeSpan.FromSeconds(20)));
             Assert.Equal(DateTime.Today.AddDays(14), Saved().NotifyAfter);
+            Assert.Equal(DateTime.Today.AddDays(30), Saved().Exists(1).ReminderDate);
         }
 
         /// <summary>Writes a key of the Mono registry kept in files: folder/values.xml.</summary>
