@@ -82,7 +82,8 @@ namespace vCardWizard.Tests
                 observer.StartProcessingForProducts(Products());
                 var waiter = new Thread(observer.Wait);
                 waiter.Start();
-                Assert.True(waiter.Join(TimeSpan.FromMinutes(5)), File.Exists(Logger.LogManager.Instance.GetLogger().FilePath) ? File.ReadAllText(Logger.LogManager.Instance.GetLogger().FilePath) : "no log");
+                string log = Logger.LogManager.Instance.GetLogger().FilePath;
+                Assert.True(waiter.Join(TimeSpan.FromMinutes(5)), File.Exists(log) ? File.ReadAllText(log) : "no log");
             }
 
             var session = new RDOSession();
