@@ -221,6 +221,16 @@ namespace vCardWizard.Tests
         }
 
         [Fact]
+        public void WriteAgain_QuotedPrintable21Card_IsSkipped()
+        {
+            string book = NewBook("qp");
+            const string card = "BEGIN:VCARD\r\nVERSION:2.1\r\nN;CHARSET=utf-8;ENCODING=QUOTED-PRINTABLE:M=C3=BCller;J=C3=BCrgen\r\n"
+                + "FN;CHARSET=utf-8;ENCODING=QUOTED-PRINTABLE:J=C3=BCrgen M=C3=BCller\r\nEND:VCARD\r\n";
+            Write(book, card, EDRMethod.TransferAll);
+            Assert.Equal(new[] { 1, 0, 0, 1, 0 }, Write(book, card, EDRMethod.KeepNewest));
+        }
+
+        [Fact]
         public void AbortFromWaitCallback_ThrowsRequestAborted()
         {
             string book = NewBook("abort");

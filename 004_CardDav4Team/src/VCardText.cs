@@ -71,7 +71,19 @@ namespace CardDav4Team
 		/// <summary>Names, display name and organization: equal keys mark the same contact.</summary>
 		internal static string Key(string card)
 		{
-			return string.Join("|", new[] { "N", "FN", "ORG", "TITLE" }.Select(name => (Get(card, name) ?? "").TrimEnd(';', ' '))).ToLowerInvariant();
+			return string.Join("|", new[] { "N", "FN", "ORG", "TITLE" }.Select(name => (GetText(card, name) ?? "").TrimEnd(';', ' '))).ToLowerInvariant();
+		}
+
+		/// <summary>Value of a property with a vCard 2.1 QUOTED-PRINTABLE value decoded in its CHARSET (UTF-8 when none), or null.</summary>
+		private static string GetText(string card, string name)
+		{
+			string value = Get(card, name), head = PropLine(name).Match(card).Value.Split(':')[0];
+			if (value == null || !Regex.IsMatch(head, @";(ENCODING=)?QUOTED-PRINTABLE\b", RegexOptions.IgnoreCase)) return value;
+			Match charset = Regex.Match(head, @";CHARSET=([^;]+)", RegexOptions.IgnoreCase);
+			Encoding encoding;
+			try { encoding = Encoding.GetEncoding(charset.Success ? charset.Groups[1].Value : "utf-8"); }
+			catch (ArgumentException) { encoding = Encoding.UTF8; }
+			return Regex.Replace(value, @"(=[0-9A-F]{2})+", m => encoding.GetString(m.Value.Split('=').Skip(1).Select(hex => Convert.ToByte(hex, 16)).ToArray()), RegexOptions.IgnoreCase);
 		}
 
 		internal static DateTime? Rev(string card)
