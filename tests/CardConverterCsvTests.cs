@@ -156,6 +156,20 @@ namespace vCardWizard.Tests
             Assert.Equal("ACME", back.get_ItemContact(0).CompanyName);
         }
 
+        [Fact]
+        public void CsvToCards_CardsToCsv_BirthdayWithoutYearStaysWithoutYear()
+        {
+            var cc = new CardConverter();
+            string csv = "Name,Given Name,Family Name,Birthday\r\nAnn Lee,Ann,Lee,--05-17\r\n";
+            byte[] vcards = (byte[])cc.CsvToCards(cc.LoadCsvContentFromMemory(Encoding.UTF8.GetBytes(csv), 65001).Parse(-1), null, 1).GetAllItems();
+            Assert.Contains("BDAY:--0517\r\n", Encoding.UTF8.GetString(vcards));
+            foreach (ECsvType type in new[] { ECsvType.Google, ECsvType.Outlook })
+            {
+                string[][] rows = cc.CardsToCsv(vcards, type, null);
+                Assert.Equal("--05-17", rows[1][Array.IndexOf(rows[0], "Birthday")]);
+            }
+        }
+
         static string ToCsv(string[][] rows)
         {
             var sb = new StringBuilder();

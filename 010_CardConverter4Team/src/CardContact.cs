@@ -361,9 +361,9 @@ namespace CardConverter4Team
 			w.Text("URL", w.Types("WORK"), BusinessHomePage);
 			w.Text("URL", w.Types("HOME"), PersonalHomePage);
 			if (m_birthday.HasValue)
-				w.Text("BDAY", string.Empty, m_birthday.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+				w.Text("BDAY", string.Empty, VCardText.FormatDate(m_birthday.Value));
 			if (m_anniversary.HasValue)
-				w.Text("X-ANNIVERSARY", string.Empty, m_anniversary.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+				w.Text("X-ANNIVERSARY", string.Empty, VCardText.FormatDate(m_anniversary.Value));
 			w.Text("NOTE", string.Empty, Body);
 			if (!string.IsNullOrEmpty(Categories))
 				w.List("CATEGORIES", Categories.Split(new string[] { ListSeparator }, StringSplitOptions.RemoveEmptyEntries));

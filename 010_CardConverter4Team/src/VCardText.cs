@@ -315,10 +315,20 @@ namespace CardConverter4Team
 			return sb.ToString();
 		}
 
-		/// <summary>Reads BDAY / REV style dates: basic or extended ISO 8601, optional time and 'Z'.</summary>
+		/// <summary>The year of a date without a year (--MMDD): a leap year, so --0229 is kept too.</summary>
+		public const int NoYear = 1604;
+
+		/// <summary>A BDAY style date: --MMDD without a year.</summary>
+		public static string FormatDate(DateTime dt)
+		{
+			return dt.ToString(dt.Year == NoYear ? "--MMdd" : "yyyy-MM-dd", CultureInfo.InvariantCulture);
+		}
+
+		/// <summary>Reads BDAY / REV style dates: basic or extended ISO 8601, optional time and 'Z'; --MMDD or --MM-DD without a year.</summary>
 		public static DateTime? ParseDate(string s)
 		{
 			s = s.Trim();
+			if (s.StartsWith("--")) s = NoYear + s.Substring(2).Replace("-", "");
 			string[] formats = { "yyyy-MM-dd'T'HH:mm:ss'Z'", "yyyyMMdd'T'HHmmss'Z'", "yyyy-MM-dd'T'HH:mm:ss.FFFFFFF'Z'", "yyyy-MM-dd'T'HH:mm:ss", "yyyyMMdd'T'HHmmss",
 				"yyyy-MM-dd'T'HH:mm:ss.FFFFFFF", "yyyy-MM-dd", "yyyyMMdd" };
 			DateTime dt;

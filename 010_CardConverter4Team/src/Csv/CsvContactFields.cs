@@ -355,17 +355,19 @@ namespace CardConverter4Team
             return string.Join(" ::: ", new List<string>(Split(categories, ListSeparator)).ToArray());
         }
 
-        static readonly string[] s_dateFormats = { "yyyy-MM-dd", "--MM-dd", "M/d/yyyy", "d.M.yyyy", "yyyyMMdd" };
+        static readonly string[] s_dateFormats = { "yyyy-MM-dd", "M/d/yyyy", "d.M.yyyy", "yyyyMMdd" };
 
+        /// <summary>A date; --MM-dd is one without a year (kept in the year VCardText.NoYear).</summary>
         static bool ParseDate(string s, out DateTime d)
         {
+            if (s.Trim().StartsWith("--")) s = VCardText.NoYear + s.Trim().Substring(1);
             return DateTime.TryParseExact(s.Trim(), s_dateFormats, CultureInfo.InvariantCulture, DateTimeStyles.None, out d) ||
                    DateTime.TryParse(s, CultureInfo.CurrentCulture, DateTimeStyles.None, out d);
         }
 
         static string FormatDate(bool empty, DateTime d)
         {
-            return empty ? null : d.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+            return empty ? null : d.ToString(d.Year == VCardText.NoYear ? "--MM-dd" : "yyyy-MM-dd", CultureInfo.InvariantCulture);
         }
 
         static EContactGender ParseGender(string s)
