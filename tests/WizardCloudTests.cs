@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using CardDav4Team;
 using JaldaRel.IO;
@@ -141,7 +139,7 @@ namespace vCardWizard.Tests
         {
             string book = NewBook("google");
             using (var google = new GoogleOAuth.TokenEndpoint("client-1", "secret-1"))
-            using (var carddav = new BearerProxy(m_server.URL, google, "alice:secret"))
+            using (var carddav = new GoogleOAuth.BearerProxy(m_server.URL, google, "alice:secret"))
             using (RegistryKey settings = Registry.CurrentUser.CreateSubKey(SETTINGS))
             {
                 settings.SetValue(Settings.GoogleAuthURL, google.AuthURL);
@@ -175,70 +173,6 @@ namespace vCardWizard.Tests
                     settings.DeleteValue(Settings.GoogleCardDavURL);
                 }
             }
-        }
-
-        /// <summary> Google's CardDAV server: requests with an access token of the stand-in go on to radicale as one user. </summary>
-        sealed class BearerProxy : IDisposable
-        {
-            readonly HttpListener m_listener = new HttpListener();
-            readonly string m_sTarget, m_sBasic;
-            readonly GoogleOAuth.TokenEndpoint m_google;
-            public readonly string URL;
-
-            public BearerProxy(string target, GoogleOAuth.TokenEndpoint google, string user)
-            {
-                m_sTarget = target.TrimEnd('/');
-                m_google = google;
-                m_sBasic = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user));
-                var free = new TcpListener(IPAddress.Loopback, 0);
-                free.Start();
-                URL = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
-                free.Stop();
-                m_listener.Prefixes.Add(URL);
-                m_listener.Start();
-                m_listener.BeginGetContext(OnRequest, null);
-            }
-
-            void OnRequest(IAsyncResult ar)
-            {
-                HttpListenerContext context;
-                try { context = m_listener.EndGetContext(ar); m_listener.BeginGetContext(OnRequest, null); }
-                catch (Exception) { return; }
-                string auth = context.Request.Headers["Authorization"] ?? "";
-                if (!auth.StartsWith("Bearer ") || !m_google.IsValidAccessToken(auth.Substring(7)))
-                {
-                    context.Response.StatusCode = 401;
-                    context.Response.Close();
-                    return;
-                }
-                var request = (HttpWebRequest)WebRequest.Create(m_sTarget + context.Request.RawUrl);
-                request.Method = context.Request.HttpMethod;
-                request.AllowAutoRedirect = false;
-                request.Host = context.Request.Url.Authority;
-                request.Headers["Authorization"] = m_sBasic;
-                foreach (string name in new[] { "Depth", "If-Match", "If-None-Match" })
-                    if (context.Request.Headers[name] != null) request.Headers[name] = context.Request.Headers[name];
-                byte[] body;
-                using (var ms = new MemoryStream()) { context.Request.InputStream.CopyTo(ms); body = ms.ToArray(); }
-                if (body.Length > 0 || context.Request.ContentType != null)
-                {
-                    request.ContentType = context.Request.ContentType;
-                    using (Stream s = request.GetRequestStream()) s.Write(body, 0, body.Length);
-                }
-                HttpWebResponse response;
-                try { response = (HttpWebResponse)request.GetResponse(); }
-                catch (WebException e) when (e.Response != null) { response = (HttpWebResponse)e.Response; }
-                using (response)
-                {
-                    context.Response.StatusCode = (int)response.StatusCode;
-                    foreach (string name in new[] { "ETag", "Location", "Content-Type" })
-                        if (response.Headers[name] != null) context.Response.Headers[name] = response.Headers[name];
-                    using (var ms = new MemoryStream()) { response.GetResponseStream().CopyTo(ms); context.Response.OutputStream.Write(ms.ToArray(), 0, (int)ms.Length); }
-                    context.Response.Close();
-                }
-            }
-
-            public void Dispose() { m_listener.Close(); }
         }
     }
 }
