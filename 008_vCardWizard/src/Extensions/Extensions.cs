@@ -151,8 +151,77 @@ namespace vCardWizard.Extensions
     }
 
     /// <summary> Provides extensions for the <see cref="EDuplicateResolution"/> type. </summary>
-    public static partial class EDuplicateResolutionExtensions
+    public static class EDuplicateResolutionExtensions
     {
+        /// <summary> Gets the corresponding <see cref="EConflictResolution"/> </summary>
+        /// <param name="eDR"> Current <see cref="EDuplicateResolution"/>. </param>
+        /// <returns> Returns the <see cref="EConflictResolution"/> for the current <see cref="EDuplicateResolution"/>. </returns>
+        public static EConflictResolution ToCardRdoEnum(this EDuplicateResolution eDR)
+        {
+            // Maps each member to the target member of the same name. The three target enums
+            // belong to different libraries, so all three methods must be kept in step when
+            // EDuplicateResolution gains a member.
+            switch (eDR)
+            {
+                case EDuplicateResolution.DoNotImport:
+                    return EConflictResolution.DoNotImport;
+
+                case EDuplicateResolution.TransferAll:
+                    return EConflictResolution.TransferAll;
+
+                case EDuplicateResolution.KeepNewest:
+                    return EConflictResolution.KeepNewest;
+
+                default:
+                    // Any value without a case, such as a newly added member or a cast integer,
+                    // throws NotSupportedException.
+                    throw new NotSupportedException();
+            }
+        }
+
+        /// <summary> Gets the corresponding <see cref="CardDav4Team.EDRMethod"/>. </summary>
+        /// <param name="eDR"> Current <see cref="EDuplicateResolution"/>. </param>
+        /// <returns> Returns the <see cref="CardDav4Team.EDRMethod"/> for the current <see cref="EDuplicateResolution"/>. </returns>
+        public static CardDav4Team.EDRMethod ToCardDavEnum(this EDuplicateResolution eDR)
+        {
+            // Same three-way mapping as ToCardRdoEnum, into CardDav4Team.EDRMethod.
+            switch (eDR)
+            {
+                case EDuplicateResolution.DoNotImport:
+                    return CardDav4Team.EDRMethod.DoNotImport;
+
+                case EDuplicateResolution.KeepNewest:
+                    return CardDav4Team.EDRMethod.KeepNewest;
+
+                case EDuplicateResolution.TransferAll:
+                    return CardDav4Team.EDRMethod.TransferAll;
+
+                default:
+                    throw new NotSupportedException();
+            }
+        }
+
+        /// <summary> Gets the corresponding <see cref="CardConverter4Team.EDRMethod"/> </summary>
+        /// <param name="eDR"> Current <see cref="EDuplicateResolution"/>. </param>
+        /// <returns> Returns the <see cref="CardConverter4Team.EDRMethod"/> for the current <see cref="EDuplicateResolution"/>. </returns>
+        public static CardConverter4Team.EDRMethod ToCardConvertorEnum(this EDuplicateResolution eDR)
+        {
+            // Same mapping again, into CardConverter4Team.EDRMethod; unmapped values throw.
+            switch (eDR)
+            {
+                case EDuplicateResolution.DoNotImport:
+                    return CardConverter4Team.EDRMethod.DoNotImport;
+
+                case EDuplicateResolution.KeepNewest:
+                    return CardConverter4Team.EDRMethod.KeepNewest;
+
+                case EDuplicateResolution.TransferAll:
+                    return CardConverter4Team.EDRMethod.TransferAll;
+
+                default:
+                    throw new NotSupportedException();
+            }
+        }
     }
 
     /// <summary> Provides extensions for the List type. </summary>
