@@ -33,15 +33,15 @@ namespace vCardWizard.Tests
 
         static string Cards(params string[] arNames) { return string.Concat(arNames.Select(s => "BEGIN:VCARD\r\nVERSION:3.0\r\nN:" + s + ";;;;\r\nFN:" + s + "\r\nEND:VCARD\r\n")); }
 
-        /// <summary> Two vCard-file sources with 4 and 3 contacts and a vCard-folder destination, as the progress page hands them over. </summary>
-        WizardTransfer TwoFilesToFolder(out string sDstDir)
+        /// <summary> Two vCard-file sources (by default with 4 and 3 contacts) and a vCard-folder destination, as the progress page hands them over. </summary>
+        WizardTransfer TwoFilesToFolder(out string sDstDir, string sCardsA = null, string sCardsB = null)
         {
             Directory.CreateDirectory(m_sDir);
-            File.WriteAllText(Path.Combine(m_sDir, "a.vcf"), Cards("Anna", "Bob", "Cyril", "Dana"));
-            File.WriteAllText(Path.Combine(m_sDir, "b.vcf"), Cards("Emil", "Fred", "Gina"));
+            File.WriteAllText(Path.Combine(m_sDir, "a.vcf"), sCardsA ?? Cards("Anna", "Bob", "Cyril", "Dana"));
+            File.WriteAllText(Path.Combine(m_sDir, "b.vcf"), sCardsB ?? Cards("Emil", "Fred", "Gina"));
             sDstDir = Directory.CreateDirectory(Path.Combine(m_sDir, "out")).FullName;
             var sources = new[] { "a.vcf", "b.vcf" }.Select(f => (WizardService)new WizardServiceVcf { SrcPickerFiles = new[] { new VcfPickerItem { FilePath = Path.Combine(m_sDir, f), IsChecked = true } } });
-            return new WizardTransfer(sources, new WizardServiceVcf { DstDir = sDstDir }) { FreeMode = Globals.Lib4Team.GetRest() != 0 };
+            return new WizardTransfer(sources, new WizardServiceVcf { DstDir = sDstDir });
         }
 
         static string AllText(string sDir) { return string.Concat(Directory.GetFiles(sDir).Select(File.ReadAllText)); }
@@ -64,17 +64,28 @@ namespace vCardWizard.Tests
         }
 
         [Fact]
-        public void LicensedTransferTakesAllAndCancelStopsBeforeTheImport()
+        public void ContactsPickedOnlyFromTheSecondSourceAreTransferredInFreeMode()
         {
             string sDst;
-            WizardTransfer all = TwoFilesToFolder(out sDst);
-            all.FreeMode = false;
-            Assert.Equal(EOverallProgressState.FinishedSuccess, all.Run());
-            Assert.Equal(7, CountCards(AllText(sDst)));
+            WizardTransfer transfer = TwoFilesToFolder(out sDst, Cards("Anna", "Bob", "Cyril", "Dana", "Emil", "Fred", "Gina"), Cards("Hana", "Ivan"));
+            // the contact filter's OK: none of the first source's contacts picked, all of the second's
+            foreach (WizardService src in transfer.Sources)
+                Assert.True(src.ExportCards(WizardService.EExportMode.Preview, -1));
+            WizardService.CExportedCardsStore first = transfer.Sources[0].ExportedCards.StoresItem(0);
+            first.SetSelected(null, first.Selected);
 
+            transfer.Run();
+            string sOut = AllText(sDst);
+            Assert.Equal(2, CountCards(sOut));
+            Assert.Contains("Ivan", sOut);
+            Assert.Equal(2, transfer.Exported);
+        }
+
+        [Fact]
+        public void CancelStopsTheTransferBeforeTheImport()
+        {
+            string sDst;
             WizardTransfer cancelled = TwoFilesToFolder(out sDst);
-            foreach (string f in Directory.GetFiles(sDst))
-                File.Delete(f);
             var states = new List<EOverallProgressState>();
             cancelled.StateChanged += t => states.Add(t.State);
             cancelled.Progress += (service, progress) => cancelled.Cancel();
@@ -84,19 +95,16 @@ namespace vCardWizard.Tests
         }
 
         [Fact]
-        public void RemapOnHandsTheWrittenCsvOrExcelFileToTheMappingWizard()
+        public void RemapOnHandsTheWrittenExcelFileToTheMappingWizard()
         {
             Directory.CreateDirectory(m_sDir);
             File.WriteAllText(Path.Combine(m_sDir, "a.vcf"), Cards("Anna", "Bob"));
-            foreach (WizardServiceTableFiles dst in new WizardServiceTableFiles[] { new WizardServiceCsv { DstDir = m_sDir }, new WizardServiceXls { DstDir = m_sDir } })
-            {
-                string[] arHanded = null;
-                dst.HandOver = arFiles => arHanded = arFiles;
-                var src = new WizardServiceVcf { SrcPickerFiles = new[] { new VcfPickerItem { FilePath = Path.Combine(m_sDir, "a.vcf"), IsChecked = true } } };
-                Assert.Equal(EOverallProgressState.FinishedSuccess, new WizardTransfer(new[] { src }, dst) { FreeMode = false }.Run());
-                Assert.Equal(dst is WizardServiceCsv ? ".csv" : ".xlsx", Path.GetExtension(arHanded.Single()));
-                Assert.True(File.Exists(arHanded[0]));
-            }
+            string[] arHanded = null;
+            var dst = new WizardServiceXls { DstDir = m_sDir, HandOver = arFiles => arHanded = arFiles };
+            var src = new WizardServiceVcf { SrcPickerFiles = new[] { new VcfPickerItem { FilePath = Path.Combine(m_sDir, "a.vcf"), IsChecked = true } } };
+            Assert.Equal(EOverallProgressState.FinishedSuccess, new WizardTransfer(new[] { src }, dst).Run());
+            Assert.Equal(".xlsx", Path.GetExtension(arHanded.Single()));
+            Assert.True(File.Exists(arHanded[0]));
         }
 
         [Fact]

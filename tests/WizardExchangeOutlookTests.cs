@@ -45,6 +45,7 @@ namespace vCardWizard.Tests
                 Globals.Lang.Init(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "vCardWizard.EN.lng"), "vCardWizard");
             }
             Globals.MainThreadID = System.Threading.Thread.CurrentThread.ManagedThreadId;
+            Globals.Lib4Team = Globals.Lib4Team ?? new JaldaRel.Licensing.Wrapper.CLib4Team("vCardWizard");
             Globals.Options = new OptionsEx(typeof(Globals).Assembly.Location, "braveBex", Product, Globals.Log);
             Globals.LibEws = new ZallaVo.Lib(Product, "test", null, null, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ZallaVo.lng"));
         }
@@ -120,7 +121,7 @@ namespace vCardWizard.Tests
         }
 
         [Fact]
-        public void Exchange_WrongPassword_IsRefusedByTheWindow_AndSavedWrongCredentialsExportUnauthorized()
+        public void Exchange_WrongPassword_IsRefusedByTheWindow_AndSavedWrongCredentialsFailTheTransfer()
         {
             ZallaVo.Session session = Globals.LibEws.CreateSession();
             ExchangeLoginVM vm;
@@ -134,7 +135,7 @@ namespace vCardWizard.Tests
             File.WriteAllText(Path.Combine(m_root, "ews", "mail.zallavo.test", User, "account.txt"), "password=changed\nemail=anna@zallavo.test\nname=Anna\n");
             var svc = (WizardServiceExchange)WizardServiceFactory.Construct(EWizardService.Exchange);
             Assert.True(svc.Login(ELoginFlags.Silent));
-            Export(svc);
+            Assert.Equal(EOverallProgressState.FinishedFailure, new WizardTransfer(new[] { svc }, new WizardServiceVcf { DstDir = m_root }).Run());
             Assert.Equal(WizardService.EFatalError.UnAuthorized, svc.ExportStats.FatalErrors);
         }
 

@@ -81,7 +81,6 @@ namespace vCardWizard
                 CardVersion = summary.CardVersion,
                 SourceEncoding = summary.GetEncoding4Sources(),
                 DR = summary.DR,
-                FreeMode = Globals.Lib4Team.GetRest() != 0,
             };
             m_transfer.StateChanged += t => Refresh();
             m_transfer.Progress += OnProgress;

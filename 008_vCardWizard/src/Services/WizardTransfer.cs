@@ -25,7 +25,7 @@ namespace vCardWizard.Services
         public TextEncoding SourceEncoding;
         public EDuplicateResolution DR = EDuplicateResolution.Default;
         /// <summary> No licence: the free cap of contacts holds. </summary>
-        public bool FreeMode = true;
+        private static bool FreeMode { get { return Globals.Lib4Team.GetRest() != 0; } }
 
         public event Action<WizardTransfer> StateChanged;
         public event Action<WizardService, double> Progress;
@@ -44,7 +44,7 @@ namespace vCardWizard.Services
 
         public IList<WizardService> Sources { get { return m_lstSources; } }
         public WizardService Destination { get { return m_dst; } }
-        /// <summary> Cards the sources gave. </summary>
+        /// <summary> Cards the sources handed over: their selected cards. </summary>
         public int Exported { get; private set; }
         /// <summary> Cards the sources hold beyond the free cap, which were not transferred. </summary>
         public int SkippedByCap { get; private set; }
@@ -94,13 +94,15 @@ namespace vCardWizard.Services
                     if (SourceEncoding != null)
                         src.ExportEncoding = SourceEncoding;
                     src.OnProgress = this;
-                    if (!src.ExportCards(WizardService.EExportMode.Normal, cMax))
+                    if (!src.ExportCards(WizardService.EExportMode.Normal, cMax) || src.ExportStats.FatalErrors != WizardService.EFatalError.None)
                         bExportFailed = true;
                     if (m_bCancel)
                         return State = EOverallProgressState.CancelledExport;
+                    int iFirst = lstCards.Count;
                     if (src.ExportedCards != null)
                         src.ExportedCards.PutSelectedCards(lstCards);
-                    Exported += src.ExportStats.Exported;
+                    for (int i = iFirst; i < lstCards.Count; i++)
+                        Exported += Globals.CardConverter.LoadMemory(lstCards[i], 0, null).Count;
                 }
 
                 byte[] arCards = Globals.ConcatCards(lstCards);
