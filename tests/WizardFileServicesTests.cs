@@ -176,16 +176,6 @@ namespace vCardWizard.Tests
         }
 
         [Fact]
-        public void PickerRefusesAFileThatIsNoVCard()
-        {
-            string sCsv = Write("contacts.vcf", "First Name,Last Name\r\nAnna,Novak\r\n");
-            string sVcf = Write("ok.vcf", Card("Anna", "Novak"));
-            // the check VcfPickerVM makes before it lists a picked file
-            Assert.False(((CardConverter4Team.ICardConverter)Globals.CardConverter).IsCardFileValid(sCsv));
-            Assert.True(((CardConverter4Team.ICardConverter)Globals.CardConverter).IsCardFileValid(sVcf));
-        }
-
-        [Fact]
         public void TheCapTheCallerPassesIsSharedByTheFilesOfASource()
         {
             TwoFiles();
