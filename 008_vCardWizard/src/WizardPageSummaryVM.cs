@@ -302,9 +302,23 @@ namespace vCardWizard {
 			set {
 				m_eDR = value;
 				OnPropertyChanged("DR");
+				OnPropertyChanged("DRText");
 			}
 		}
 		private EDuplicateResolution m_eDR;
+
+		public string DRText {
+			get {
+				switch(DR) {
+					case EDuplicateResolution.TransferAll:
+						return Globals.Lang.TEXT_DR_TRANSFER_ALL;
+					case EDuplicateResolution.DoNotImport:
+						return Globals.Lang.TEXT_DR_SKIP_DUPLICATES;
+					default:
+						return Globals.Lang.TEXT_DR_KEEP_NEWEST;
+				}
+			}
+		}
 
 		//DR Visibility private
 		private bool DRVisible {
