@@ -65,7 +65,7 @@ namespace vCardWizard
             }
         }
 
-        /// <summary> Opens the window of a startup mode: the wizard, or the CSV mapping wizard, the card viewer or editor. </summary>
+        /// <summary> Opens the window of a startup mode: the wizard, or the CSV mapping wizard, the card viewer or editor (with the files oOwner gives as string[]). </summary>
         public static void ShowWizard(EWizardStartupMode eMode, object oOwner = null, CSize szResize = null)
         {
             Window wnd;
@@ -78,10 +78,10 @@ namespace vCardWizard
                     wnd = new CsvMapping1Wnd(data);
                     break;
                 case EWizardStartupMode.CardViewer:
-                    wnd = new CardEditorWnd(null, CardEditorFlags.ReadOnly | CardEditorFlags.ShutdownOnClose);
+                    wnd = new CardEditorWnd(oOwner as string[], CardEditorFlags.ReadOnly | CardEditorFlags.ShutdownOnClose);
                     break;
                 case EWizardStartupMode.CardEditor:
-                    wnd = new CardEditorWnd(null, CardEditorFlags.ShutdownOnClose);
+                    wnd = new CardEditorWnd(oOwner as string[], CardEditorFlags.ShutdownOnClose);
                     break;
                 default:
                     wnd = new vCardWizardApp.MainWindow(eMode, szResize);

@@ -19,7 +19,7 @@ namespace vCardWizardApp
         private const string PRODUCT_SHORT_NAME = "vCardWizard";
         private const string LANG_MAIN_SECTION = "vCardWizard";
 
-        /// <summary> Sets up Globals, then opens the window of the startup mode the command line names. </summary>
+        /// <summary> Sets up Globals, then opens the window of the startup mode the command line names, with the files it names. </summary>
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
@@ -43,7 +43,7 @@ namespace vCardWizardApp
             foreach (EWizardService eService in Enum.GetValues(typeof(EWizardService)))
                 Globals.WizardService2Image[eService] = ServiceImage(eService);
 
-            Globals.ShowWizard(Globals.ParseStartupMode(e.Args, Path.GetFileNameWithoutExtension(sExe)));
+            Globals.ShowWizard(Globals.ParseStartupMode(e.Args, Path.GetFileNameWithoutExtension(sExe)), Array.FindAll(e.Args, File.Exists));
         }
 
         /// <summary> A round badge with the service's first letter. </summary>
