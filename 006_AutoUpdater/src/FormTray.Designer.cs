@@ -72,6 +72,7 @@ namespace Auto_Updater
             FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
             Icon = Properties.Resources.AutoUpdater;
             Name = "FormTray";
+            ShowInTaskbar = false;
             Text = "FormTray";
             Load += new System.EventHandler(FormTrayLoad);
             ResumeLayout(false);

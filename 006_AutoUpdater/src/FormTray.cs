@@ -3,10 +3,10 @@
  * licence reminder, shows one balloon per pending notice and reacts to clicks. The constructors
  * store the shared product list and the name lists, then set the UI culture from the saved
  * language. FillContextMenu then builds the menu and also fills notifyList and firstNotify. If
- * notifyList is not empty, a thread-pool loop shows its balloons one at a time and waits on
- * balloonIsShowing, which the balloon event handlers set and clear. Balloon clicks and left clicks
- * go through ManageNotificationClicks, which opens a dialog or a link, stores the user's choices
- * in the product XML or the registry, and may close the form.
+ * notifyList is not empty, once the form has loaded a thread-pool loop has its balloons shown one at
+ * a time on the UI thread and waits on balloonIsShowing, which the balloon event handlers set and
+ * clear. Balloon clicks and left clicks go through ManageNotificationClicks, which opens a dialog
+ * or a link, stores the user's choices in the product XML or the registry, and may close the form.
  */
 using System;
 using System.Windows.Forms;
@@ -72,12 +72,6 @@ namespace Auto_Updater
                 FillContextMenu();
             }
             ntfIcon.Text = OtherTexts.ContextTitle;
-            // FillContextMenu has just filled notifyList; with nothing due, the balloon loop is
-            // never started and the icon only offers its menu.
-            if (notifyList.Count > 0)
-            {
-                RunNotificationThread();
-            }
         }
 
         /// <summary>
@@ -96,10 +90,6 @@ namespace Auto_Updater
             Thread.CurrentThread.CurrentUICulture = GetCulture(language);
             FillContextMenu();
             ntfIcon.Text = OtherTexts.ContextTitle;
-            if (notifyList.Count > 0)
-            {
-                RunNotificationThread();
-            }
         }
         #endregion
 
@@ -155,13 +145,31 @@ namespace Auto_Updater
 
         #region Load
         /// <summary>
-        /// The form exists only to own the tray icon and its menu, so it hides itself and stays out
-        /// of the taskbar.
+        /// The form exists only to own the tray icon and its menu, so it hides itself; it stays out
+        /// of the taskbar from InitializeComponent on, as setting that here would make Mono create
+        /// the handle again and load the form twice. The handle exists now, so the balloon loop can
+        /// show its balloons through it; with nothing due in notifyList, which FillContextMenu
+        /// filled, the loop is never started and the icon only offers its menu.
         /// </summary>
         private void FormTrayLoad(object sender, EventArgs e)
         {
             Visible = false;
-            ShowInTaskbar = false;
+            if (notifyList.Count > 0)
+            {
+                RunNotificationThread();
+            }
+        }
+
+        /// <summary>
+        /// Mono shows the form after Load whatever Load set, so it is hidden again here.
+        /// </summary>
+        protected override void SetVisibleCore(bool value)
+        {
+            base.SetVisibleCore(value);
+            if (value)
+            {
+                base.SetVisibleCore(false);
+            }
         }
         #endregion
 
@@ -172,7 +180,8 @@ namespace Auto_Updater
         #region Notifications threading
 
         /// <summary>
-        /// Shows the balloons off the UI thread, because the loop sleeps for an hour between them.
+        /// Runs the loop off the UI thread, because it sleeps for an hour between balloons; each
+        /// balloon itself is shown on the UI thread, as Mono draws none made on another thread.
         /// </summary>
         private void RunNotificationThread()
         {
@@ -189,37 +198,34 @@ namespace Auto_Updater
         {
             for (int i = 0; i < notifyList.Count; i++)
             {
-                // A pool thread has its own UI culture, so it is reset here on each pass; resource
-                // texts then follow the current language, including one chosen during the
-                // hour-long sleep.
-                if (string.Compare(Thread.CurrentThread.CurrentUICulture.Name, this.language, StringComparison.OrdinalIgnoreCase) != 0)
-                {
-                    Thread.CurrentThread.CurrentUICulture = GetCulture(this.language);
-                }
-
                 NotifyObject currNotify = notifyList[i];
                 // Published for the balloon event handlers, which need to know which product the
                 // balloon is about.
                 currentNotify = currNotify;
-                switch (currNotify.Type)
+                // The texts are read on the UI thread too, whose UI culture follows the current
+                // language, including one chosen during the hour-long sleep.
+                Invoke((MethodInvoker)delegate
                 {
-                    case NotificationType.Upgrade:
-                        // The upgrade text depends on how far the licence expiry date is from
-                        // today; 60000 is the balloon timeout in milliseconds.
-                        ntfIcon.ShowBalloonTip(60000, string.Format(UpgradeTexts.TrayUpgradeTitle, currNotify.Name),
-                                               GetUpgradeNotifyText(currNotify.Date, currNotify.Name),
-                                               ToolTipIcon.None);
-                        break;
-                    case NotificationType.Update:
-                        ntfIcon.ShowBalloonTip(60000, string.Format(UpdateTexts.TrayUpdateTitle, currNotify.Name),
-                                               string.Format(UpdateTexts.TrayUpdate, currNotify.Name), ToolTipIcon.None);
-                        break;
-                    case NotificationType.Reminder:
-                        ntfIcon.ShowBalloonTip(60000, ReminderTexts.TrayReminderTitle,
-                                               string.Format(ReminderTexts.TrayReminder, currNotify.Name),
-                                               ToolTipIcon.None);
-                        break;
-                }
+                    switch (currNotify.Type)
+                    {
+                        case NotificationType.Upgrade:
+                            // The upgrade text depends on how far the licence expiry date is from
+                            // today; 60000 is the balloon timeout in milliseconds.
+                            ntfIcon.ShowBalloonTip(60000, string.Format(UpgradeTexts.TrayUpgradeTitle, currNotify.Name),
+                                                   GetUpgradeNotifyText(currNotify.Date, currNotify.Name),
+                                                   ToolTipIcon.None);
+                            break;
+                        case NotificationType.Update:
+                            ntfIcon.ShowBalloonTip(60000, string.Format(UpdateTexts.TrayUpdateTitle, currNotify.Name),
+                                                   string.Format(UpdateTexts.TrayUpdate, currNotify.Name), ToolTipIcon.None);
+                            break;
+                        case NotificationType.Reminder:
+                            ntfIcon.ShowBalloonTip(60000, ReminderTexts.TrayReminderTitle,
+                                                   string.Format(ReminderTexts.TrayReminder, currNotify.Name),
+                                                   ToolTipIcon.None);
+                            break;
+                    }
+                });
                 // Polls every five seconds until BalloonTipClosed or a click handler clears
                 // balloonIsShowing.
                 while (true && this.balloonIsShowing)
