@@ -253,7 +253,7 @@ namespace vCardWizard.Tests
         }
 
         [Fact]
-        public void Upgrade_LicenceNoticeDue_BalloonMarksItShown_FormUpgradeStoresIgnore_CloseMovesCheckToTomorrow()
+        public void Upgrade_LicenceNoticeDue_BalloonMarksItShown_FormUpgradeStoresIgnore_CloseMovesCheckToTomorrow_IgnoreLastsAcrossStart()
         {
             DateTime expires = DateTime.Today.AddDays(7);
             File.WriteAllText(versions, $"1 1.0.0 {expires:yyyy-MM-dd} false\n");
@@ -277,6 +277,10 @@ namespace vCardWizard.Tests
             ProductInfo saved = Saved().Exists(1);
             Assert.True(saved.IgnoreUpgrades);
             Assert.Equal(new[] { true, true, false, false, false }, saved.Notifications.Select(n => n.Shown));
+
+            // The next start scans the installed products again and keeps the choice.
+            Assert.True(StartRun().Join(TimeSpan.FromSeconds(20)));
+            Assert.True(Saved().Exists(1).IgnoreUpgrades);
         }
 
         [Fact]

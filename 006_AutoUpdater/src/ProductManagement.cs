@@ -123,7 +123,7 @@ namespace Auto_Updater
                 }
 
                 // Matching is by name, so the stored entry keeps its own fields such as
-                // LicenseExpires, Notifications and ReminderDate.
+                // LicenseExpires, Notifications, ReminderDate and IgnoreUpgrades.
                 ProductInfo existing = productList.Exists(product.Name);
                 if (existing == null)
                 {
@@ -136,7 +136,6 @@ namespace Auto_Updater
                     existing.Id = product.Id;
                     existing.UserCLSID = product.UserCLSID;
                     existing.GUID = product.GUID;
-                    existing.IgnoreUpgrades = product.IgnoreUpgrades;
                     existing.AutoUpdate = product.AutoUpdate;
 
                     // A changed install date is taken as a reinstall. Earlier ignore choices are
