@@ -17,12 +17,12 @@ namespace Auto_Updater
         public FormUpdate(NotifyObject notify, bool doNotAutoCheck)
             : base(notify, string.Format(UpdateTexts.TrayUpdateTitle, notify.Name))
         {
-            FlowLayoutPanel panel = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true, Padding = new Padding(10) };
+            FlowLayoutPanel panel = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoSize = true, Padding = new Padding(10) };
             panel.Controls.Add(new Label { Text = string.Format(UpdateTexts.FormUpdateText, notify.Name), AutoSize = true });
             chkDoNotCheck = new CheckBox { Text = UpdateTexts.FormUpdateDoNotCheck, Checked = doNotAutoCheck, AutoSize = true };
             panel.Controls.Add(chkDoNotCheck);
 
-            FlowLayoutPanel buttons = new FlowLayoutPanel { AutoSize = true };
+            FlowLayoutPanel buttons = new FlowLayoutPanel { WrapContents = false, AutoSize = true };
             Button btnDownload = new Button { Text = UpdateTexts.FormUpdateDownload, AutoSize = true };
             btnDownload.Click += BtnOpenLinkClick;
             buttons.Controls.Add(btnDownload);
