@@ -1,6 +1,6 @@
 /*
  * Stand-in for the vendor's message service and its download host, run in-process on 127.0.0.1
- * at a free port. It serves one folder:
+ * at a free port, or at a prefix given. It serves one folder:
  *   messages.json  - a JSON array of messages as the service sends them (Id, ProductId, Title,
  *                    Link, IsPublished, PublishDate, Date, ExpirationDate); a Link that names a
  *                    subfolder of the folder is answered with this server's address of its zip;
@@ -9,6 +9,8 @@
  * {RowVersion, Messages}: the messages for the products asked for that come after RowVersion, the
  * row version of a message being its position in messages.json (from 1). GET /files/<name>.zip
  * answers the subfolder zipped. A folder it cannot read gives 500.
+ *
+ * Usage: NotificationsServer.exe <folder> [<prefix, default http://127.0.0.1:51151/>]
  */
 using System;
 using System.Collections.Generic;
@@ -28,14 +30,14 @@ namespace NotificationsServer
         private readonly HttpListener listener = new HttpListener();
         private readonly Thread thread;
 
-        public MessageService(string folder)
+        public MessageService(string folder, string prefix = null)
         {
             this.folder = folder;
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            BaseUrl = $"http://127.0.0.1:{port}/";
+            BaseUrl = prefix ?? $"http://127.0.0.1:{port}/";
             listener.Prefixes.Add(BaseUrl);
             listener.Start();
             thread = new Thread(Serve) { IsBackground = true };
@@ -46,6 +48,27 @@ namespace NotificationsServer
 
         /// <summary>Address of the message service, as the client posts to it.</summary>
         public string MessagesUrl => BaseUrl + "messages/lfu";
+
+        static void Main(string[] args)
+        {
+            if (args.Length < 1)
+            {
+                Console.Error.WriteLine("usage: NotificationsServer.exe <folder> [prefix]");
+                Environment.Exit(2);
+            }
+            using (var service = new MessageService(args[0], args.Length > 1 ? args[1] : "http://127.0.0.1:51151/"))
+            {
+                Console.WriteLine("Message service listening on " + service.MessagesUrl);
+                Thread.Sleep(Timeout.Infinite);
+            }
+        }
+
+        /// <summary>True for the name of a subfolder of the folder; an empty or path-like name names none.</summary>
+        private bool IsMessageFolder(string name)
+        {
+            return !string.IsNullOrEmpty(name) && name.IndexOfAny(new[] { '/', '\\' }) < 0 && name.Trim('.').Length > 0
+                   && Directory.Exists(Path.Combine(folder, name));
+        }
 
         private void Serve()
         {
@@ -86,7 +109,7 @@ namespace NotificationsServer
             }
             string name = Path.GetFileNameWithoutExtension(path);
             string dir = Path.Combine(folder, name);
-            if (context.Request.HttpMethod == "GET" && path == "/files/" + name + ".zip" && Directory.Exists(dir))
+            if (context.Request.HttpMethod == "GET" && path == "/files/" + name + ".zip" && IsMessageFolder(name))
             {
                 using (var zip = new ZipFile())
                 using (var data = new MemoryStream())
@@ -118,7 +141,7 @@ namespace NotificationsServer
                     continue;
                 }
                 string link = (string)message["Link"];
-                if (link != null && Directory.Exists(Path.Combine(folder, link)))
+                if (IsMessageFolder(link))
                 {
                     message["Link"] = BaseUrl + "files/" + link + ".zip";
                 }
