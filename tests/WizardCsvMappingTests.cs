@@ -50,6 +50,24 @@ namespace vCardWizard.Tests
         }
 
         [Fact]
+        public void MappingToOutlook365SavedAsProfileLoadsAgain()
+        {
+            string sSrc = Path.Combine(m_sDir, "outlook.csv");
+            File.WriteAllText(sSrc, "First Name,Last Name,E-mail Address\r\nAnna,Novak,anna@example.org\r\n");
+            var data = new CsvMappingData();
+            Assert.True(data.LoadSrcFile(sSrc, true));
+            Assert.True(data.SetProfile(data.Profiles.ToOutlook365, true));
+            Assert.Equal("Outlook To Outlook365", data.GenBasename4Profile());
+            string sProfile = Path.Combine(m_sDir, data.GenBasename4Profile() + CsvProfileUser.CSVPROFILE_EXT);
+            CsvMappingWriter.DefaultMapping(data).Save(sProfile);
+
+            var loaded = new CsvProfileUser();
+            Assert.Equal(CsvProfileUser.ELoadResult.OK, loaded.Load(sProfile));
+            Assert.Equal(ECsvType.Outlook365, loaded.DstType);
+            Assert.Equal(3, loaded.Pairs.Count);
+        }
+
+        [Fact]
         public void OutlookToGoogleMappingSavedAsProfileComesBackInTheList()
         {
             string sSrc = Path.Combine(m_sDir, "outlook.csv");

@@ -668,7 +668,7 @@ namespace vCardWizard.CsvMapping
                     else
                     {
                         if (eType != ECsvType.Outlook2010 && eType != ECsvType.Outlook365)
-                            sBasename += eType.ToString().Substring(6);
+                            sBasename += eType == ECsvType.Google ? "Google" : eType == ECsvType.Outlook ? "Outlook" : eType.ToString();
                         else if (!string.IsNullOrEmpty(sLID))
                             sBasename += "Outlook";
                         else

@@ -466,6 +466,7 @@ namespace vCardWizard.CsvMapping
                 case ECsvType.Google: return "Office365";
                 case ECsvType.Nokia: return "Nokia";
                 case ECsvType.Yahoo: return "Google";
+                case ECsvType.Outlook365: return "Outlook365";
                 default:
                     Globals.Log.Assert(false, MODULENAME, "605");
                     return eCsvType.ToString().Substring(6); //does the job
@@ -481,6 +482,7 @@ namespace vCardWizard.CsvMapping
                 case "office365": return ECsvType.Google;
                 case "nokia": return ECsvType.Nokia;
                 case "google": return ECsvType.Yahoo;
+                case "outlook365": return ECsvType.Outlook365;
                 default: return null;
             }
         }
