@@ -72,6 +72,9 @@ namespace vCardWizard.Tests
             Assert.Equal("Anna", Value(result, 1, "Given Name"));
             Assert.Equal("Stone", Value(result, 2, "Family Name"));
             Assert.Equal("Met in Prague, 2019", Value(result, 1, "Notes"));
+            Assert.Equal("anna@example.org", Value(result, 1, "E-mail 1 - Value"));
+            Assert.Equal("+420 777 100 200", Value(result, 1, "Phone 1 - Value"));
+            Assert.Equal("Mobile", Value(result, 1, "Phone 1 - Type"));
         }
 
         [Fact]

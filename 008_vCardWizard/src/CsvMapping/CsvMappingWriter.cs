@@ -29,7 +29,8 @@ namespace vCardWizard.CsvMapping
 
         /// <summary>
         /// The mapping the wizard offers: a user profile's own pairs; else each source column to the
-        /// destination header of its code (an unknown one to the header of its name), and with no
+        /// destination header of its code (an unknown one to the header of its name; Outlook's e-mail
+        /// and mobile phone to the value columns of grouped e-mail and phone headers), and with no
         /// destination headers (a new layout) each column under its own name.
         /// </summary>
         public static CsvProfileUser DefaultMapping(CsvMappingData data)
@@ -49,8 +50,10 @@ namespace vCardWizard.CsvMapping
                     continue;
                 }
                 int iDst = src[i].Code != CsvTools.CSV_UNKNOWN ? dst.FindHeaderIndex(src[i].Code) : FindByName(dst, src[i].InnerName);
+                if (iDst < 0 && (src[i].Code == 58 || src[i].Code == 41))
+                    iDst = dst.FindHeaderIndex(CsvTools.BuildHeaderCode(src[i].Code == 58 ? ECsvHeaderGroup.Email : ECsvHeaderGroup.Phone, ECsvHeaderGroupProp.Value));
                 if (iDst >= 0)
-                    map.AddPair(i, iDst);
+                    map.AddPair(i, iDst, src[i].Code == 41 ? "Mobile" : null);
             }
             return map;
         }
