@@ -50,10 +50,10 @@ namespace vCardWizard.CsvMapping
                     continue;
                 }
                 int iDst = src[i].Code != CsvTools.CSV_UNKNOWN ? dst.FindHeaderIndex(src[i].Code) : FindByName(dst, src[i].InnerName);
-                if (iDst < 0 && (src[i].Code == 58 || src[i].Code == 41))
-                    iDst = dst.FindHeaderIndex(CsvTools.BuildHeaderCode(src[i].Code == 58 ? ECsvHeaderGroup.Email : ECsvHeaderGroup.Phone, ECsvHeaderGroupProp.Value));
+                if (iDst < 0 && (src[i].Code == CsvTools.CSV_EMAIL || src[i].Code == CsvTools.CSV_MOBILE_PHONE))
+                    iDst = dst.FindHeaderIndex(CsvTools.BuildHeaderCode(src[i].Code == CsvTools.CSV_EMAIL ? ECsvHeaderGroup.Email : ECsvHeaderGroup.Phone, ECsvHeaderGroupProp.Value));
                 if (iDst >= 0)
-                    map.AddPair(i, iDst, src[i].Code == 41 ? "Mobile" : null);
+                    map.AddPair(i, iDst, src[i].Code == CsvTools.CSV_MOBILE_PHONE ? "Mobile" : null);
             }
             return map;
         }

@@ -11,6 +11,8 @@ namespace vCardWizard.CsvMapping
         public const int CSV_UNKNOWN = 0;
         public const int CSV_TITLE = 1;
         public const int CSV_JOB_TITLE = 8;
+        public const int CSV_MOBILE_PHONE = 41;
+        public const int CSV_EMAIL = 58;
         public const int CSV_NOTES = 78;
         public const int CSV_ANNIVERSARY = 50;
         public const int CSV_BIRTHDAY = 53;
