@@ -89,7 +89,15 @@ namespace NotificationsServer
                 }
                 catch (Exception e)
                 {
-                    Send(context.Response, 500, "text/plain", Encoding.UTF8.GetBytes(e.Message));
+                    try
+                    {
+                        Send(context.Response, 500, "text/plain", Encoding.UTF8.GetBytes(e.Message));
+                    }
+                    catch (Exception)
+                    {
+                        // The client has gone: this request ends here, the next one is served.
+                        context.Response.Abort();
+                    }
                 }
             }
         }

@@ -83,7 +83,15 @@ namespace UpdateServer
                 }
                 catch (Exception ex)
                 {
-                    Reply(context, 500, Fault(ex.Message));
+                    try
+                    {
+                        Reply(context, 500, Fault(ex.Message));
+                    }
+                    catch (Exception)
+                    {
+                        // The client has gone: this request ends here, the next one is served.
+                        context.Response.Abort();
+                    }
                 }
             }
         }
