@@ -122,6 +122,15 @@ namespace vCardWizard.Tests
                 Assert.DoesNotContain("LID_", (string)prop.GetValue(Globals.Lang));
             Assert.Equal("Transfer", Globals.Lang.GetFormText("WizardWnd", "LID_BTN_NEXT_TRANSFER"));
             Assert.Equal("Transfer 5", Globals.Lang.GetFormText("FreeLimitsWnd", "LID_BTN_CONTINUE_FORMAT", 5));
+
+            // a translated text may hold an apostrophe, which also opens a comment outside quotes
+            Directory.CreateDirectory(m_sDir);
+            string sFile = Path.Combine(m_sDir, "Own.EN.lng");
+            File.WriteAllText(sFile, "[version]\nsignature=\"4Team.LangIniFile\"\nlangid=\"EN\"\nlang=\"English\"\n" +
+                "[Own]\nformat=\"net\"\nforms=\"Wnd\"\n[Own.Wnd]\nLID_A=\"Don't stop\" ' note\n");
+            var lang = new LangEx(Globals.Log);
+            Assert.True(lang.Init(sFile, "Own"));
+            Assert.Equal("Don't stop", lang.GetFormText("Wnd", "LID_A"));
         }
     }
 }

@@ -431,7 +431,7 @@ namespace JaldaRel.IO
 
 					if (string.IsNullOrEmpty(sLangFilename))
 					{
-						foreach (TLang lang in GetAvailableLangs(sDir, sFailedLangFileName))
+						foreach (TLang lang in GetAvailableLangs(sDir, sFailedLangFileName) ?? new List<TLang>())
 						{
 							if (lang.sLangID == sLangID)
 							{
@@ -758,7 +758,7 @@ namespace JaldaRel.IO
 			foreach (Control ctl in colControls)
 			{
 				string sSortKey = ctl.Top.ToString().PadLeft(5, '0') + '.' + ctl.Left.ToString().PadLeft(5, '0') + '.' + n.ToString().PadLeft(3);
-				if (ctl is LangControl) sSortKey = "Z";
+				if (ctl is LangControl) sSortKey = "Z" + sSortKey;
 				lstControls.Add(sSortKey, ctl);
 				n++;
 			}
@@ -869,7 +869,12 @@ namespace JaldaRel.IO
 				// 1. Установка параметров основной формы
 				sFormName = oFrm.Name;
 
-				Dictionary<string, string> map = m_mapmapForms[sFormName.ToLower()];
+				Dictionary<string, string> map;
+				if (!m_mapmapForms.TryGetValue(sFormName.ToLower(), out map))
+				{
+					Log.ErrorFormat("Lang.LocalizeForm", 0, "No section({0}) in lang file", sFormName);
+					map = new Dictionary<string, string>();
+				}
 
 				// 1.1 .text
 				string sValue;
@@ -1248,7 +1253,7 @@ namespace JaldaRel.IO
 				for (; ; )
 				{
 					if (i == -1) return sString;
-					if (i < i1)
+					if (i > i1)
 					{
 						bInQuotes = !bInQuotes;
 						break;
