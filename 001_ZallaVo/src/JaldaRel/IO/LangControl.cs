@@ -52,6 +52,7 @@ namespace JaldaRel.IO
           if( sUnparsed.Trim().Length > 0 )
           {
             int    i       = sUnparsed.IndexOf( '=' );
+            if( i < 0 ) continue;
             string sKey    = sUnparsed.Substring( 0, i ).Trim();
             string sLocVal = sUnparsed.Substring( i + 1 ).Trim();
             if( sLocVal.Length >= 2 &&
@@ -61,7 +62,7 @@ namespace JaldaRel.IO
               sLocVal = sLocVal.Substring( 1, sLocVal.Length - 2 );
             }
             sLocVal = sprintf2( sLocVal );
-            m_map.Add( sKey, sLocVal );
+            m_map[sKey] = sLocVal;
 
             // max key length
             if( sKey.Length > m_chKeyMax ) m_chKeyMax = sKey.Length;
