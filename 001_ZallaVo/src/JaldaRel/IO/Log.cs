@@ -158,26 +158,29 @@ namespace JaldaRel.IO
 			get { return m_nMode; }
 			set
 			{
-				if( m_nMode == value ) return; // no change
-
-				// check logging to the file closing not required anymore
-				if( ( ( m_nMode & EMode.FileLog ) == EMode.FileLog ) &&
-					( ( value & EMode.FileLog ) != EMode.FileLog ) &&
-					( m_fLog != null ) )
+				lock( m_oLockLog )
 				{
-					m_fLog.Close();
-					m_fLog = null;
-				}
-				// check logging to the file err closing not required anymore
-				if( ( ( m_nMode & EMode.FileErr ) == EMode.FileErr ) &&
-					( ( value & EMode.FileErr ) != EMode.FileErr ) &&
-					( m_fErr != null ) )
-				{
-					m_fErr.Close();
-					m_fErr = null;
-				}
+					if( m_nMode == value ) return; // no change
 
-				m_nMode = value;
+					// check logging to the file closing not required anymore
+					if( ( ( m_nMode & EMode.FileLog ) == EMode.FileLog ) &&
+						( ( value & EMode.FileLog ) != EMode.FileLog ) &&
+						( m_fLog != null ) )
+					{
+						m_fLog.Close();
+						m_fLog = null;
+					}
+					// check logging to the file err closing not required anymore
+					if( ( ( m_nMode & EMode.FileErr ) == EMode.FileErr ) &&
+						( ( value & EMode.FileErr ) != EMode.FileErr ) &&
+						( m_fErr != null ) )
+					{
+						m_fErr.Close();
+						m_fErr = null;
+					}
+
+					m_nMode = value;
+				}
 			}
 		}
 
