@@ -563,6 +563,8 @@ namespace ZallaVo
                     }
                     else
                     {
+                        nInsertIdx = 0;
+
                         for (int i = nodes.Count - 1; i >= 0; i--)
                         {
                             string sNodeText = nodes[i].Text != null ? nodes[i].Text : string.Empty;
