@@ -108,13 +108,16 @@ namespace ZallaVo
 		{
 			ServiceWrp serviceWrp = null;
 			int nThreadID = System.Threading.Thread.CurrentThread.ManagedThreadId;
-			if (m_mapTID2Service.TryGetValue(nThreadID, out serviceWrp) && null == serviceWrp)
-				m_mapTID2Service.Remove(nThreadID);				
-			// Keep a service for every distinct-credentials-pair for every application thread
-			if (null == serviceWrp)
+			lock (m_mapTID2Service)
 			{
-				serviceWrp = new ServiceWrp();
-				m_mapTID2Service[nThreadID] = serviceWrp; ;
+				if (m_mapTID2Service.TryGetValue(nThreadID, out serviceWrp) && null == serviceWrp)
+					m_mapTID2Service.Remove(nThreadID);				
+				// Keep a service for every distinct-credentials-pair for every application thread
+				if (null == serviceWrp)
+				{
+					serviceWrp = new ServiceWrp();
+					m_mapTID2Service[nThreadID] = serviceWrp; ;
+				}
 			}
 
 			if (null == serviceWrp.Service)
@@ -143,8 +146,11 @@ namespace ZallaVo
 		internal void FreeService(int nThreadID)
 		{
 			ServiceWrp oServiceWrp = null;
-			if (m_mapTID2Service.TryGetValue(nThreadID, out oServiceWrp))
-				m_mapTID2Service.Remove(nThreadID);
+			lock (m_mapTID2Service)
+			{
+				if (m_mapTID2Service.TryGetValue(nThreadID, out oServiceWrp))
+					m_mapTID2Service.Remove(nThreadID);
+			}
 		}//end of function FreeService
 
 		internal SessionFolders CachedFolders
@@ -781,7 +787,7 @@ namespace ZallaVo
 			try
 			{
 				lstItemId.Add(id);
-				eResults = oService.DeleteItems(lstItemId, DeleteMode.MoveToDeletedItems, null, null);
+				eResults = oService.DeleteItems(lstItemId, mode, null, null);
 				eError = eResults[0].ErrorCode;
 				if (eError.Value != ServiceError.NoError)
 					Log.Error("Session.DeleteItem", (int)eResults[0].ErrorCode, eResults[0].ErrorMessage);
@@ -2171,7 +2177,7 @@ namespace ZallaVo
 						oContact.Save(p.ewsFolderID);
 						iLoopResult = 0;
 					}
-					if (!string.IsNullOrEmpty(oSafeCard.ID2OVERWRITE))
+					if (iLoopResult == 0 && !string.IsNullOrEmpty(oSafeCard.ID2OVERWRITE))
 						lstOverwrite.Add(new ItemId(oSafeCard.ID2OVERWRITE));
 				}
 				catch (System.Threading.ThreadAbortException)
