@@ -165,6 +165,11 @@ namespace vCardWizard.Tests
             Assert.Equal(Url, s2.Credentials.Url);
             Assert.Equal(Session.ELoggedMode.RegLoaded, s2.LoggedMode);
             Assert.Equal(s.ContactsFolderID, s2.ContactsFolderID);
+
+            s.Credentials.Password = "secret;";
+            Assert.True(s.Credentials.RegSave(regPath, "Exchange.Login"));
+            Assert.True(s2.Credentials.RegLoad(regPath, "Exchange.Login"));
+            Assert.Equal("secret;", s2.Credentials.Password);
         }
 
         /// <summary>Runs the picker, doing the steps on the open windows as they come up.</summary>

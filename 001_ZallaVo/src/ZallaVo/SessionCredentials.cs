@@ -369,9 +369,7 @@ namespace ZallaVo
                     Log.Error("SessionCredentials.RegSave", ex, "Encrypt");
                     return false;
                 }
-                arData2 = sValue.Split(new string[] { ";;" }, StringSplitOptions.None);
-                for (int i = 0; i < arData2.Length; i++)
-                    arData2[i] = arData2[i].Replace("\\;", ";").Replace("\\\\", "\\");
+                arData2 = SplitSaved(sValue);
 
                 //for backward compatibility: 1st version has 8 items
                 if (arData2.Length != 8 && arData2.Length != 12)
@@ -414,6 +412,28 @@ namespace ZallaVo
                     objKey.Dispose();
             }
             return true;
+        }
+
+        private static string[] SplitSaved(string sValue)
+        {
+            var list = new System.Collections.Generic.List<string>();
+            var sb = new System.Text.StringBuilder();
+            for (int i = 0; i < sValue.Length; i++)
+            {
+                char c = sValue[i];
+                if (c == '\\' && i + 1 < sValue.Length)
+                    sb.Append(sValue[++i]);
+                else if (c == ';' && i + 1 < sValue.Length && sValue[i + 1] == ';')
+                {
+                    list.Add(sb.ToString());
+                    sb.Clear();
+                    i++;
+                }
+                else
+                    sb.Append(c);
+            }
+            list.Add(sb.ToString());
+            return list.ToArray();
         }
 
         /// <summary>
