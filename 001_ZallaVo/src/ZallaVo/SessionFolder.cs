@@ -112,6 +112,7 @@ namespace ZallaVo
             if (bSortedAdd)
             {
                 string sNewFolderName = oFolder.DisplayName ?? string.Empty;
+                uiInsertIndex = 0;
                 for (int i = m_colChildFolders.Count - 1; i >= 0; i--)
                 {
                     string sExistingFolderName = m_colChildFolders[i].DisplayName ?? string.Empty;
