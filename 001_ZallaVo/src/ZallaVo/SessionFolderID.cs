@@ -68,7 +68,7 @@ namespace ZallaVo
 
             arStrings[0] = i1 == 0 ? null : sFolderID.Substring(0, i1);
             arStrings[1] = (i2 - i1 - 1) == 0 ? null : sFolderID.Substring(i1+1, i2 - i1 - 1);
-            arStrings[2] = i2 == sFolderID.Length ? null : sFolderID.Substring(i2+1);
+            arStrings[2] = i2 == sFolderID.Length - 1 ? null : sFolderID.Substring(i2+1);
 
             if (arStrings[0] != null)
             {
