@@ -440,7 +440,7 @@ namespace ZallaVo
 
 		int i = sEmailAddress.IndexOf('@');
 
-		if ((i == -1) || (i == sEmailAddress.Length))
+		if ((i == -1) || (i == sEmailAddress.Length - 1))
 		{
 			return null;
 		}
