@@ -221,7 +221,7 @@ namespace Auto_Updater
                 // today.
                 checkDate = DateTime.ParseExact(RegistryHelper.ReadRegistry(Registry.CurrentUser, Path.Combine($@"SOFTWARE\braveBex", @"braveBex-Updater"), RegistryKeys.CheckDate.ToString()),
                                                 CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern,
-                                                CultureInfo.InvariantCulture);
+                                                CultureInfo.CurrentCulture);
 
                 _logger.Log("Parsed checkDate from registry, next check should occur on " + checkDate.Date.ToString(CultureInfo.InvariantCulture));
             }
