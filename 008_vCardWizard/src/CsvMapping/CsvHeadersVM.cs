@@ -36,7 +36,7 @@ namespace vCardWizard.CsvMapping
             if (bDst && (csvHeaders.NotesHeader != null))
             {   // note in the name
                 sAppendToNotesDesc = Globals.Lang.GetFormText("CsvMapping2Wnd", "LID_HEADER_APPEND_TO_NOTES", csvHeaders.NotesHeader.Name);
-                dict.Add(sAppendToNotesDesc, new List<int> { -csvHeaders.NotesHeaderIndex });
+                dict.Add(sAppendToNotesDesc, new List<int> { ~csvHeaders.NotesHeaderIndex });
             }
 
             // usual flow
@@ -66,7 +66,7 @@ namespace vCardWizard.CsvMapping
                 {
                     List<int> l = lstab[i];
                     bool dNote = (l[0] < 0);
-                    int j = dNote ? (-l[0]) : l[0];
+                    int j = dNote ? (~l[0]) : l[0];
                     CsvHeader b = csvHeaders[j];
                     string bn = dNote ? sAppendToNotesDesc : b.Name;
                     if ((l[0] >= 0) && (l.Count == 2) &&
@@ -94,7 +94,7 @@ namespace vCardWizard.CsvMapping
                 {
                     // calculate mode
                     bool bIsMode = kvp.Value[0] < 0;
-                    int i = bIsMode ? (-kvp.Value[0]) : kvp.Value[0];
+                    int i = bIsMode ? (~kvp.Value[0]) : kvp.Value[0];
                     EMappingMode eMM = bIsMode ? EMappingMode.Append_NameValue_byCrLf : EMappingMode.Set;
                     // add
                     CsvHeader ch = csvHeaders[i];
