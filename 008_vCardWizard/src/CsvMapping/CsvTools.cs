@@ -453,7 +453,10 @@ namespace vCardWizard.CsvMapping
 
             if (!string.IsNullOrEmpty(sProp))
             {
-                m_mapGroupPropName2Code.TryGetValue(sProp.ToUpper(), out cProp);
+                if (!m_mapGroupPropName2Code.TryGetValue(sProp.ToUpper(), out cProp))
+                {
+                    cProp = (ECsvHeaderGroupProp)(-1);
+                }
             }
             return cProp;
         }
