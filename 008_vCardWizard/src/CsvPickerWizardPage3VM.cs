@@ -97,8 +97,8 @@ namespace vCardWizard {
                                 lstCode.Add(csvHeader.Code);
                                 lstName.Add(csvHeader.NameAlt);
                             }
-                            Globals.ReleaseComObject(csvHeader); csvHeader = null;
                         }
+                        Globals.ReleaseComObject(csvHeader); csvHeader = null;
                     }
                     Globals.ReleaseComObject(csvHeaders); csvHeaders = null;
                 }
@@ -306,22 +306,22 @@ namespace vCardWizard {
                                 m_mapDefaultCustom = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
                                 m_mapDefaultCustom[@"Address 'Home' City"] = @"Home City";
                                 m_mapDefaultCustom[@"Address 'Home' City"] = @"Home City";
-                                m_mapDefaultCustom[@"Address 'Home' Country"] = @"Home State";
+                                m_mapDefaultCustom[@"Address 'Home' Country"] = @"Home Country/Region";
                                 m_mapDefaultCustom[@"Address 'Home' PO Box"] = @"Home Address PO Box";
                                 m_mapDefaultCustom[@"Address 'Home' Postal Code"] = @"Home Postal Code";
-                                m_mapDefaultCustom[@"Address 'Home' Region"] = @"Home Country/Region";
+                                m_mapDefaultCustom[@"Address 'Home' Region"] = @"Home State";
                                 m_mapDefaultCustom[@"Address 'Home' Street"] = @"Home Street";
                                 m_mapDefaultCustom[@"Address 'Other' City"] = @"Other City";
-                                m_mapDefaultCustom[@"Address 'Other' Country"] = @"Other State";
+                                m_mapDefaultCustom[@"Address 'Other' Country"] = @"Other Country/Region";
                                 m_mapDefaultCustom[@"Address 'Other' PO Box"] = @"Other Address PO Box";
                                 m_mapDefaultCustom[@"Address 'Other' Postal Code"] = @"Other Postal Code";
-                                m_mapDefaultCustom[@"Address 'Other' Region"] = @"Other Country/Region";
+                                m_mapDefaultCustom[@"Address 'Other' Region"] = @"Other State";
                                 m_mapDefaultCustom[@"Address 'Other' Street"] = @"Other Street";
                                 m_mapDefaultCustom[@"Address 'Work' City"] = @"Business City";
-                                m_mapDefaultCustom[@"Address 'Work' Country"] = @"Business State";
+                                m_mapDefaultCustom[@"Address 'Work' Country"] = @"Business Country/Region";
                                 m_mapDefaultCustom[@"Address 'Work' PO Box"] = @"Business Address PO Box";
                                 m_mapDefaultCustom[@"Address 'Work' Postal Code"] = @"Business Postal Code";
-                                m_mapDefaultCustom[@"Address 'Work' Region"] = @"Business Country/Region";
+                                m_mapDefaultCustom[@"Address 'Work' Region"] = @"Business State";
                                 m_mapDefaultCustom[@"Address 'Work' Street"] = @"Business Street";
                                 m_mapDefaultCustom[@"Calendar Link 'Free Busy'"] = @"Internet Free Busy";
                                 m_mapDefaultCustom[@"Event 'Anniversary'"] = @"Anniversary";
