@@ -62,7 +62,7 @@ namespace vCardWizard
                     m_iCsvType = value;
                     Codepages_Refresh();
                     Codepages_SetDefault();
-                    OnPropertyChanged("CsvTypeIndex");
+                    OnPropertyChanged("CsvTypesIndex");
                     OnPropertyChanged("CsvEncodingItems");
                     OnPropertyChanged("CsvEncodingIndex");
                     OnPropertyChanged("OutlookLIDsIsVisible");
