@@ -69,6 +69,7 @@ namespace vCardWizard
 
                 IPublicClientApplication clientApp = PublicClientApplicationBuilder.CreateWithApplicationOptions(appOptions).Build();
                 string[] scopes = new string[] { "https://outlook.office365.com/EWS.AccessAsUser.All" }; // See: https://docs.microsoft.com/en-us/exchange/client-developer/exchange-web-services/how-to-authenticate-an-ews-application-by-using-oauth
+                m_result = EResult.InProgress;
                 m_authTask = clientApp.AcquireTokenInteractive(scopes).ExecuteAsync();
 
                 m_authTask.GetAwaiter().OnCompleted(OnAuthCompleted);
