@@ -120,8 +120,8 @@ namespace vCardWizard
                 }
 
                 wnd.WindowStartupLocation = WindowStartupLocation.Manual;
-                wnd.Top = ptmin.X - 10000;
-                wnd.Left = ptmin.Y - 10000;
+                wnd.Top = ptmin.Y - 10000;
+                wnd.Left = ptmin.X - 10000;
 
                 return true;
             }
