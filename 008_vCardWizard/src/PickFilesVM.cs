@@ -789,6 +789,7 @@ namespace vCardWizard
             catch (Exception ex)
             {
                 Globals.Log.Error("PickFilesVM.AddItem_", ex);
+                bValidVCard = false;
             }
             if (bVerifyVcard && !bValidVCard)
             {
