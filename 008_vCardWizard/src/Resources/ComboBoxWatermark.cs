@@ -13,7 +13,7 @@ namespace vCardWizard.Resources
     /// </summary>
     public class ComboBoxWatermark : ComboBox
     {
-        public static readonly DependencyProperty WatermarkProperty = DependencyProperty.Register("Watermark", typeof(string), typeof(ComboBox));
+        public static readonly DependencyProperty WatermarkProperty = DependencyProperty.Register("Watermark", typeof(string), typeof(ComboBoxWatermark));
 
         static ComboBoxWatermark()
         {
