@@ -32,7 +32,7 @@ namespace vCardWizard.Services
 			return GetNameFromPath(m_lstSrcFolders[i].Path);
 		}
 		public string SrcFirstFolderName {
-			get { return m_lstSrcFolders.Count != 0 ? SrcFolderName(0) : null; }
+			get { return m_lstSrcFolders != null && m_lstSrcFolders.Count != 0 ? SrcFolderName(0) : null; }
 		}
 		public string SrcFoldersPaths {
 			get { return GetSrcFoldersPaths(false); }
