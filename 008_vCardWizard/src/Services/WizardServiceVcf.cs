@@ -342,6 +342,8 @@ namespace vCardWizard.Services
           {
             // The cancelled file's store is dropped and no further files are loaded.
             ExportedCardsEx.Stores.RemoveAt(ExportedCardsEx.Stores.Count - 1);
+            if (oExportedCards != null)
+              Globals.ReleaseComObject(oExportedCards);
             break;
           }
 
