@@ -194,7 +194,7 @@ namespace vCardWizard.ServicesVM
         if (bSilent)
           return false;
 
-        DstSelection_Show(Globals.GetActiveWPF(), true);
+        DstSelection_Show(Globals.GetActiveWPF(), false);
         if (!DstSelection_IsValid)
           return false;
       }
