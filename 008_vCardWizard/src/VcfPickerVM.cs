@@ -365,6 +365,7 @@ namespace vCardWizard
                     {
                         this.ProgressState = EProgressState.None;
                         this.Close();
+                        return;
                     }
                 }
                 this.UpdateControls();
@@ -384,6 +385,7 @@ namespace vCardWizard
             catch (Exception ex)
             {
                 Globals.Log.Error("VcfPickerVM.AddItem_", ex);
+                bVcfValid = false;
             }
 
             if (bVerify && !bVcfValid)
