@@ -45,7 +45,9 @@ namespace WinFormTools
 			m_font = font;
 			m_rcLabel = default(Rectangle);
 			//  heights are equal for all images
-			int oneForth = global::WinFormTools.Properties.Resources.Loading.Height;
+			int oneForth;
+			using (Bitmap bmpBase = global::WinFormTools.Properties.Resources.Loading)
+				oneForth = bmpBase.Height;
 			if (dpiF.Width <= 1)
 				m_bmpFrames = global::WinFormTools.Properties.Resources.Loading;
 			else if (dpiF.Width <= 1.25)
@@ -106,6 +108,8 @@ namespace WinFormTools
 			set
 			{
 				m_szButton = value;
+				m_rcLabel = default(Rectangle);
+				m_rcImage = default(Rectangle);
 				m_rcButton = default(Rectangle);
 			}
 		}
