@@ -620,8 +620,8 @@ namespace ZallaVo
 		ExtendedProperty prGender = oContact.ExtendedProperties.FirstOrDefault(pr => (pr.PropertyDefinition == Tools.prGender));
 		ExtendedProperty prHomeAddressPostOfficeBox = oContact.ExtendedProperties.FirstOrDefault(pr => (pr.PropertyDefinition == Tools.prHomeAddressPostOfficeBox));
 		ExtendedProperty prInternetFreeBusyAddress = oContact.ExtendedProperties.FirstOrDefault(pr => (pr.PropertyDefinition == Tools.prInternetFreeBusyAddress));
-		ExtendedProperty prLocation = oContact.ExtendedProperties.FirstOrDefault(pr => (pr.PropertyDefinition == Tools.prLocationEx));
-		ExtendedProperty prLocationEx = oContact.ExtendedProperties.FirstOrDefault(pr => (pr.PropertyDefinition == Tools.prLocation));
+		ExtendedProperty prLocationEx = oContact.ExtendedProperties.FirstOrDefault(pr => (pr.PropertyDefinition == Tools.prLocationEx));
+		ExtendedProperty prLocation = oContact.ExtendedProperties.FirstOrDefault(pr => (pr.PropertyDefinition == Tools.prLocation));
 		ExtendedProperty prOtherAddressPostOfficeBox = oContact.ExtendedProperties.FirstOrDefault(pr => (pr.PropertyDefinition == Tools.prOtherAddressPostOfficeBox));
 		ExtendedProperty prPersonalHomePage = oContact.ExtendedProperties.FirstOrDefault(pr => (pr.PropertyDefinition == Tools.prPersonalHomePage));
 		ExtendedProperty prSchool = oContact.ExtendedProperties.FirstOrDefault(pr => (pr.PropertyDefinition == Tools.prSchool));
@@ -649,8 +649,8 @@ namespace ZallaVo
 		s += string.Format("Gender                       = {0}\n", (prGender == null) ? "null" : (prGender.Value).ToString());
 		s += string.Format("HomeAddressPostOfficeBox     = {0}\n", String2DebugString((prHomeAddressPostOfficeBox == null) ? null : (string)prHomeAddressPostOfficeBox.Value));
 		s += string.Format("InternetFreeBusyAddress      = {0}\n", String2DebugString((prInternetFreeBusyAddress == null) ? null : (string)prInternetFreeBusyAddress.Value));
-		s += string.Format("LocationEx                   = {0}\n", String2DebugString((prLocation == null) ? null : (string)prLocation.Value));
-		s += string.Format("Location                     = {0}\n", String2DebugString((prLocationEx == null) ? null : (string)prLocationEx.Value));
+		s += string.Format("LocationEx                   = {0}\n", String2DebugString((prLocationEx == null) ? null : (string)prLocationEx.Value));
+		s += string.Format("Location                     = {0}\n", String2DebugString((prLocation == null) ? null : (string)prLocation.Value));
 		s += string.Format("OtherAddressPostOfficeBox    = {0}\n", String2DebugString((prOtherAddressPostOfficeBox == null) ? null : (string)prOtherAddressPostOfficeBox.Value));
 		s += string.Format("PersonalHomePage             = {0}\n", String2DebugString((prPersonalHomePage == null) ? null : (string)prPersonalHomePage.Value));
 		s += string.Format("School                       = {0}\n", String2DebugString((prSchool == null) ? null : (string)prSchool.Value));
@@ -689,10 +689,10 @@ namespace ZallaVo
 		}
 		else
 		{
-			foreach (string i in lst)
+			foreach (string sItem in lst)
 			{
 				s += (s.Length > 0) ? ", " : "";
-				s += (i == null) ? "null" : string.Format("\"{0}\"", i);
+				s += (sItem == null) ? "null" : string.Format("\"{0}\"", sItem);
 			}
 
 			s = "{" + s + "}";
@@ -711,10 +711,10 @@ namespace ZallaVo
 		}
 		else
 		{
-			foreach (string i in ar)
+			foreach (string sItem in ar)
 			{
 				s += (s.Length > 0) ? ", " : "";
-				s += (i == null) ? "null" : string.Format("\"{0}\"", i);
+				s += (sItem == null) ? "null" : string.Format("\"{0}\"", sItem);
 			}
 
 			s = "{" + s + "}";
