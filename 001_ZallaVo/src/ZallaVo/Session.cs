@@ -231,9 +231,9 @@ namespace ZallaVo
 					m_loggedCache.ContactsFolderInnerID = oContactsFolder.Id.UniqueId;
 					m_loggedCache.ContactsFolderDisplayName = oContactsFolder.DisplayName;
 				}
-				catch (Exception id)
+				catch (Exception ex)
 				{
-					Log.Error("Session.OnLogged", id, "Read ContactsFolder Props");
+					Log.Error("Session.OnLogged", ex, "Read ContactsFolder Props");
 				}
 			}
 		}//end of function OnLogged
@@ -250,7 +250,7 @@ namespace ZallaVo
 			LoginResult oResult = new LoginResult();
 
 			System.Threading.Thread threadMain = new System.Threading.Thread(LoginMT_Proc);
-			int nMainThreadID = (int)threadMain.ManagedThreadId;
+			int nMainThreadID = threadMain.ManagedThreadId;
 			TParams oParams = new TParams();
 			bool bCancelling = false;
 			threadMain.Start(oParams);
@@ -306,9 +306,9 @@ namespace ZallaVo
 						m_oCredentials.OAuth2AccountAddress = postItem.Sender.Address;
 						postItem.Delete(DeleteMode.HardDelete);
 					}
-					catch (Exception idLoadProps)
+					catch (Exception exLoadProps)
 					{
-						Log.Error("Session.Login", idLoadProps, "ReadAccountInfo(OAuth2 only)");
+						Log.Error("Session.Login", exLoadProps, "ReadAccountInfo(OAuth2 only)");
 						m_oCredentials.OAuth2AccountName = null;
 						m_oCredentials.OAuth2AccountAddress = null;
 					}
@@ -481,7 +481,7 @@ namespace ZallaVo
 			LoginResult oResult = new LoginResult();
 
 			System.Threading.Thread threadMain = new System.Threading.Thread(LoginWithAutodiscoverMT_Proc);
-			int nMainThreadID = (int)threadMain.ManagedThreadId;
+			int nMainThreadID = threadMain.ManagedThreadId;
 			TAutodiscoverUrlParams oParams = new TAutodiscoverUrlParams(sEmailAddress);
 			bool bCancelling = false;
 			threadMain.Start(oParams);
@@ -533,16 +533,16 @@ namespace ZallaVo
 			{
 				oForm = new FormPickFolder(this, eFlags, lstInFolderID);
 				hrResult = oForm.ShowDialog(hwndParent);
-				if ((int)hrResult == 0)	// OK
+				if (hrResult == HResult.OK)
 				{
 					lstOutFolderID = oForm.SelFolderIDs;
 					lstOutFolderPath = oForm.SelFolderPaths;
 				}
 			}
-			catch(Exception id)
+			catch(Exception ex)
 			{
 				hrResult = HResult.errUnknown;
-				Log.Error("Session.PickFolders", id);
+				Log.Error("Session.PickFolders", ex);
 			}
 
 			return hrResult;
@@ -1666,7 +1666,7 @@ namespace ZallaVo
 		private void ImportFolderMT(TImportFolderParams p, ICardEwsProgress oProgress)
 		{
 			System.Threading.Thread threadMain = new System.Threading.Thread(ImportFolderMT_ThreadProc);
-			int nMainThreadID = (int)threadMain.ManagedThreadId;
+			int nMainThreadID = threadMain.ManagedThreadId;
 			int cCancellingTimeout = (oProgress == null) ? 0 : CANCEL_TRANSFER_TIMEOUT;
 			int? nCancellationTimeoutStarted = null;
 			int? nCancellationTimeoutExceeded = null;
@@ -2359,7 +2359,7 @@ namespace ZallaVo
 		private List<Contact> InitContacts(ExchangeService oService, List<SafeCardContact> lstSafeContacts, int iFrom, int cCount, out List<ItemId> lstId2Overwrite)
 		{
 			List<Contact> oResult = null;
-			int cOverwriteItems = 0;
+			int cNoOverwriteItems = 0;
 
 			oResult = new List<Contact>();	// resulting VALIDATED contacts
 			lstId2Overwrite = new List<ItemId>();
@@ -2380,14 +2380,14 @@ namespace ZallaVo
 					else
 					{
 						lstId2Overwrite.Add(null);
-						cOverwriteItems++;
+						cNoOverwriteItems++;
 					}
 				}//end if contact created
 			}//end of for iFrom...iFrom+cCount
 
-			if (cOverwriteItems > 0)
+			if (cNoOverwriteItems > 0)
 			{
-				if (cOverwriteItems == lstId2Overwrite.Count)
+				if (cNoOverwriteItems == lstId2Overwrite.Count)
 					lstId2Overwrite = null;
 				else
 					Log.Error("Session.InitContacts", 0, "some Id2Overwrite is empty");
