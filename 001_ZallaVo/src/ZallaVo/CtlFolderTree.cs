@@ -299,8 +299,7 @@ namespace ZallaVo
                 imgState.Images.Add(Resource.CheckboxUnchecked_16x16);
                 imgState.Images.Add(Resource.CheckboxChecked_16x16);
 
-                Size sz = SystemInformation.MenuCheckSize;
-                Log.Info1("CtlFolderTree.InitTree", "SystemInformation.MenuCheckSize = " + sz.ToString());
+                Log.Info1("CtlFolderTree.InitTree", "SystemInformation.MenuCheckSize = " + SystemInformation.MenuCheckSize.ToString());
             }
 
             // Every key gets an active image and a disabled image, stored under key and key +
@@ -625,7 +624,7 @@ namespace ZallaVo
             if (m_bBlockCheckEvents)
                 return;
 
-            CheckState stateNew = e.Node.Checked ? CheckState.Unchecked : CheckState.Checked;
+            CheckState stateOld = e.Node.Checked ? CheckState.Unchecked : CheckState.Checked;
             // Computed over enabled descendants at every depth; null when the subtree has no
             // enabled node, which skips the cascade.
             CheckState? stateSub = NodesCheckState(e.Node.Nodes);
@@ -637,7 +636,7 @@ namespace ZallaVo
                 stateSub != null ? stateSub.Value.ToString() : "null");
 
 
-            if (stateNew == CheckState.Checked && stateSub.HasValue)    // parent node was checked
+            if (stateOld == CheckState.Checked && stateSub.HasValue)    // parent node was checked
             {
                 switch (stateSub.Value)
                 {
@@ -883,7 +882,7 @@ namespace ZallaVo
             if ((m_eFlags & EPickFolderFlags.RestrictAll) == EPickFolderFlags.RestrictAll)
                 return true;
 
-            if (((EPickFolderFlags)FolderItemType2RestrictFlags(folder) & (m_eFlags & (EPickFolderFlags)0xFF00)) != 0)
+            if ((FolderItemType2RestrictFlags(folder) & (m_eFlags & EPickFolderFlags.RestrictAll)) != 0)
                 return true;
 
             for (int i = 0; i < folder.ChildFoldersCount; i++)
@@ -903,7 +902,7 @@ namespace ZallaVo
             if ((m_eFlags & EPickFolderFlags.AllowAll) == EPickFolderFlags.AllowAll)
                 return true;
 
-            return ((EPickFolderFlags)FolderItemType2AllowFlags(folder) & (m_eFlags & (EPickFolderFlags)0xFF)) != 0;
+            return (FolderItemType2AllowFlags(folder) & (m_eFlags & EPickFolderFlags.AllowAll)) != 0;
         }
 
         /// <summary>
