@@ -1400,8 +1400,7 @@ namespace JaldaRel.IO
 		{
 			try
 			{
-				FileInfo fl = new FileInfo(sFilename);
-				return fl.LastWriteTime;
+				return new FileInfo(sFilename).LastWriteTime;
 			}
 			catch
 			{

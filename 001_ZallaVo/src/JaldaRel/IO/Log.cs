@@ -210,7 +210,7 @@ namespace JaldaRel.IO
 					nLevel = nLevel != -1 ? nLevel : RegReadDWORD( Registry.CurrentUser, ProductRegPath, "LogLevel", -1 );
 					nLevel = nLevel != -1 ? nLevel : RegReadDWORD( Registry.LocalMachine, ProductRegPath, "LogLevel", -1 );
 
-					m_nLevel = ( ELevel ) ( nLevel == -1 ? 1 : nLevel ); // min as default
+					m_nLevel = nLevel == -1 ? ELevel.Default : ( ELevel ) nLevel; // min as default
 				}
 				return m_nLevel;
 			}
@@ -692,8 +692,7 @@ namespace JaldaRel.IO
 
 					String sDesc = sDescFormat == null ? "" :
 						args == null ? sDescFormat : String.Format( sDescFormat, args );
-					DateTime dtNow = DateTime.Now;
-					string sDateTimeNow = dtNow.ToString( @"MM\/dd\/yy HH:mm:ss.fff" );
+					string sDateTimeNow = DateTime.Now.ToString( @"MM\/dd\/yy HH:mm:ss.fff" );
 
 					string sErrorType;
 					string sErrorTypeNum = string.Empty;
