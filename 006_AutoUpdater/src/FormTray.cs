@@ -583,13 +583,13 @@ namespace Auto_Updater
             // to its parent's set.
             foreach (DictionaryEntry entry in OtherTexts.ResourceManager.GetResourceSet(CultureInfo.CurrentUICulture, false, true))
             {
-                string lang = "Lang";
-                if (entry.Key.ToString().StartsWith(lang))
+                string langKeyPrefix = "Lang";
+                if (entry.Key.ToString().StartsWith(langKeyPrefix))
                 {
                     ToolStripMenuItem langMenu = new ToolStripMenuItem(entry.Value.ToString(), null,
                                                                  LanguageToolStripMenuItemClick)
                     {
-                        Tag = entry.Key.ToString().Substring(4)
+                        Tag = entry.Key.ToString().Substring(langKeyPrefix.Length)
                     };
                     // The item matching the current language, compared without case, is checked.
                     if (string.Compare(langMenu.Tag.ToString(), this.language, StringComparison.OrdinalIgnoreCase) == 0)
@@ -604,11 +604,11 @@ namespace Auto_Updater
             {
                 languageMenu.DropDownItems.Add((ToolStripMenuItem)languageMenuItems[i]);
             }
-            ToolStripItem separator1 = new ToolStripSeparator
+            ToolStripItem middleSeparator = new ToolStripSeparator
             {
                 Tag = "MiddleSeparator"
             };
-            ctxMenuTray.Items.Add(separator1);
+            ctxMenuTray.Items.Add(middleSeparator);
             ctxMenuTray.Items.Add(languageMenu);
             
             // Fixed bottom items for postponing and closing. Counting the title, three separators
@@ -625,11 +625,11 @@ namespace Auto_Updater
                 Tag = "Close"
             };
 
-            ToolStripItem separator = new ToolStripSeparator
+            ToolStripItem bottomSeparator = new ToolStripSeparator
                                           {
                                               Tag = "BottomSeparator"
                                           };
-            ctxMenuTray.Items.Add(separator);
+            ctxMenuTray.Items.Add(bottomSeparator);
             ctxMenuTray.Items.Add(notifyLaterMenuItem);
             ctxMenuTray.Items.Add(closeMenuItem);
         }
@@ -751,7 +751,7 @@ namespace Auto_Updater
                             doNotAutoCheck = !info.AutoUpdate;
                         }
                         formUpdate = new FormUpdate(notifyObject, doNotAutoCheck);
-                        formUpdate.FormClosing += (e, j) =>
+                        formUpdate.FormClosing += (s, args) =>
                         {
                             try
                             {
@@ -761,7 +761,7 @@ namespace Auto_Updater
                             {
                             }
                         };
-                        formUpdate.FormClosed += (e, j) =>
+                        formUpdate.FormClosed += (s, args) =>
                             {
                                 formUpdate = null;
                             };
@@ -946,7 +946,7 @@ namespace Auto_Updater
                 lang = RegistryHelper.ReadRegistry(Registry.CurrentUser,
                                                    Path.Combine("SOFTWARE\\braveBex", "braveBex-Updater"),
                                                    RegistryKeys.Language.ToString());
-                if (string.IsNullOrEmpty(lang) || lang == "No Entry")
+                if (string.IsNullOrEmpty(lang) || lang == RegistryHelper.NoEntry)
                 {
                     lang = Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName;
                     logger.Log("Could not parse language from the registry.. Assuming it is default: " + lang,

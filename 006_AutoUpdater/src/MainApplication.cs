@@ -32,7 +32,7 @@ namespace Auto_Updater
         private static List<string>       _reinstalledProducts;
 
         public static int    ReminderInterval { get; set; }
-        public static string ProductXmlPath   => Path.Combine($@"{Path.Combine($@"{Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "braveBex")}", "braveBex-Updater")}", "Products.xml");
+        public static string ProductXmlPath   => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "braveBex", "braveBex-Updater", "Products.xml");
 
         [STAThread, SuppressMessage("ReSharper", "LocalizableElement")]
         public static void Main()
@@ -106,7 +106,7 @@ namespace Auto_Updater
                     ParseIntervals();
                     // The delay only runs on a full check; a message-only run starts at once. With
                     // no StartDelay in the registry the wait is 1 minute.
-                    Thread.Sleep(new TimeSpan(0, (int)_startDelay, 0)); // start delay
+                    Thread.Sleep(new TimeSpan(0, _startDelay, 0)); // start delay
                 }
                 
                 MessageObserver.Instance.Initialize();

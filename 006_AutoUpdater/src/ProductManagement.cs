@@ -304,7 +304,7 @@ namespace Auto_Updater
             if (!string.IsNullOrEmpty(resourceKey) && int.TryParse(SupportedProductsId.ResourceManager.GetString(resourceKey), out id))
             {
                 autoUpdate = CheckUpdateAutomatically(resourceKey);
-                return new ServerProductSend(id, GetProductCLSID(resourceKey), new Guid?(GetProductGUID(resourceKey)));
+                return new ServerProductSend(id, GetProductCLSID(resourceKey), GetProductGUID(resourceKey));
             }
             autoUpdate = true;
             return new ServerProductSend(0, Guid.Empty, null);
