@@ -7,7 +7,7 @@ namespace WinFormTools
     /// <summary> Borderless "please wait" window with a spinner, closed by CloseForce or the abort message </summary>
     public class FormPleaseWait : Form
     {
-        const int WM_ABORT = 0x0400 + 100;
+        internal const int WM_ABORT = 0x0400 + 100;
         readonly IntPtr m_hwndCenterOn;
         readonly FormPleaseWaitRender m_render;
         readonly Timer m_timer;

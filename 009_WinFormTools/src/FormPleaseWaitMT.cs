@@ -55,7 +55,7 @@ namespace WinFormTools
             {
                 this.m_data.IsAborting = true;
                 if (m_data.hwnd != IntPtr.Zero)
-                    WinApi.PostMessage(m_data.hwnd, (uint)(0x0400 + 100), IntPtr.Zero, IntPtr.Zero);
+                    WinApi.PostMessage(m_data.hwnd, (uint)FormPleaseWait.WM_ABORT, IntPtr.Zero, IntPtr.Zero);
             }
 
             this.m_thread.Join(3000);
@@ -69,14 +69,14 @@ namespace WinFormTools
         {
             if (this.IsRunning) throw new Exception("Already running");
 
-            this.m_thread = new Thread(TreadProc);
+            this.m_thread = new Thread(ThreadProc);
             this.m_thread.Start(this.m_data = new ThreadData
                 (null, hwndCenterOn, showDelay, this.m_icon16, this.m_icon32, this.m_pleaseWait));
         }
 
 
         /// <summary> Actually launch the form and wait till it closes</summary>
-        static void TreadProc(object data_)
+        static void ThreadProc(object data_)
         {
             try
             {
@@ -95,7 +95,7 @@ namespace WinFormTools
                     frmWait.Owner = data.frmCenterOn;
 
                 frmWait.Tag = data;
-                frmWait.Load += TreadProc_OnFormLoad;
+                frmWait.Load += ThreadProc_OnFormLoad;
                 frmWait.CanClose = false;
                 frmWait.ShowDialog();
 
@@ -107,7 +107,7 @@ namespace WinFormTools
 
             }
         }
-        static void TreadProc_OnFormLoad(object sender, EventArgs ea)
+        static void ThreadProc_OnFormLoad(object sender, EventArgs ea)
         {
             try
             {

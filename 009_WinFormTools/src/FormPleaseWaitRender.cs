@@ -45,9 +45,9 @@ namespace WinFormTools
 			m_font = font;
 			m_rcLabel = default(Rectangle);
 			//  heights are equal for all images
-			int oneForth;
+			int baseFrameHeight;
 			using (Bitmap bmpBase = global::WinFormTools.Properties.Resources.Loading)
-				oneForth = bmpBase.Height;
+				baseFrameHeight = bmpBase.Height;
 			if (dpiF.Width <= 1)
 				m_bmpFrames = global::WinFormTools.Properties.Resources.Loading;
 			else if (dpiF.Width <= 1.25)
@@ -60,7 +60,7 @@ namespace WinFormTools
 			//  heights are equal for all images
 			FRAME_SIZE = m_bmpFrames.Height;
 			FRAME_COUNT = m_bmpFrames.Width / FRAME_SIZE;
-			m_szImage = new Size((int)Math.Round(oneForth * dpiF.Width), (int)Math.Round(oneForth * dpiF.Height));
+			m_szImage = new Size((int)Math.Round(baseFrameHeight * dpiF.Width), (int)Math.Round(baseFrameHeight * dpiF.Height));
 			m_rcImage = default(Rectangle);
 			m_szButton = buttonSize;
 			m_rcButton = default(Rectangle);
