@@ -50,8 +50,7 @@ namespace MVVM.ViewModels
             if (propertyChanged == null)
                 return;
 
-            var e = new PropertyChangedEventArgs(propertyName);
-            propertyChanged(this, e);
+            propertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }

@@ -82,11 +82,11 @@ namespace MVVM.ViewModels
             index = sKey.IndexOf(':');
             // Rejects keys with no colon (-1) or with an empty type prefix (0).
             if (index <= 0) return false;
-            string s1 = sKey.Substring(0, index); 
+            string sType = sKey.Substring(0, index); 
             // Splits at the first colon, so "2:a:b" yields type 2 and name "a:b"; a trailing colon
             // yields an empty name.
             sName = (index + 1 < sKey.Length) ? sKey.Substring(index + 1) : string.Empty;
-            if (!int.TryParse(s1, out iType)) return false;
+            if (!int.TryParse(sType, out iType)) return false;
             eType = (ETimerType)(iType);
             return true;
         }
