@@ -76,8 +76,8 @@ namespace LORVETRO.Messaging
                 {
                     try
                     {
-                        string filename = emailFolderPath.Replace(Consts.EmailsFolder, "").Split('\\', '/')[1];
-                        id = new Guid(filename);
+                        string folderName = emailFolderPath.Replace(Consts.EmailsFolder, "").Split('\\', '/')[1];
+                        id = new Guid(folderName);
                     }
                     catch (Exception)
                     {
@@ -98,10 +98,10 @@ namespace LORVETRO.Messaging
                 htmlFile = CommonHelper.FirstOrDefault(Directory.GetFiles(emailFolderPath), x => x.ToLower().EndsWith(".htm") || x.ToLower().EndsWith(".html"));
                 if (CommonHelper.IsNullOrWhiteSpace(htmlFile))
                 {
-                    string tempdic = CommonHelper.FirstOrDefault(Directory.GetDirectories(emailFolderPath));
-                    if (!CommonHelper.IsNullOrWhiteSpace(tempdic))
+                    string subFolder = CommonHelper.FirstOrDefault(Directory.GetDirectories(emailFolderPath));
+                    if (!CommonHelper.IsNullOrWhiteSpace(subFolder))
                     {
-                        emailFolderPath = tempdic;
+                        emailFolderPath = subFolder;
                         htmlFile = CommonHelper.FirstOrDefault(Directory.GetFiles(emailFolderPath), x => x.ToLower().Contains(".htm") || x.ToLower().EndsWith(".html"));
                     }
                 }
