@@ -43,7 +43,7 @@ namespace vCardWizard
 				false);
 
 			m_tmrOnInit = new DispatcherTimer();
-			m_tmrOnInit.Tick += m_tmrOnEnter_Tick;
+			m_tmrOnInit.Tick += m_tmrOnInit_Tick;
 			m_tmrOnInit.Interval = TimeSpan.FromMilliseconds(1);
 			m_tmrOnInit.Start();
 		}
@@ -53,7 +53,7 @@ namespace vCardWizard
 		/// Fires every millisecond until IsVisible is true, then stops itself, so VM.OnInit runs at
 		/// most once.
 		/// </summary>
-		private void m_tmrOnEnter_Tick(object sender, EventArgs e)
+		private void m_tmrOnInit_Tick(object sender, EventArgs e)
 		{
 			if (IsVisible)
 			{

@@ -115,19 +115,19 @@ namespace vCardWizard {
         public override void OnPageEnter() {
             m_cPageEnter++;
             if (m_lstFromTo != null) { // Если это не первый вход на страницу                
-                var bRegenLists = true;
+                var bKeepLists = true;
                 // Если вошли на страницу, не пройдя ее полностью, она могла успеть проиниализоваться до предыдущех страниц (реальный случай, HeadersSource=Outlook 2003).
                 // Проверка этого:
                 var lstFromToCurrentSortedByColumn = m_lstFromTo.GetSortedCopy(FromToList.ESort.byColumn);
                 var lstFromToNewSortedByColumn = CreateFromToList(FromToList.ESort.byColumn);
                 if (lstFromToCurrentSortedByColumn.Count != lstFromToNewSortedByColumn.Count) {
-                    bRegenLists = false;
+                    bKeepLists = false;
                 } else {
-                    for (int i = 0; i < lstFromToCurrentSortedByColumn.Count && bRegenLists != false; i++) {
-                        bRegenLists = lstFromToCurrentSortedByColumn[i].FromHeader == lstFromToNewSortedByColumn[i].FromHeader;
+                    for (int i = 0; i < lstFromToCurrentSortedByColumn.Count && bKeepLists != false; i++) {
+                        bKeepLists = lstFromToCurrentSortedByColumn[i].FromHeader == lstFromToNewSortedByColumn[i].FromHeader;
                     }
                 }
-                if(!bRegenLists)
+                if(!bKeepLists)
                     m_lstFromTo = null;
             }
             if (m_lstFromTo == null) {

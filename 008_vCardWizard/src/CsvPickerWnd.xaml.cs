@@ -85,16 +85,16 @@ namespace vCardWizard
 		private void lvFiles_ColumnHeaderClick(object sender, RoutedEventArgs e) {
 			var lv = sender as ListView;
 			var header = e.OriginalSource as GridViewColumnHeader;
-			var type_col = header == null ? null : header.Column;
+			var column = header == null ? null : header.Column;
 			string propname = null;
 
 			if(lv == null || header == null || header.Role == GridViewColumnHeaderRole.Padding)
 				return;
 
-			if(type_col == colIsChecked)
+			if(column == colIsChecked)
 				propname = "IsChecked";
 			else {
-				var binding = type_col.DisplayMemberBinding as Binding;
+				var binding = column.DisplayMemberBinding as Binding;
 
 				if(binding != null && binding.Path != null)
 					propname = binding.Path.Path;

@@ -411,7 +411,7 @@ namespace vCardWizard
                 }
 
                 bool bProcessingChanged = ((m_eProgressState & EProgressState.Loading) != (value & EProgressState.Loading));
-                bool bCanceled = ((m_eProgressState & EProgressState._Cancel) != (value & EProgressState._Cancel));
+                bool bCancelStateChanged = ((m_eProgressState & EProgressState._Cancel) != (value & EProgressState._Cancel));
 
                 m_eProgressState = value;
                 if (bProcessingChanged)
@@ -433,7 +433,7 @@ namespace vCardWizard
                     }
                 }
 
-                if (bCanceled)
+                if (bCancelStateChanged)
                 {
                     OnPropertyChanged("CancelEnabled");
                 }
@@ -668,8 +668,7 @@ namespace vCardWizard
         /// <returns></returns>
         PickFilesItemVM FindItem(string sFilePath)
         {
-            PickFilesItemVM r = m_itemsVM.FirstOrDefault((f) => { return (string.Compare(sFilePath, f.FilePath, ignoreCase: true) == 0); });
-            return r;
+            return m_itemsVM.FirstOrDefault((f) => { return (string.Compare(sFilePath, f.FilePath, ignoreCase: true) == 0); });
         }
 
 

@@ -91,7 +91,7 @@ namespace vCardWizard
             //
             m_tmrOnEnter = new DispatcherTimer();
             m_tmrOnEnter.Tick += new EventHandler(m_tmrOnEnter_Tick);
-            m_tmrOnEnter.Interval = new TimeSpan(1 * 1000 * 1000);  // 100 ms
+            m_tmrOnEnter.Interval = new TimeSpan(100 * TimeSpan.TicksPerMillisecond);
             m_tmrOnEnter.Start();
         }
 
@@ -102,10 +102,9 @@ namespace vCardWizard
             if (this.IsVisible)
             {
                 m_tmrOnEnter.Stop();
-                PickFilesVM VM_ = this.DataContext as PickFilesVM;
-                if( VM_ != null )
+                if( VM != null )
                 {
-                    VM_.OnEnter(this);
+                    VM.OnEnter(this);
                 }
             }
         }

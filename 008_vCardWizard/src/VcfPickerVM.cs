@@ -380,7 +380,7 @@ namespace vCardWizard
             bool bVcfValid = true;
             try
             {
-                if (bVerify) bVcfValid = ((CardConverter4Team.ICardConverter)Globals.CardConverter).IsCardFileValid(itemVM.FilePath);
+                if (bVerify) bVcfValid = Globals.CardConverter.IsCardFileValid(itemVM.FilePath);
             }
             catch (Exception ex)
             {
@@ -433,13 +433,13 @@ namespace vCardWizard
             }
             set
             {
-                bool bOneCheckEnough = value.HasValue;
+                bool bCheckAll = value.HasValue;
 
                 foreach (VcfPickerItemVM itemVM in m_itemsVM)
                 {
-                    if (bOneCheckEnough != itemVM.IsChecked)
+                    if (bCheckAll != itemVM.IsChecked)
                     {
-                        itemVM.SetCheckedEx(bOneCheckEnough, false);
+                        itemVM.SetCheckedEx(bCheckAll, false);
                     }
                 }
                 Dispatcher.CurrentDispatcher.BeginInvoke((Action)

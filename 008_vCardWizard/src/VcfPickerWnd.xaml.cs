@@ -45,12 +45,12 @@ namespace vCardWizard
         {
             base.OnSourceInitialized(e);
             JaldaRel.WinapiTools.SetMinimizeButton(
-                (System.IntPtr)(new System.Windows.Interop.WindowInteropHelper(this)).Handle,
+                new System.Windows.Interop.WindowInteropHelper(this).Handle,
                 false);
 
             m_tmrOnEnter = new DispatcherTimer();
             m_tmrOnEnter.Tick += m_tmrOnEnter_Tick;
-            m_tmrOnEnter.Interval = new TimeSpan(10000000L/10);
+            m_tmrOnEnter.Interval = new TimeSpan(100 * TimeSpan.TicksPerMillisecond);
             m_tmrOnEnter.Start();
         }
 
