@@ -289,8 +289,7 @@ namespace vCardWizard
 
         private void ForgotPassword(object o)
         {
-            ExchangeLoginWndFP oFP = new ExchangeLoginWndFP() { Owner = o as Window };
-            oFP.ShowDialog();
+            new ExchangeLoginWndFP() { Owner = o as Window }.ShowDialog();
         }
 
         private void Cancel(object o)
@@ -400,9 +399,9 @@ namespace vCardWizard
 
         void OnError()
         {
-            bool bUseServerUrlLoc = !this.m_bUseServerUrl;
+            bool bAutodiscover = !this.m_bUseServerUrl;
 
-            string errorText = bUseServerUrlLoc ? TEXT_ERR_AUTODISCOVER : TEXT_ERR_BAD_SERVER_URL;
+            string errorText = bAutodiscover ? TEXT_ERR_AUTODISCOVER : TEXT_ERR_BAD_SERVER_URL;
 
             if (LoginResult == null || !LoginResult.OK)
             {
@@ -445,7 +444,7 @@ namespace vCardWizard
             bool isUrlError = (errorText == TEXT_ERR_BAD_SERVER_URL);
 
             // If no server url is set and autodiscovery fails, jump to setting the url and show manual input
-            if(bUseServerUrlLoc)
+            if(bAutodiscover)
             {
                 if (errorText == TEXT_ERR_AUTODISCOVER)
                 {

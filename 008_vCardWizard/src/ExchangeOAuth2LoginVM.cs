@@ -91,11 +91,11 @@ namespace vCardWizard
                     return;
                 }
 
-                string m_token = m_authTask.Result.AccessToken;
+                string sToken = m_authTask.Result.AccessToken;
 
                 m_session.Credentials.eType = SessionCredentials.EType.OAuth2;
                 m_session.Credentials.IsRememberCredentials = true;
-                m_session.Credentials.OAuth2Token = m_token;
+                m_session.Credentials.OAuth2Token = sToken;
 
                 bool isAuthenticated = m_session.Login(null).OK;
                 if (!isAuthenticated)

@@ -119,19 +119,19 @@ namespace PickFolder4Team
 
             try
             {
-                long c;
+                long nRetCode;
                 if (m_ip.LogNameExt.Length == 0)
                 {
-                    c = PickFolderLib_Init(ref m_hLib, m_ip.ProductCode, m_ip.LangID, m_ip.FileMask, m_ip.UseLog ? (-1) : 0 /*false*/);
+                    nRetCode = PickFolderLib_Init(ref m_hLib, m_ip.ProductCode, m_ip.LangID, m_ip.FileMask, m_ip.UseLog ? (-1) : 0 /*false*/);
                 }
                 else
                 {
-                    c = PickFolderLib_Init2(ref m_hLib, m_ip.ProductCode, m_ip.LangID, m_ip.FileMask, m_ip.UseLog ? (-1) : 0 /*false*/, m_ip.LogNameExt);
+                    nRetCode = PickFolderLib_Init2(ref m_hLib, m_ip.ProductCode, m_ip.LangID, m_ip.FileMask, m_ip.UseLog ? (-1) : 0 /*false*/, m_ip.LogNameExt);
                 }
 
-                if (c != 0)
+                if (nRetCode != 0)
                 {
-                    errLogger("PickFolderLib.InitLib", (int)c, "PickFolderLib_Init");
+                    errLogger("PickFolderLib.InitLib", (int)nRetCode, "PickFolderLib_Init");
                     return false;
                 }
 

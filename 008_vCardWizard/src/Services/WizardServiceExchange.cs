@@ -136,8 +136,7 @@ namespace vCardWizard.Services
 					}
 				}
 				if (bResult) {
-					string sName = m_session.Credentials.Username;
-					SetLoginName(sName, m_session.Credentials.GetHash());
+					SetLoginName(m_session.Credentials.Username, m_session.Credentials.GetHash());
 				}
 			} catch (Exception e) {
 				Globals.Log.Error(MODULENAME + ".LoginExec", e);
