@@ -30,7 +30,7 @@ namespace vCardWizard.CsvMapping
         public CsvHeader NotesHeader { get { return (NotesHeaderIndex < 0) ? null : m_lst[NotesHeaderIndex]; } }
 
         /// <summary>Get 0-based index of the 'Notes' header (=-1 if not found)</summary>
-        public int NotesHeaderIndex { get { if (m_piNotesHeader == null) m_piNotesHeader = FindHeaderIndex(78); return m_piNotesHeader.Value; } }
+        public int NotesHeaderIndex { get { if (m_piNotesHeader == null) m_piNotesHeader = FindHeaderIndex(CsvTools.CSV_NOTES); return m_piNotesHeader.Value; } }
 
         /// <summary>Clear list</summary>
         public virtual void Clear()

@@ -70,8 +70,8 @@ namespace vCardWizard.CsvMapping
                     CsvHeader b = csvHeaders[j];
                     string bn = dNote ? sAppendToNotesDesc : b.Name;
                     if ((l[0] >= 0) && (l.Count == 2) &&
-                        (b.Code == 1) &&
-                        (csvHeaders[l[1]].Code == 8))
+                        (b.Code == CsvTools.CSV_TITLE) &&
+                        (csvHeaders[l[1]].Code == CsvTools.CSV_JOB_TITLE))
                     {   // special algorithm
                         AddUnique(dict, Globals.Lang.GetFormText("CsvMapping2Wnd", "LID_HEADER_TITLE_FR", bn), l[0]);
                         AddUnique(dict, Globals.Lang.GetFormText("CsvMapping2Wnd", "LID_HEADER_JOB_TITLE_FR", bn), l[1]);
@@ -98,8 +98,7 @@ namespace vCardWizard.CsvMapping
                     EMappingMode eMM = bIsMode ? EMappingMode.Append_NameValue_byCrLf : EMappingMode.Set;
                     // add
                     CsvHeader ch = csvHeaders[i];
-                    string sName = kvp.Key;
-                    Add(new CsvHeaderVM(ch, i, sName, eMM));
+                    Add(new CsvHeaderVM(ch, i, kvp.Key, eMM));
                 }
 
             // sort by ColumnIndex
@@ -166,7 +165,7 @@ namespace vCardWizard.CsvMapping
         public int FindIndex_byCode(int eHeaderCode, EMappingMode? peMappingMode = null, int? pnColumnIndex = null)
         {
             // assert
-            if (eHeaderCode == 0)
+            if (eHeaderCode == CsvTools.CSV_UNKNOWN)
             {
                 Globals.Log.Assert(false, MODULENAME + ".FindIndex_byCode", "eHeaderCode != CsvTools.CSV_UNKNOWN");
                 return -1;

@@ -89,7 +89,7 @@ namespace vCardWizard.CsvMapping
                         if (!bSilent)
                         {
                             ShowMessage(Globals.Lang.GetFormText("CsvMapping1Wnd",
-                               iErrNo == unchecked((int)0x80070020) ? "LID_MSG_CANT_LOAD_SRC_CSV_SHARING_VIOLATION" : "LID_MSG_CANT_LOAD_SRC_CSV"),
+                               iErrNo == CsvTools.HRESULT_ERROR_SHARING_VIOLATION ? "LID_MSG_CANT_LOAD_SRC_CSV_SHARING_VIOLATION" : "LID_MSG_CANT_LOAD_SRC_CSV"),
                                Globals.Lang.TEXT_APP_TITLE, false);
                         }
                         return false;
@@ -482,7 +482,7 @@ namespace vCardWizard.CsvMapping
                     {
                         if (!bSilent)
                         {
-                            string sMsgLID = iErrNo == unchecked((int)0x80070020) ? "LID_MSG_CANT_LOAD_CUSTOM_HEADERS_SHARING_VIOLATION" : "LID_MSG_CANT_LOAD_CUSTOM_HEADERS";
+                            string sMsgLID = iErrNo == CsvTools.HRESULT_ERROR_SHARING_VIOLATION ? "LID_MSG_CANT_LOAD_CUSTOM_HEADERS_SHARING_VIOLATION" : "LID_MSG_CANT_LOAD_CUSTOM_HEADERS";
                             ShowMessage(Globals.Lang.GetFormText("CsvMapping1Wnd", sMsgLID),
                                 Globals.Lang.TEXT_APP_TITLE, false);
                         }

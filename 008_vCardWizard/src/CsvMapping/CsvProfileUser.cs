@@ -405,7 +405,7 @@ namespace vCardWizard.CsvMapping
         csvInfo = new CsvFileInfo();
         hr = -1;
         cells = CsvTools.LoadCsvCells(sFilename, out hr, csvInfo, null, false);
-        if (hr == unchecked((int)0x80070020)) return (ELoadResult.errSharingViolation);
+        if (hr == CsvTools.HRESULT_ERROR_SHARING_VIOLATION) return (ELoadResult.errSharingViolation);
         if (cells == null || cells.RowCount <= 0 || cells.ColCount <= 0) return (ELoadResult.errEmpty);
         //
         tLMT = File.GetLastWriteTimeUtc(sFilename);

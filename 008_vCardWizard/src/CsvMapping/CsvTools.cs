@@ -33,7 +33,7 @@ namespace vCardWizard.CsvMapping
             ECsvParseFlags dwFlags = bTrimCellsbyHeaderRow ? PARSE_FLAGS_TRIM_BY_HEADER : PARSE_FLAGS_DEFAULT;
             CsvContent csvContent = null;
             CardConverter4Team.CsvCells csvCells = null;
-            bool bLoadOk = true;
+            bool bCleanup = true;
 
             hr = -1;
 
@@ -71,7 +71,7 @@ namespace vCardWizard.CsvMapping
                 {
                     return null;
                 }
-                bLoadOk = false;
+                bCleanup = false;
 
                 return csvCells;
             }
@@ -85,7 +85,7 @@ namespace vCardWizard.CsvMapping
             }
             finally
             {
-                if (bLoadOk)
+                if (bCleanup)
                 {
                     Globals.ReleaseComObject(csvCells);
                 }
@@ -225,7 +225,7 @@ namespace vCardWizard.CsvMapping
 
         public static bool IsGroupedHeader(int eHeaderCode)
         {
-            return ((int)(eHeaderCode & _CSV_HEADER_N_MASK_ID_HI) > 0);
+            return ((eHeaderCode & _CSV_HEADER_N_MASK_ID_HI) > 0);
         }
 
         public static ECsvHeaderGroup GetGroupCode(int eHeaderCode)

@@ -132,11 +132,11 @@ namespace vCardWizard.ServicesVM
             // Cancel or close leaves the current selection untouched.
             bRes = wnd.ShowDialog();
 
-            bool bInvalidated = (bRes.HasValue && bRes.Value);
-            if (bInvalidated)
+            bool bAccepted = (bRes.HasValue && bRes.Value);
+            if (bAccepted)
                 SrcFiles = wnd.VM.Files;
 
-            return bInvalidated;
+            return bAccepted;
         }//PickSrcFiles
 
         private void Update_SrcSelection_Text()
