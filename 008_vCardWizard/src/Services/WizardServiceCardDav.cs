@@ -479,15 +479,15 @@ namespace vCardWizard.Services
         }
         private double  CalcImportProgress4Upload(int cContactsProcessed)
         {
-            double  dDRLocal    = (ImportStatsDav.Selected <= 0) ? 0 : (((double)cContactsProcessed + ImportStatsDav.Skipped) / ImportStatsDav.Selected);
+            double  dUploaded   = (ImportStatsDav.Selected <= 0) ? 0 : (((double)cContactsProcessed + ImportStatsDav.Skipped) / ImportStatsDav.Selected);
             double  dResult     = 0;
             switch (m_eDR)
             {   case EDuplicateResolution.TransferAll:
-                    dResult     = dDRLocal;
+                    dResult     = dUploaded;
                     break;
                 case EDuplicateResolution.KeepNewest:
                 case EDuplicateResolution.DoNotImport:
-                    dResult     = (1.0 - ImportProgressSettings.Upload) + dDRLocal * ImportProgressSettings.Upload;
+                    dResult     = (1.0 - ImportProgressSettings.Upload) + dUploaded * ImportProgressSettings.Upload;
                     break;
                 default:
                     Globals.Log.Assert(false, "WizardServiceCardDav.CalcImportProgress4Upload", "DR");

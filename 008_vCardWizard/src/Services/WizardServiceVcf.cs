@@ -94,12 +94,12 @@ namespace vCardWizard.Services
     /// </summary>
     internal static string FilesToString(string[] arSrcFiles, string sDelimitor, bool bRemoveCommonDir, int cMaxFiles, int cMaxLen)
     {
-      int iSrc = arSrcFiles == null ? 0 : arSrcFiles.GetLength(0);
+      int cSrcFiles = arSrcFiles == null ? 0 : arSrcFiles.GetLength(0);
       string sResult = "";
       int cBegin = 0;
       int iSrcFile;
 
-      for (iSrcFile = 0; iSrcFile < iSrc; iSrcFile++)
+      for (iSrcFile = 0; iSrcFile < cSrcFiles; iSrcFile++)
       {
         arSrcFiles[iSrcFile] = Globals.GetDisplayPath(arSrcFiles[iSrcFile]);
       }
@@ -107,13 +107,12 @@ namespace vCardWizard.Services
       {
         string sCommonDir = null;
 
-        for (iSrcFile = 0; iSrcFile < iSrc; iSrcFile++)
+        for (iSrcFile = 0; iSrcFile < cSrcFiles; iSrcFile++)
         {
-          string sDstFile = arSrcFiles[iSrcFile];
-          string sDstDir = System.IO.Path.GetDirectoryName(sDstFile);
+          string sSrcDir = System.IO.Path.GetDirectoryName(arSrcFiles[iSrcFile]);
           // The shared folder narrows with each file; once it is empty no prefix can be removed,
           // so the search stops.
-          sCommonDir = sCommonDir == null ? sDstDir : Globals.GetCommonDir(sCommonDir, sDstDir);
+          sCommonDir = sCommonDir == null ? sSrcDir : Globals.GetCommonDir(sCommonDir, sSrcDir);
           if (string.IsNullOrEmpty(sCommonDir))
             break;
         }
@@ -126,7 +125,7 @@ namespace vCardWizard.Services
             cBegin++;
         }
       }
-      int cMaxFile = cMaxFiles <= 0 ? iSrc : iSrc <= cMaxFiles ? iSrc : cMaxFiles;
+      int cMaxFile = cMaxFiles <= 0 ? cSrcFiles : cSrcFiles <= cMaxFiles ? cSrcFiles : cMaxFiles;
       for (int iFile = 0; iFile < cMaxFile; iFile++)
       {
         string sFile = arSrcFiles[iFile];
@@ -152,7 +151,7 @@ namespace vCardWizard.Services
       }
       // With 20 files and a limit of 15, the text ends with the delimiter and "..." to show that
       // more exist.
-      if (cMaxFile < iSrc)
+      if (cMaxFile < cSrcFiles)
       {
         sResult += string.Format("{0}...", sDelimitor);
       }
@@ -203,20 +202,20 @@ namespace vCardWizard.Services
         }
         else
         {
-          m_oExporting.Stats.Selected = (int)cContacts;
-          m_oExporting.Stats.Exported = (int)StatsSuccess;
-          m_oExporting.Stats.Skipped = (int)StatsSkipped;
-          m_oExporting.Stats.Errors = (int)StatsErrors;
+          m_oExporting.Stats.Selected = cContacts;
+          m_oExporting.Stats.Exported = StatsSuccess;
+          m_oExporting.Stats.Skipped = StatsSkipped;
+          m_oExporting.Stats.Errors = StatsErrors;
         }
         // Overall progress gives each file an equal share: halfway through the second of four
         // files gives (0.5 + 1) / 4 = 0.375.
         fProgress = ((double)iContact / (double)cContacts + (double)this.m_iExportFile) / (double)this.m_cExportFiles;
         break;
       case EProgressState.Importing:
-        this.ImportStats.Selected = (int)cContacts;
-        this.ImportStats.Imported = (int)StatsSuccess;
-        this.ImportStats.Skipped = (int)StatsSkipped;
-        this.ImportStats.Errors = (int)StatsErrors;
+        this.ImportStats.Selected = cContacts;
+        this.ImportStats.Imported = StatsSuccess;
+        this.ImportStats.Skipped = StatsSkipped;
+        this.ImportStats.Errors = StatsErrors;
         fProgress = ((double)iContact / (double)cContacts);
         break;
       default:
@@ -327,7 +326,7 @@ namespace vCardWizard.Services
         try
         {
           byte[] arLoadedCards = null;
-          int iLoadedCards = 0;
+          int cLoadedCards = 0;
           var sFile = arStoreIDs[m_iExportFile];
           if (bLimitMaxContacts && cMaxContacts <= 0)
             break;
@@ -347,15 +346,15 @@ namespace vCardWizard.Services
             break;
           }
 
-          iLoadedCards = oExportedCards == null ? 0 : oExportedCards.Count;
-          arLoadedCards = iLoadedCards <= 0 ? null : (byte[])oExportedCards.GetAllItems();
+          cLoadedCards = oExportedCards == null ? 0 : oExportedCards.Count;
+          arLoadedCards = cLoadedCards <= 0 ? null : (byte[])oExportedCards.GetAllItems();
 
           if (bLimitMaxContacts)
           {
             // With a budget of 100, a file yielding 70 cards leaves 30 for the next file; the
             // budget never drops below zero, and at zero the loop stops before opening another
             // file.
-            cMaxContacts -= iLoadedCards;
+            cMaxContacts -= cLoadedCards;
             if (cMaxContacts < 0)
               cMaxContacts = 0;
           }
@@ -363,8 +362,8 @@ namespace vCardWizard.Services
           m_oExporting.SetSelected(arLoadedCards, null);
           // Skipped and error counts were set by the progress callback during loading, so Selected
           // totals all cards seen in the file.
-          m_oExporting.Stats.Selected = iLoadedCards + m_oExporting.Stats.Errors + m_oExporting.Stats.Skipped;
-          m_oExporting.Stats.Exported = iLoadedCards;
+          m_oExporting.Stats.Selected = cLoadedCards + m_oExporting.Stats.Errors + m_oExporting.Stats.Skipped;
+          m_oExporting.Stats.Exported = cLoadedCards;
           cSaved++;
           if (m_onProgress != null)
           {
