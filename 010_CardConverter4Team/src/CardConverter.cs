@@ -76,7 +76,7 @@ namespace CardConverter4Team
 				for (int i = 0; i < cards.Count; i++)
 				{
 					CardContact c = cards.get_ItemContact(i);
-					if ((flags & EConverterLoadFlags.SkipSameContacts) == 0 || seen.Add(Encoding.UTF8.GetString((byte[])c.GenerateCard(3.0, 65001, null))))
+					if ((flags & EConverterLoadFlags.SkipSameContacts) == 0 || seen.Add(Encoding.UTF8.GetString((byte[])c.GenerateCard(3.0, CsvText.CP_UTF8, null))))
 						result.Add(c, null);
 				}
 				if (progress != null && progress.IsCardConverterCancelled()) break;

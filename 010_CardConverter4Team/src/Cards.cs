@@ -27,7 +27,7 @@ namespace CardConverter4Team
 			MemoryStream ms = new MemoryStream();
 			foreach (CardContact c in m_contacts)
 			{
-				byte[] card = (byte[])c.GenerateCard(3.0, 65001, null);
+				byte[] card = (byte[])c.GenerateCard(3.0, CsvText.CP_UTF8, null);
 				ms.Write(card, 0, card.Length);
 			}
 			return ms.ToArray();

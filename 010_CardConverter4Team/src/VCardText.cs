@@ -201,7 +201,7 @@ namespace CardConverter4Team
 
 		static Encoding AnsiEncoding()
 		{
-			try { return Encoding.GetEncoding(1252); }
+			try { return Encoding.GetEncoding(CsvText.CP_ANSI_DEFAULT); }
 			catch (Exception) { return Latin1; }
 		}
 

@@ -23,7 +23,7 @@ namespace CardConverter4Team
 
 		public static Encoding GetEncoding(int codepage)
 		{
-			return (codepage <= 0 || codepage == 65001) ? new UTF8Encoding(false) : Encoding.GetEncoding(codepage);
+			return (codepage <= 0 || codepage == CsvText.CP_UTF8) ? new UTF8Encoding(false) : Encoding.GetEncoding(codepage);
 		}
 
 		/// <summary>Type parameters: ";WORK;VOICE" in 2.1, ";TYPE=WORK,VOICE" in 3.0.</summary>

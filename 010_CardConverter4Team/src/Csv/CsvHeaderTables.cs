@@ -96,7 +96,7 @@ namespace CardConverter4Team
         /// <summary>Outlook on the web / Outlook 365 export.</summary>
         static readonly (string, int)[] s_outlook365 =
         {
-            ("First Name", 2), ("Middle Name", 3), ("Last Name", 4), ("Title", 1), ("Suffix", 5), ("Nickname", CSV_NICKNAME),
+            ("First Name", CSV_FIRST_NAME), ("Middle Name", CSV_MIDDLE_NAME), ("Last Name", CSV_LAST_NAME), ("Title", CSV_TITLE), ("Suffix", CSV_SUFFIX), ("Nickname", CSV_NICKNAME),
             ("Given Yomi", CSV_FIRST_NAME_YOMI), ("Surname Yomi", CSV_LAST_NAME_YOMI),
             ("E-mail Address", CSV_EMAIL), ("E-mail 2 Address", CSV_EMAIL2), ("E-mail 3 Address", CSV_EMAIL3),
             ("Home Phone", CSV_HOME_PHONE), ("Home Phone 2", CSV_HOME_PHONE2), ("Business Phone", CSV_BUSINESS_PHONE),
