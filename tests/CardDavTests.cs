@@ -50,7 +50,7 @@ namespace vCardWizard.Tests
         public DavAuth Login(string user, string password)
         {
             DavAuth auth = Session.CreateDavAuth();
-            Thread user32 = new Thread(() =>
+            Thread userThread = new Thread(() =>
             {
                 for (DateTime end = DateTime.Now.AddSeconds(20); DateTime.Now < end; Thread.Sleep(50))
                 {
@@ -69,9 +69,9 @@ namespace vCardWizard.Tests
                     catch (InvalidOperationException) { }
                 }
             });
-            user32.Start();
+            userThread.Start();
             Assert.True(Session.ShowCloudLogin(auth));
-            user32.Join();
+            userThread.Join();
             return auth;
         }
 
@@ -91,7 +91,6 @@ namespace vCardWizard.Tests
     [Collection("CardDav")]
     public class CardDavTests : IClassFixture<RadicaleFixture>
     {
-        const int E_ABORT = unchecked((int)0x800704D3);
         readonly RadicaleFixture m_server;
         readonly SessionClass m_session;
 
@@ -238,13 +237,13 @@ namespace vCardWizard.Tests
             Progress progress = new Progress();
             progress.OnWait = () => { if (progress.Begin >= 0) writer.Abort(); };
             COMException ex = Assert.Throws<COMException>(() => writer.WriteContactsEx(Encoding.UTF8.GetBytes(Cards(3)), null, EDRMethod.TransferAll, null, null, true, progress));
-            Assert.Equal(E_ABORT, ex.ErrorCode);
+            Assert.Equal((int)ECardDavErrors.errRequestAborted, ex.ErrorCode);
             Assert.Null(progress.End);
 
             CardDavReader reader = m_session.CreateCardDavReader(book, Auth());
             Progress readProgress = new Progress { OnWait = () => reader.Abort() };
             ex = Assert.Throws<COMException>(() => reader.ReadContacts(readProgress));
-            Assert.Equal(E_ABORT, ex.ErrorCode);
+            Assert.Equal((int)ECardDavErrors.errRequestAborted, ex.ErrorCode);
             Assert.Empty(reader.ReadContacts().GetHrefArray());   // the aborted upload sent nothing
         }
 

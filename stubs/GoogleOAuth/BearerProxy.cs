@@ -2,7 +2,6 @@
  * Stand-in for Google's CardDAV server, for runs on this machine only: an HttpListener on 127.0.0.1
  * in front of a CardDAV server (radicale). A request with an access token the TokenEndpoint stand-in
  * issued goes on to that server as one user (basic authentication); any other gets 401.
- * No CardDAV service is rebuilt here.
  */
 using System;
 using System.IO;

@@ -4,7 +4,6 @@
  * checks the authorization URL's client_id and returns the redirect URL carrying a new code. The
  * token endpoint (POST /token) checks client id, secret, code and redirect_uri (grant
  * authorization_code) or the refresh token (grant refresh_token) and issues random tokens.
- * No sign-in service is rebuilt here.
  */
 using System;
 using System.Collections.Generic;
