@@ -325,7 +325,7 @@ namespace vCardWizard.CsvMapping
             get
             {
                 string sExt = DstFileExt;
-                return !string.IsNullOrEmpty(sExt) && (string.Compare(sExt, ".xlsx") == 0 || string.Compare(sExt, ".xls") == 0);
+                return !string.IsNullOrEmpty(sExt) && (string.Compare(sExt, ".xlsx", true) == 0 || string.Compare(sExt, ".xls", true) == 0);
             }
         }
         public string DstDisplayFilename { get { return Globals.GetDisplayPath(m_data.DstFilename); } }

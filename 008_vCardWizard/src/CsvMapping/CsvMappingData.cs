@@ -82,7 +82,7 @@ namespace vCardWizard.CsvMapping
                 string sPrevSrcFilename = SrcFilename;
 
                 string sExt = Path.GetExtension(sFilename) ?? string.Empty;
-                if (string.Compare(sExt, ".csv") == 0)
+                if (string.Compare(sExt, ".csv", true) == 0)
                 {
                     if (!cells.LoadCsv(sFilename, out iErrNo))
                     {
