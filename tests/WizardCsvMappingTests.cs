@@ -68,17 +68,6 @@ namespace vCardWizard.Tests
         }
 
         [Fact]
-        public void UpperCaseExtensionsAreTakenAsCsvSourceAndExcelDestination()
-        {
-            string sSrc = Path.Combine(m_sDir, "OUTLOOK.CSV");
-            File.WriteAllText(sSrc, "First Name,Last Name,E-mail Address\r\nAnna,Novak,anna@example.org\r\n");
-            var data = new CsvMappingData();
-            Assert.True(data.LoadSrcFile(sSrc, true));
-            var vm = new CsvMapping1VM(data) { DstFilename = Path.Combine(m_sDir, "OUT.XLSX") };
-            Assert.True(vm.DstFileExt_IsExcel);
-        }
-
-        [Fact]
         public void OutlookToGoogleMappingSavedAsProfileComesBackInTheList()
         {
             string sSrc = Path.Combine(m_sDir, "outlook.csv");

@@ -58,6 +58,15 @@ namespace vCardWizard.Tests
         }
 
         [Fact]
+        public void UpperCaseExtensionsAreTakenAsCsvSourceAndExcelDestination()
+        {
+            var data = new CsvMappingData();
+            Assert.True(data.LoadSrcFile(Write("OUTLOOK.CSV", OUTLOOK_CSV), true));
+            var vm = new CsvMapping1VM(data) { DstFilename = Path.Combine(m_sDir, "OUT.XLSX") };
+            Assert.True(vm.DstFileExt_IsExcel);
+        }
+
+        [Fact]
         public void OutlookCsvRemappedToGoogle()
         {
             var data = new CsvMappingData();
